@@ -47,6 +47,9 @@ public class ClientWork : MonoBehaviour {
 		INTERNET_ERROR,
 		INTERNAL_ERROR
 	};
+	public enum EServerError : byte {
+		NO_ERROR = 0
+	};
 	public enum EOperationState {
 		PROCESSING,
 		SUCCESS,
@@ -78,6 +81,7 @@ public class ClientWork : MonoBehaviour {
 	private byte[] lastSendBuffer = new byte[sendBufferSize];
 	private int currLastSendBufferBytes;
 	private Packet packet_ = new Packet();
+	public string serverListURL = "http://stonetower.example/work/stonetower/getParamsString.php";
 	private WebRequest wreq;
 	private Stream responseStream;
 	private StringBuilder RequestData;
@@ -1089,7 +1093,7 @@ public class ClientWork : MonoBehaviour {
 					webProgramVersion = 0;
 					RequestData = new StringBuilder(String.Empty);
 					try {
-						wreq = WebRequest.Create("http://stonetower.example/work/stonetower/getParamsString.php");
+						wreq = WebRequest.Create(serverListURL);
 						wreq.Timeout = 10*1000;
 						IAsyncResult ir = wreq.BeginGetResponse(new AsyncCallback(WebRespCallback), this);
 						state_ = ClientWorkState.WAIT_TO_SERVER_ADDRESS_FROM_URL;

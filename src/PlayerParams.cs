@@ -35,8 +35,7 @@ public class PlayerParams
     public uint Fails;
     public uint Cups;
     /// <summary>
-    /// 0xFFFFFFFF means no leaderboard place; cast to int it becomes -1 when passed to
-    /// ShowCrownsIfNeed.
+    /// 0xFFFFFFFF means no leaderboard place; ShowCrownsIfNeed then shows no crown.
     /// </summary>
     public uint PlaceCups = 0xFFFFFFFF;
     public ushort maxTower;

@@ -78,7 +78,7 @@ public class loadLevelSync : Photon.MonoBehaviour
 		}
 
 		if (socialNetType != (byte)0 && socialNetPictureURL != null && socialNetPictureURL.Length > 0) {
-			gameScript.player2Params.loadingPicture = EPictureLoadingState.LOADING_STATE;
+			gameScript.player2Params.loadingPicture = EPictureLoadingState.WAIT_LOADING;
 			// On this branch the coroutine sets LOADED_STATE only if a texture arrives; the
 			// opponent is not told.
 			StartCoroutine(StartLoadSocilaPictureTexture(socialNetURL, socialNetPictureURL));		// загрузка фотки игрока из соц сетки с отдельной страницы
@@ -114,7 +114,7 @@ public class loadLevelSync : Photon.MonoBehaviour
 		
 		networkRoom roomScript = GameObject.Find ("unityNetwork").GetComponent<networkRoom> ();	// скрипт работы с сетью
 		
-		// If no texture arrives, the state stays LOADING_STATE.
+		// If no texture arrives, the state stays WAIT_LOADING.
 		if (roomScript != null && texture != null) {	// успешно загрузили текстуру
 			roomScript.player2Params.socialNetPictureTexture = texture;					// текстура фотки соц сети конкретно этого игрока
 			GameObject avatar = GameObject.Find ("player2Avatar");		// аватарка вражины

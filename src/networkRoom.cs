@@ -3,6 +3,10 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 
 public class networkRoom : Photon.MonoBehaviour {
+    public static class Side {
+        public const int Player1 = 1;	// the room's creator
+        public const int Player2 = 2;	// the player who joined
+    }
     public Text player1NameText;
     public Text player1WinCountText;
     public Text player1FailCountText;
@@ -139,7 +143,7 @@ public class networkRoom : Photon.MonoBehaviour {
 		player1TowerText.text = localizationScript.LocalizeString("Tower:")+" "+ clientWork.user.maxTower.ToString();
         outputValue = new int[5];
         searchStarted = false;
-        utils.ShowCrownsIfNeed(GameObject.Find("player1Avatar"), (int)clientWork.user.PlaceCups, (int)clientWork.user.PlaceMaxTower, clientWork.user.socialNetType);
+        utils.ShowCrownsIfNeed(GameObject.Find("player1Avatar"), clientWork.user.PlaceCups, clientWork.user.PlaceMaxTower, clientWork.user.socialNetType);
         state = ENetworkRoomState.WAIT_FOR_BET_ROOM;
     }
 
@@ -738,7 +742,7 @@ public class networkRoom : Photon.MonoBehaviour {
         player2WinCountText.text = localizationScript.LocalizeString("Wins:") + " " + player2Params.Wins.ToString();
         player2FailCountText.text = localizationScript.LocalizeString("Defeats:") + " " + player2Params.Fails.ToString();
         player2TowerText.text = localizationScript.LocalizeString("Tower:") + " " + player2Params.maxTower.ToString();
-        utils.ShowCrownsIfNeed(GameObject.Find("player2Avatar"), (int)player2Params.PlaceCups, (int)player2Params.PlaceMaxTower, player2Params.socialNetType);
+        utils.ShowCrownsIfNeed(GameObject.Find("player2Avatar"), player2Params.PlaceCups, player2Params.PlaceMaxTower, player2Params.socialNetType);
     }
 
     //=======

@@ -238,7 +238,8 @@ public class onlineMode : Photon.MonoBehaviour
     private bool flgCanSendCurrentStone = false;
     private int currActionPointID = 0;
     private TestTower.StoneAction currBotWorkAction = null;
-    private TestTower.PointToMove currPointToMove = null;
+    private TestTower.PointToMove currPointToMove;
+    public string connectivityCheckURL = "http://free.timeanddate.com/clock/i4e0la2g/n166/tt0/tw0/tm3/td2/th1";
     public int lastStoneIndexID = -1;
     //***************************************************
     // Дополнительные переменные для чатика
@@ -611,7 +612,7 @@ public class onlineMode : Photon.MonoBehaviour
     {
         if (showOnce && showGOMenu)
             return;
-        string html = GameObject.Find("tools").GetComponent<utils>().GetHtmlFromUri("http://free.timeanddate.com/clock/i4e0la2g/n166/tt0/tw0/tm3/td2/th1");
+        string html = GameObject.Find("tools").GetComponent<utils>().GetHtmlFromUri(connectivityCheckURL);
         if (html.Length < 1)
         {
             showGameOverMenuLose();
@@ -1733,7 +1734,7 @@ public class onlineMode : Photon.MonoBehaviour
                         }
                         else
                         {
-                            if (botOperation.state != ClientWork.EOperationState.NOT_STARTED)
+                            if (botOperation.state != ClientWork.EOperationState.PROCESSING)
                             {
                                 if (botOperation.state == ClientWork.EOperationState.SUCCESS)
                                 {
@@ -1766,7 +1767,7 @@ public class onlineMode : Photon.MonoBehaviour
                     }
                     else
                     {
-                        if (botOperation.state != ClientWork.EOperationState.NOT_STARTED)
+                        if (botOperation.state != ClientWork.EOperationState.PROCESSING)
                         {
                             if (botOperation.state == ClientWork.EOperationState.SUCCESS)
                             {
@@ -1793,7 +1794,7 @@ public class onlineMode : Photon.MonoBehaviour
                     }
                     else
                     {
-                        if (botOperation.state != ClientWork.EOperationState.NOT_STARTED)
+                        if (botOperation.state != ClientWork.EOperationState.PROCESSING)
                         {
                             if (botOperation.state == ClientWork.EOperationState.SUCCESS)
                             {
@@ -1827,7 +1828,7 @@ public class onlineMode : Photon.MonoBehaviour
                     }
                     else
                     {
-                        if (botOperation.state != ClientWork.EOperationState.NOT_STARTED)
+                        if (botOperation.state != ClientWork.EOperationState.PROCESSING)
                         {
                             if (botOperation.state == ClientWork.EOperationState.SUCCESS)
                             {
@@ -1864,7 +1865,7 @@ public class onlineMode : Photon.MonoBehaviour
                     }
                     else
                     {
-                        if (botOperation.state != ClientWork.EOperationState.NOT_STARTED)
+                        if (botOperation.state != ClientWork.EOperationState.PROCESSING)
                         {
                             if (botOperation.state == ClientWork.EOperationState.SUCCESS)
                             {

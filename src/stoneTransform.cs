@@ -402,7 +402,7 @@ public class stoneTransform : MonoBehaviour {
 				if ( scripts != null && scripts.GetComponent<ClientWork>().IsReadyToWorkWithServer() &&
 						!singleModeScript.GetComponent<singleMode>().showSaveMenu ) {
 					GetComponent<Rigidbody2D>().isKinematic = true;
-					singleModeScript.GetComponent<singleMode>().ShowSaveMenu();
+					singleModeScript.GetComponent<singleMode>().ShowSaveMenu(true);
 				} else {
 					singleModeScript.GetComponent<singleMode>().ShowGameOverMenu();
 				}
@@ -503,7 +503,7 @@ public class stoneTransform : MonoBehaviour {
 					     		&& unityNetworkHandler.GetComponent<networkRoom>().type == 2) ||
 					    (onlineModeScript.GetComponent<onlineMode>().playerState == 2
 					 			&& unityNetworkHandler.GetComponent<networkRoom>().type == 1) ) {
-						onlineModeScript.GetComponent<onlineMode>().showGameOverMenuWin();
+						onlineModeScript.GetComponent<onlineMode>().showGameOverMenuWin(false);
 					} else {
 						onlineModeScript.GetComponent<onlineMode>().showGameOverMenuLose();
 					}

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 
 public class userProfileScript : MonoBehaviour {
 
+	public string googlePlusUserURL = "http://ixnevo.com/work/stonetower/getGooglePlusUserURL.php?id=";
 	private GameObject userProfilePanel		= null;
 	private Image userProfileImage			= null;
 	private Image userProfileAvaImage		= null;
@@ -113,7 +114,7 @@ public class userProfileScript : MonoBehaviour {
 
 	public System.Collections.IEnumerator  StartLoadGooglePlusURL(string socialNetUrl) {
 		if (socialNetUrl != null && socialNetUrl.Length > 0) {
-			WWW www = new WWW("http://ixnevo.com/work/stonetower/getGooglePlusUserURL.php?id=" + socialNetUrl);
+			WWW www = new WWW(googlePlusUserURL + socialNetUrl);
 			yield return www;
 			if (www.text != null && www.text.Length > 7) {
 

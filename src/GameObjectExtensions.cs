@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public static class GameObjectExtensions {
+	public static bool GetActive(this GameObject go) {
+		return go.activeSelf;
+	}
+}

@@ -1,0 +1,3 @@
+public interface IBotServerWork {
+	void GetBotToPlay(bool offlineMode);
+}
