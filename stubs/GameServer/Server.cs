@@ -157,6 +157,10 @@ namespace GameServer {
 			Interlocked.Add(ref corruptPending, count);
 		}
 
+		/// <summary>Protocol connections accepted, and request frames received, since the start.</summary>
+		public int ConnectionsAccepted { get; private set; }
+		public int FramesReceived { get; private set; }
+
 		/// <summary>Players signed in on an open connection.</summary>
 		public int PlayersOnline {
 			get { lock (sync) { return CountOnline(); } }
@@ -207,6 +211,7 @@ namespace GameServer {
 			Connection connection = new Connection { Client = client };
 			lock (sync) {
 				connections.Add(connection);
+				ConnectionsAccepted++;
 			}
 			try {
 				NetworkStream stream = client.GetStream();
@@ -250,6 +255,7 @@ namespace GameServer {
 				return null;
 			}
 			lock (sync) {
+				FramesReceived++;
 				if (request.Length >= Protocol.RequestHeaderSize && connection.LastAnswer != null) {
 					uint packetNum = new PayloadReader(request, 9).U32();
 					if (request[0] == connection.LastType && packetNum == connection.LastPacketNum) {

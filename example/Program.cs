@@ -1,0 +1,420 @@
+// The host: does the engine's part for the first scene and nothing more. It starts the game's server
+// stand-in in this process, points the scripts' address settings at it, loads "mainMenu" (built by
+// MainMenuScene), runs the frame loop at 30 frames a second in real time, prints what the scripts log
+// and reads commands from standard input, one a line, running each between two frames.
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example {
+	public static class Program {
+		const float FrameTime = 1f / 30f;
+		const string Usage =
+@"usage: dotnet run --project example [-- options]
+  --tcp-port N         the server stand-in's protocol port (default 8080; the scripts connect to 8080)
+  --http-port N        the server stand-in's HTTP port (default 8081)
+  --version V          Application.version (default 1.0)
+  --server-version V   the version the server list gives (default: the same as --version)
+  --language L         the system language: English, Russian, ... (default English)
+  --google ID:NAME     the account the Google Play stand-in signs in (default: none)
+  --vk ID:FIRST:LAST   the account the VK stand-in signs in (default: none)
+commands, one a line:
+  call <object> <method> [argument]   SendMessage to the named object, as a button wired in the scene
+  click <object>                      invoke the object's Button.onClick listeners
+  escape                              the Escape key down for one frame
+  wait <seconds>                      let the frames run
+  texts                               the Text components on screen, by object name
+  user                                the signed-in user's numbers
+  quit                                end";
+
+		static readonly ConcurrentQueue<string> commands = new ConcurrentQueue<string>();
+		static volatile bool inputEnded;
+		static bool quitting;
+		static Stopwatch clock;
+		static double waitUntil;
+
+		public static int Main(string[] args) {
+			Options options;
+			try {
+				options = Options.Parse(args);
+			} catch (ArgumentException e) {
+				Console.Error.WriteLine(e.Message);
+				Console.Error.WriteLine(Usage);
+				return 2;
+			}
+			if (options.Help) {
+				Console.WriteLine(Usage);
+				return 0;
+			}
+
+			string dataPath = Directory.CreateTempSubdirectory("stonetower-example-").FullName;
+			GameServer.Server server;
+			try {
+				server = StartServer(options);
+			} catch (System.Net.Sockets.SocketException e) {
+				Console.Error.WriteLine("the server stand-in cannot listen on 127.0.0.1 (TCP " + options.TcpPort + ", HTTP " + options.HttpPort + "): " + e.Message);
+				Directory.Delete(dataPath, true);
+				return 1;
+			}
+			try {
+				SetUpEngine(options, dataPath);
+				Console.WriteLine("Stone Tower: scene \"" + MainMenuScene.SceneName + "\", server stand-in on 127.0.0.1 (TCP " + options.TcpPort + ", HTTP " + options.HttpPort + "). Commands: call, click, escape, wait, texts, user, quit.");
+				StartReadingInput();
+				Application.LoadLevel(MainMenuScene.SceneName);
+				RunFrames();
+			} finally {
+				server.Dispose();
+				try {
+					Directory.Delete(dataPath, true);
+				} catch (IOException) {
+				}
+			}
+			return 0;
+		}
+
+		static GameServer.Server StartServer(Options options) {
+			GameServer.ServerOptions serverOptions = new GameServer.ServerOptions();
+			serverOptions.Host = "127.0.0.1";
+			serverOptions.TcpPort = options.TcpPort;
+			serverOptions.HttpPort = options.HttpPort;
+			serverOptions.Version = options.ServerVersion;
+			GameServer.Server server = new GameServer.Server(serverOptions);
+			server.Start();
+			return server;
+		}
+
+		static void SetUpEngine(Options options, string dataPath) {
+			EngineHost.Reset();
+			EngineHost.PersistentDataPath = dataPath;
+			EngineHost.Version = options.Version;
+			EngineHost.SystemLanguage = options.Language;
+			EngineHost.SceneLoader = LoadScene;
+			EngineHost.QuitHandler = () => {
+				Console.WriteLine("Application.Quit");
+				quitting = true;
+			};
+			EngineHost.OpenURLHandler = url => Console.WriteLine("OpenURL: " + url);
+			EngineHost.LogHandler = message => Console.WriteLine("log: " + message);
+			MainMenuScene.PointAtServer("127.0.0.1", options.HttpPort);
+			if (options.Google != null) {
+				options.Google.ImageUrl = "http://127.0.0.1:" + options.HttpPort + "/avatar/google" + Uri.EscapeDataString(options.Google.Id) + ".png";
+			}
+
+			GooglePlayGames.PlayGamesPlatform.Reset();
+			GooglePlayGames.PlayGamesPlatform.SignInAccount = options.Google;
+			VKPlugin.Reset();
+			VKPlugin.SignInAccount = options.VK;
+		}
+
+		static void LoadScene(string name) {
+			if (name == MainMenuScene.SceneName) {
+				MainMenuScene.Build();
+			} else {
+				Console.WriteLine("scene \"" + name + "\" is not written here: nothing is built");
+			}
+		}
+
+		static void StartReadingInput() {
+			Thread reader = new Thread(() => {
+				string line;
+				while ((line = Console.In.ReadLine()) != null) {
+					commands.Enqueue(line);
+				}
+				inputEnded = true;
+			});
+			reader.IsBackground = true;
+			reader.Name = "stdin";
+			reader.Start();
+		}
+
+		// 30 frames a second on the real-time clock; one command, if one is due, between two frames.
+		static void RunFrames() {
+			clock = Stopwatch.StartNew();
+			double next = 0;
+			while (!quitting) {
+				RunNextCommand();
+				if (quitting) {
+					break;
+				}
+				EngineHost.Frame(FrameTime);
+				next += FrameTime;
+				double ahead = next - clock.Elapsed.TotalSeconds;
+				if (ahead > 0) {
+					Thread.Sleep(TimeSpan.FromSeconds(ahead));
+				} else if (ahead < -1) {
+					next = clock.Elapsed.TotalSeconds;
+				}
+			}
+		}
+
+		static void RunNextCommand() {
+			if (clock.Elapsed.TotalSeconds < waitUntil) {
+				return;
+			}
+			string line;
+			if (!commands.TryDequeue(out line)) {
+				if (inputEnded && commands.IsEmpty) {
+					quitting = true;
+				}
+				return;
+			}
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#")) {
+				return;
+			}
+			if (Console.IsInputRedirected) {
+				Console.WriteLine("> " + line);
+			}
+			try {
+				Run(line);
+			} catch (Exception e) {
+				Console.WriteLine("error: " + e.Message);
+			}
+		}
+
+		static void Run(string line) {
+			string rest;
+			string command = NextWord(line, out rest);
+			switch (command) {
+			case "call": {
+					string objectName = NextWord(rest, out rest);
+					string method = NextWord(rest, out rest);
+					if (method.Length == 0) {
+						Console.WriteLine("usage: call <object> <method> [argument]");
+						return;
+					}
+					GameObject target = Find(objectName);
+					if (target == null) {
+						return;
+					}
+					object[] arguments = rest.Length == 0 ? new object[0] : new object[] { Argument(target, method, rest) };
+					if (!EngineHost.SendMessage(target, method, arguments)) {
+						Console.WriteLine("no script on \"" + objectName + "\" has a method " + method);
+					}
+				}
+				break;
+			case "click": {
+					GameObject target = Find(rest);
+					if (target == null) {
+						return;
+					}
+					if (target.GetComponent<Button>() == null) {
+						Console.WriteLine("\"" + rest + "\" has no Button");
+						return;
+					}
+					EngineHost.Click(target);
+				}
+				break;
+			case "escape":
+				EngineHost.PressKey(KeyCode.Escape);
+				break;
+			case "wait": {
+					double seconds;
+					if (!double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds) || seconds < 0) {
+						Console.WriteLine("usage: wait <seconds>");
+						return;
+					}
+					waitUntil = clock.Elapsed.TotalSeconds + seconds;
+				}
+				break;
+			case "texts":
+				PrintTexts();
+				break;
+			case "user":
+				PrintUser();
+				break;
+			case "quit":
+				quitting = true;
+				break;
+			default:
+				Console.WriteLine("unknown command \"" + command + "\": call, click, escape, wait, texts, user, quit");
+				break;
+			}
+		}
+
+		static string NextWord(string text, out string rest) {
+			text = text.TrimStart();
+			int end = 0;
+			while (end < text.Length && !char.IsWhiteSpace(text[end])) {
+				end++;
+			}
+			rest = text.Substring(end).Trim();
+			return text.Substring(0, end);
+		}
+
+		static GameObject Find(string objectName) {
+			GameObject target = objectName.Length > 0 ? GameObject.Find(objectName) : null;
+			if (target == null) {
+				Console.WriteLine("no active object named \"" + objectName + "\"");
+			}
+			return target;
+		}
+
+		// The argument as the method takes it: an int, a float or a bool when its one parameter is
+		// one, a string otherwise.
+		static object Argument(GameObject target, string method, string text) {
+			foreach (MonoBehaviour script in target.GetComponents<MonoBehaviour>()) {
+				foreach (MethodInfo info in script.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+					if (info.Name != method || info.GetParameters().Length != 1) {
+						continue;
+					}
+					Type type = info.GetParameters()[0].ParameterType;
+					if (type == typeof(int)) {
+						return int.Parse(text, CultureInfo.InvariantCulture);
+					} else if (type == typeof(float)) {
+						return float.Parse(text, CultureInfo.InvariantCulture);
+					} else if (type == typeof(bool)) {
+						return bool.Parse(text);
+					}
+					return text;
+				}
+			}
+			return text;
+		}
+
+		// The Text components the engine would draw: enabled, on an active object, under no hidden
+		// canvas.
+		static void PrintTexts() {
+			foreach (GameObject go in EngineHost.Objects) {
+				if (go == null || !ActiveInHierarchy(go)) {
+					continue;
+				}
+				Text text = go.GetComponent<Text>();
+				if (text == null || !text.enabled || UnderHiddenCanvas(go)) {
+					continue;
+				}
+				Console.WriteLine(go.name + ": " + (text.text ?? "").Replace("\n", "\\n"));
+			}
+		}
+
+		static bool ActiveInHierarchy(GameObject go) {
+			for (Transform t = go.transform; t != null; t = t.parent) {
+				if (!t.gameObject.activeSelf) {
+					return false;
+				}
+			}
+			return true;
+		}
+
+		static bool UnderHiddenCanvas(GameObject go) {
+			for (Transform t = go.transform; t != null; t = t.parent) {
+				Canvas canvas = t.gameObject.GetComponent<Canvas>();
+				if (canvas != null && !canvas.enabled) {
+					return true;
+				}
+			}
+			return false;
+		}
+
+		static void PrintUser() {
+			GameObject scripts = GameObject.Find("scripts");
+			ClientWork clientWork = scripts != null ? scripts.GetComponent<ClientWork>() : null;
+			if (clientWork == null) {
+				Console.WriteLine("no \"scripts\" object with ClientWork");
+				return;
+			}
+			UserParams user = clientWork.user;
+			Console.WriteLine("user: id " + user.userID + ", social network " + user.socialNetType + ", name " + user.name
+				+ ", coins " + user.CoinsNum + ", wins " + user.Wins + ", fails " + user.Fails
+				+ ", cups " + user.Cups + ", best tower " + user.maxTower);
+		}
+	}
+
+	class Options {
+		public int TcpPort = 8080;
+		public int HttpPort = 8081;
+		public string Version = "1.0";
+		public string ServerVersion;
+		public SystemLanguage Language = SystemLanguage.English;
+		public GooglePlayGames.PlayGamesPlatform.Account Google;
+		public VKPlugin.Account VK;
+		public bool Help;
+
+		public static Options Parse(string[] args) {
+			Options o = new Options();
+			for (int i = 0; i < args.Length; i++) {
+				string name = args[i];
+				string value = null;
+				int equals = name.IndexOf('=');
+				if (name.StartsWith("--") && equals > 0) {
+					value = name.Substring(equals + 1);
+					name = name.Substring(0, equals);
+				}
+				if (name == "--help" || name == "-h") {
+					o.Help = true;
+					continue;
+				}
+				if (value == null) {
+					if (i + 1 >= args.Length) {
+						throw new ArgumentException(name + " needs a value");
+					}
+					value = args[++i];
+				}
+				switch (name) {
+				case "--tcp-port":
+					o.TcpPort = Port(name, value);
+					break;
+				case "--http-port":
+					o.HttpPort = Port(name, value);
+					break;
+				case "--version":
+					o.Version = value;
+					break;
+				case "--server-version":
+					o.ServerVersion = value;
+					break;
+				case "--language": {
+						SystemLanguage language;
+						if (!Enum.TryParse(value, true, out language) || int.TryParse(value, out _)) {
+							throw new ArgumentException("--language: not a system language: " + value);
+						}
+						o.Language = language;
+					}
+					break;
+				case "--google": {
+						string[] parts = value.Split(':', 2);
+						if (parts.Length < 2 || parts[0].Length == 0) {
+							throw new ArgumentException("--google wants ID:NAME");
+						}
+						o.Google = new GooglePlayGames.PlayGamesPlatform.Account();
+						o.Google.Id = parts[0];
+						o.Google.Name = parts[1];
+					}
+					break;
+				case "--vk": {
+						string[] parts = value.Split(':', 3);
+						long id;
+						if (parts.Length < 3 || !long.TryParse(parts[0], out id)) {
+							throw new ArgumentException("--vk wants ID:FIRST:LAST with a numeric ID");
+						}
+						o.VK = new VKPlugin.Account();
+						o.VK.Id = id;
+						o.VK.FirstName = parts[1];
+						o.VK.LastName = parts[2];
+					}
+					break;
+				default:
+					throw new ArgumentException("unknown option " + name);
+				}
+			}
+			if (o.ServerVersion == null) {
+				o.ServerVersion = o.Version;
+			}
+			return o;
+		}
+
+		static int Port(string name, string value) {
+			int port;
+			if (!int.TryParse(value, out port) || port <= 0 || port > 65535) {
+				throw new ArgumentException(name + ": not a port: " + value);
+			}
+			return port;
+		}
+	}
+}

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using GameServer;
+using UnityEngine;
+
+/// <summary>
+/// Each test starts from an empty engine, signed-out plug-ins, its own PlayerPrefs folder and a fresh
+/// server stand-in on loopback (STONETOWER_TEST_HOST picks another loopback address, 127.0.0.1 by
+/// default, so that two test runs on one machine do not meet).
+/// </summary>
+public class Harness : IDisposable
+{
+	public static readonly string Host = Environment.GetEnvironmentVariable("STONETOWER_TEST_HOST") ?? "127.0.0.1";
+	public readonly Server Server;
+	readonly string dataPath = Path.Combine(Path.GetTempPath(), "stonetower-tests", Guid.NewGuid().ToString("N"));
+
+	public Harness() : this(new ServerOptions())
+	{
+	}
+
+	public Harness(ServerOptions options)
+	{
+		EngineHost.Reset();
+		EngineHost.PersistentDataPath = dataPath;
+		VKPlugin.Reset();
+		GooglePlayGames.PlayGamesPlatform.Reset();
+		Unibiller.Reset();
+		PhotonNetwork.Reset();
+		options.Host = Host;
+		Server = new Server(options);
+		Server.Start();
+	}
+
+	/// <summary>The "scripts" object as the scenes hold it, with ClientWork pointed at the server stand-in.</summary>
+	public ClientWork AddClient()
+	{
+		ClientWork client = new GameObject("scripts").AddComponent<ClientWork>();
+		client.serverListURL = Server.ServerListURL;
+		return client;
+	}
+
+	/// <summary>Connects as the main menu does once the server list is read; false when it is not.</summary>
+	public static bool Connect(ClientWork client, float seconds = 30f)
+	{
+		return RunUntil(client.AreYouReadToConnectToServer, seconds) && client.TryToConnectToServerIfReady() && RunUntil(client.IsReadyToWorkWithServer, seconds);
+	}
+
+	public static bool RunUntil(Func<bool> condition, float seconds = 30f)
+	{
+		return EngineHost.RunUntil(condition, seconds);
+	}
+
+	public void Dispose()
+	{
+		EngineHost.Reset();
+		Server.Dispose();
+		try {
+			Directory.Delete(dataPath, true);
+		} catch (IOException) {
+		}
+	}
+}
