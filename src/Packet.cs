@@ -186,16 +186,7 @@ public class Packet {
 		public AuthPacketAnswer() {
 		}
 		public bool fromBytes(byte[] buf, int len) {
-			if (len < Marshal.SizeOf(this) || buf[0] != (byte)eRequestType.AUTH) {
-				return false;
-			}
-			int pos = 0;
-			type = readByte(buf, ref pos);
-			ServerError = readByte(buf, ref pos);
-			ProgramVersion = readUInt(buf, ref pos);
-			userID = readUInt(buf, ref pos);
-			sessionID = readUInt(buf, ref pos);
-			return true;
+			return readLayout(this, buf, 0, len, (int)eRequestType.AUTH);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -216,23 +207,7 @@ public class Packet {
 		public GetParamsAnswer() {
 		}
 		public bool fromBytes(byte[] buf, int len) {
-			if (len < Marshal.SizeOf(this) || buf[0] != (byte)eRequestType.GET_PARAMS) {
-				return false;
-			}
-			int pos = 0;
-			type = readByte(buf, ref pos);
-			ServerError = readByte(buf, ref pos);
-			ProgramVersion = readUInt(buf, ref pos);
-			CoinsNum = readUInt(buf, ref pos);
-			Wins = readUInt(buf, ref pos);
-			Fails = readUInt(buf, ref pos);
-			Cups = readUInt(buf, ref pos);
-			maxTower = readUShort(buf, ref pos);
-			GameFlags = readUShort(buf, ref pos);
-			TimeToSpinWheel = readUInt(buf, ref pos);
-			PlaceCups = readUInt(buf, ref pos);
-			PlaceMaxTower = readUInt(buf, ref pos);
-			return true;
+			return readLayout(this, buf, 0, len, (int)eRequestType.GET_PARAMS);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -245,15 +220,7 @@ public class Packet {
 		public RotateWheelOfFortuneAnswer() {
 		}
 		public bool fromBytes(byte[] buf, int len) {
-			if (len < Marshal.SizeOf(this) || buf[0] != (byte)eRequestType.CHANGE_CREDITS) {
-				return false;
-			}
-			int pos = 0;
-			type = readByte(buf, ref pos);
-			ServerError = readByte(buf, ref pos);
-			CoinsNum = readUInt(buf, ref pos);
-			TimeToSpinWheel = readUInt(buf, ref pos);
-			return true;
+			return readLayout(this, buf, 0, len, (int)eRequestType.CHANGE_CREDITS);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -268,17 +235,7 @@ public class Packet {
 		public RotateWheelWinsListAnswer() {
 		}
 		public bool fromBytes(byte[] buf, int len) {
-			if (len < Marshal.SizeOf(this) || buf[0] != (byte)eRequestType.GET_WHEEL_LIST) {
-				return false;
-			}
-			int pos = 0;
-			type = readByte(buf, ref pos);
-			ServerError = readByte(buf, ref pos);
-			TimeToSpinWheel = readUInt(buf, ref pos);
-			for (int i = 0; i < winsNum; i++) {
-				WheelWinsBuf[i] = readUInt(buf, ref pos);
-			}
-			return true;
+			return readLayout(this, buf, 0, len, (int)eRequestType.GET_WHEEL_LIST);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -289,12 +246,7 @@ public class Packet {
 		public SetUserParamsAnswer() {
 		}
 		public bool fromBytes(byte[] buf, int len) {
-			if (len < Marshal.SizeOf(this) || buf[0] != (byte)eRequestType.SET_PARAMS) {
-				return false;
-			}
-			type = buf[0];
-			serverError = buf[1];
-			return true;
+			return readLayout(this, buf, 0, len, (int)eRequestType.SET_PARAMS);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -306,14 +258,7 @@ public class Packet {
 		public PurchaseAnswer() {
 		}
 		public bool fromBytes(byte[] buf, int len) {
-			if (len < Marshal.SizeOf(this) || buf[0] != (byte)eRequestType.PURCHASE) {
-				return false;
-			}
-			int pos = 0;
-			type = readByte(buf, ref pos);
-			serverError = readByte(buf, ref pos);
-			CoinsNum = readUInt(buf, ref pos);
-			return true;
+			return readLayout(this, buf, 0, len, (int)eRequestType.PURCHASE);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -325,13 +270,7 @@ public class Packet {
 		public GetBetsAnswerHeader() {
 		}
 		public bool fromBytes(byte[] buf, int len) {
-			if (len < Marshal.SizeOf(this) || buf[0] != (byte)eRequestType.GET_BETS) {
-				return false;
-			}
-			type = buf[0];
-			serverError = buf[1];
-			betsNum = buf[2];
-			return true;
+			return readLayout(this, buf, 0, len, (int)eRequestType.GET_BETS);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -347,18 +286,7 @@ public class Packet {
 		public GetBetsAnswerBetDcr() {
 		}
 		public bool fromBytes(byte[] buf, int offset, int len) {
-			if (len < Marshal.SizeOf(this) || offset < 0 || offset + len > buf.Length) {
-				return false;
-			}
-			int pos = offset;
-			betID = readUShort(buf, ref pos);
-			betSum = readUInt(buf, ref pos);
-			winSum = readUInt(buf, ref pos);
-			winCups = readUShort(buf, ref pos);
-			loseCups = readUShort(buf, ref pos);
-			active = readByte(buf, ref pos);
-			needCupsForBet = readByte(buf, ref pos);
-			return true;
+			return readLayout(this, buf, offset, len, -1);
 		}
 	}
 	public class GetBetsAnswer {
@@ -380,17 +308,7 @@ public class Packet {
 		public RatingTableAnswerHeader() {
 		}
 		public bool fromBytes(byte[] buf, int len) {
-			if (len < Marshal.SizeOf(this) || buf[0] != (byte)eRequestType.RATING_TABLE) {
-				return false;
-			}
-			int pos = 0;
-			type = readByte(buf, ref pos);
-			serverError = readByte(buf, ref pos);
-			userCupsPlace = readUInt(buf, ref pos);
-			userMaxTowerPlace = readUInt(buf, ref pos);
-			allPlacesNum = readUInt(buf, ref pos);
-			returnPlaces = readByte(buf, ref pos);
-			return true;
+			return readLayout(this, buf, 0, len, (int)eRequestType.RATING_TABLE);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -411,23 +329,7 @@ public class Packet {
 		public RatingTableRecordHeader() {
 		}
 		public bool fromBytes(byte[] buf, int offset, int len) {
-			if (len < Marshal.SizeOf(this) || offset < 0 || offset + len > buf.Length) {
-				return false;
-			}
-			int pos = offset;
-			userID = readUInt(buf, ref pos);
-			wins = readUInt(buf, ref pos);
-			fails = readUInt(buf, ref pos);
-			cups = readUInt(buf, ref pos);
-			coinsNum = readUInt(buf, ref pos);
-			maxTower = readUShort(buf, ref pos);
-			placeCups = readUInt(buf, ref pos);
-			placeMaxTower = readUInt(buf, ref pos);
-			socialNetType = readByte(buf, ref pos);
-			showSocialURLToOther = readByte(buf, ref pos);
-			socialNetURLLength = readByte(buf, ref pos);
-			nameLength = readByte(buf, ref pos);
-			return true;
+			return readLayout(this, buf, offset, len, -1);
 		}
 	}
 	public class RatingTableRecord {
@@ -454,14 +356,7 @@ public class Packet {
 		public GetServerParamsAnswer() {
 		}
 		public bool fromBytes(byte[] buf, int len) {
-			if (len < Marshal.SizeOf(this) || buf[0] != (byte)eRequestType.GET_SERVER_PARAMS) {
-				return false;
-			}
-			int pos = 0;
-			type = readByte(buf, ref pos);
-			serverError = readByte(buf, ref pos);
-			usersOnline = readUInt(buf, ref pos);
-			return true;
+			return readLayout(this, buf, 0, len, (int)eRequestType.GET_SERVER_PARAMS);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -480,21 +375,7 @@ public class Packet {
 		public GetBotOpponentAnswer() {
 		}
 		public bool fromBytes(byte[] buf, int len) {
-			if (len < Marshal.SizeOf(this) || buf[0] != (byte)eRequestType.GET_BOT_OPPONENT) {
-				return false;
-			}
-			int pos = 0;
-			type = readByte(buf, ref pos);
-			serverError = readByte(buf, ref pos);
-			opponentUserID = readUInt(buf, ref pos);
-			opponentCoinsNum = readUInt(buf, ref pos);
-			opponentCups = readUInt(buf, ref pos);
-			opponentFails = readUInt(buf, ref pos);
-			opponentWins = readUInt(buf, ref pos);
-			opponentMaxTower = readUShort(buf, ref pos);
-			opponentCupsPlace = readUInt(buf, ref pos);
-			opponentTowerPlace = readUInt(buf, ref pos);
-			return true;
+			return readLayout(this, buf, 0, len, (int)eRequestType.GET_BOT_OPPONENT);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -520,15 +401,7 @@ public class Packet {
 		public GetBotMoveAnswerHeader() {
 		}
 		public bool fromBytes(byte[] buf, int len) {
-			if (len < Marshal.SizeOf(this) || buf[0] < (byte)eRequestType.GET_BOT_MOVE || buf[0] > (byte)eRequestType.BOT_CHOOSED_STONE) {
-				return false;
-			}
-			type = buf[0];
-			serverError = buf[1];
-			answerType = buf[2];
-			messageID = buf[3];
-			commandsNum = buf[4];
-			return true;
+			return buf[0] >= (byte)eRequestType.GET_BOT_MOVE && buf[0] <= (byte)eRequestType.BOT_CHOOSED_STONE && readLayout(this, buf, 0, len, -1);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -540,12 +413,7 @@ public class Packet {
 		public GetBotMoveAnswerCommandMoveChooserTo() {
 		}
 		public bool fromBytes(byte[] buf, int offset, int len) {
-			if (len < Marshal.SizeOf(this) || offset < 0 || offset + len > buf.Length || buf[offset] != myType_) {
-				return false;
-			}
-			type = buf[offset];
-			stoneID = buf[offset + 1];
-			return true;
+			return readLayout(this, buf, offset, len, myType_);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -557,12 +425,7 @@ public class Packet {
 		public GetBotMoveAnswerCommandChoose() {
 		}
 		public bool fromBytes(byte[] buf, int offset, int len) {
-			if (len < Marshal.SizeOf(this) || offset < 0 || offset + len > buf.Length || buf[offset] != myType_) {
-				return false;
-			}
-			type = buf[offset];
-			stoneID = buf[offset + 1];
-			return true;
+			return readLayout(this, buf, offset, len, myType_);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -575,14 +438,7 @@ public class Packet {
 		public GetBotMoveAnswerCommandMove() {
 		}
 		public bool fromBytes(byte[] buf, int offset, int len) {
-			if (len < Marshal.SizeOf(this) || offset < 0 || offset + len > buf.Length || buf[offset] != myType_) {
-				return false;
-			}
-			int pos = offset;
-			type = readByte(buf, ref pos);
-			positionX = readFloat(buf, ref pos);
-			positionY = readFloat(buf, ref pos);
-			return true;
+			return readLayout(this, buf, offset, len, myType_);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -594,13 +450,7 @@ public class Packet {
 		public GetBotMoveAnswerCommandRotate() {
 		}
 		public bool fromBytes(byte[] buf, int offset, int len) {
-			if (len < Marshal.SizeOf(this) || offset < 0 || offset + len > buf.Length || buf[offset] != myType_) {
-				return false;
-			}
-			int pos = offset;
-			type = readByte(buf, ref pos);
-			angle = readFloat(buf, ref pos);
-			return true;
+			return readLayout(this, buf, offset, len, myType_);
 		}
 	}
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -612,13 +462,7 @@ public class Packet {
 		public GetBotMoveAnswerCommandPause() {
 		}
 		public bool fromBytes(byte[] buf, int offset, int len) {
-			if (len < Marshal.SizeOf(this) || offset < 0 || offset + len > buf.Length || buf[offset] != myType_) {
-				return false;
-			}
-			int pos = offset;
-			type = readByte(buf, ref pos);
-			pauseMS = readUInt(buf, ref pos);
-			return true;
+			return readLayout(this, buf, offset, len, myType_);
 		}
 	}
 	public class GetBotMoveAnswer {
@@ -1050,6 +894,21 @@ public class Packet {
 		writeByte(buf, ref pos, (byte)bytes.Length);
 		for (int i = 0; i < bytes.Length; i++) {
 			writeByte(buf, ref pos, bytes[i]);
+		}
+		return true;
+	}
+	// Reads an answer class (sequential, Pack = 1, little-endian like the wire) from buf at offset;
+	// false when the bytes are too few or the type byte at offset is not the expected one (-1: any).
+	private static bool readLayout(object answer, byte[] buf, int offset, int len, int expectedType) {
+		int size = Marshal.SizeOf(answer);
+		if (len < size || offset < 0 || offset + size > buf.Length || (expectedType >= 0 && buf[offset] != expectedType)) {
+			return false;
+		}
+		GCHandle handle = GCHandle.Alloc(buf, GCHandleType.Pinned);
+		try {
+			Marshal.PtrToStructure(handle.AddrOfPinnedObject() + offset, answer);
+		} finally {
+			handle.Free();
 		}
 		return true;
 	}

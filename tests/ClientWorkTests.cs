@@ -56,7 +56,7 @@ public class ClientWorkTests
 
 			Assert.True(Harness.Connect(client, 60f));
 			Assert.Equal(2, h.Server.ConnectionsAccepted);
-			Assert.True(Time.realtimeSinceStartup > 20f);
+			Assert.Equal(5, h.Server.FramesReceived);	// auth three times on the first connection, then auth and params
 		}
 	}
 }

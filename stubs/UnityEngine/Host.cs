@@ -2,6 +2,7 @@
 // (frames, input, messages, settings, hooks). Written for this project; it is not a Unity API.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 
@@ -98,25 +99,35 @@ namespace UnityEngine
 			Engine.Frame(deltaTime);
 		}
 
-		// Frames for that much simulated time, sleeping 1 ms of real time each so network threads progress.
+		// Frames for that much simulated time, kept in pace with real time (KeepPace).
 		public static void Run(float seconds, float deltaTime = 1f / 30f)
 		{
+			var clock = Stopwatch.StartNew();
 			for (double elapsed = 0; elapsed < seconds - 1e-6; elapsed += deltaTime)
 			{
 				Frame(deltaTime);
-				Thread.Sleep(1);
+				KeepPace(clock, elapsed + deltaTime);
 			}
+		}
+
+		// Frames run at most ten times faster than real time, so that network threads keep pace with
+		// the scripts' timeouts.
+		static void KeepPace(Stopwatch clock, double simulatedSeconds)
+		{
+			int ahead = (int)(simulatedSeconds * 100 - clock.ElapsedMilliseconds);
+			Thread.Sleep(Math.Max(ahead, 1));
 		}
 
 		// Like Run, but stops as soon as condition() is true (checked before each frame); returns it.
 		public static bool RunUntil(Func<bool> condition, float maxSeconds, float deltaTime = 1f / 30f)
 		{
+			var clock = Stopwatch.StartNew();
 			for (double elapsed = 0; elapsed < maxSeconds - 1e-6; elapsed += deltaTime)
 			{
 				if (condition())
 					return true;
 				Frame(deltaTime);
-				Thread.Sleep(1);
+				KeepPace(clock, elapsed + deltaTime);
 			}
 			return condition();
 		}
