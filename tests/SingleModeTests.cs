@@ -48,7 +48,6 @@ public class SingleModeTests
 			smooth.moveObjSpeed = new float[0];
 
 			Floor = new GameObject("floor");
-			Floor.transform.position = new Vector3(0f, 0f, 0f);
 			Ground = new GameObject("ground");
 			Ground.transform.position = new Vector3(0f, -5f, 0f);
 
