@@ -153,21 +153,21 @@ public static class MainMenuScene {
 
 		GameObject enter = ImageObject(canvas, "enterChoosePanel", false);
 		TextObject(enter, "logInThroughText", "Log in through:", false);
-		ButtonWithText(enter, "guestButton", "Play as a guest", false);
-		ButtonWithText(enter, "vkButton", "VK", false);
-		ButtonWithText(enter, "googlePlusButton", "Google Play", false);
+		Labelled(enter, "guestButton", "Play as a guest", false);
+		Labelled(enter, "vkButton", "VK", false);
+		Labelled(enter, "googlePlusButton", "Google Play", false);
 
 		GameObject modes = ImageObject(canvas, "singleOnlinePanel", false);
-		ButtonWithText(modes, "singleModeButton", "Single-player mode", false);
-		ButtonWithText(modes, "versusModeButton", "Play 1 on 1", false);
-		ButtonWithText(modes, "ratingButton", "Player rankings", false);
-		ButtonWithText(modes, "profileButton", "Profile", false);
+		Labelled(modes, "singleModeButton", "Single-player mode", false);
+		Labelled(modes, "versusModeButton", "Play 1 on 1", false);
+		Labelled(modes, "ratingButton", "Player rankings", false);
+		Labelled(modes, "profileButton", "Profile", false);
 
 		GameObject settings = ImageObject(canvas, "settingsPanel", false);
-		ButtonWithText(settings, "volumeOnButton", null, false);
-		TextObject(settings, "volumeOnText", "Sound on", false);
-		ButtonWithText(settings, "volumeOffButton", null, false);
-		TextObject(settings, "volumeOffText", "Sound off", false);
+		GameObject volumeOn = Labelled(settings, "volumeOnButton", null, false);
+		TextObject(volumeOn, "volumeOnText", "Sound on", false);
+		GameObject volumeOff = Labelled(settings, "volumeOffButton", null, false);
+		TextObject(volumeOff, "volumeOffText", "Sound off", false);
 
 		ImageObject(canvas, "mainMenuShadow", false);
 
@@ -175,7 +175,7 @@ public static class MainMenuScene {
 		ImageObject(coins, "coinsImage", false);
 		GameObject coinsCount = TextObject(coins, "coinsCountText", "0", false);
 		coinsCount.AddComponent<coinsCountRefresher>();
-		ButtonWithText(coins, "plusButton", "+", false);
+		Labelled(coins, "plusButton", "+", false);
 
 		GameObject prize = ImageObject(canvas, "prizePanel", false);
 		prize.AddComponent<Button>();
@@ -184,7 +184,7 @@ public static class MainMenuScene {
 
 		GameObject update = ImageObject(canvas, "needToUpdatePanel", false);
 		TextObject(update, "needToUpdateText", "A new version for the app found", false);
-		ButtonWithText(update, "updateButton", "Update", false);
+		Labelled(update, "updateButton", "Update", false);
 		return canvas;
 	}
 
@@ -237,9 +237,9 @@ public static class MainMenuScene {
 		RatingTableScript table = canvasRatingTable.AddComponent<RatingTableScript>();
 
 		GameObject panel = ImageObject(canvasRatingTable, "ratingTablePanel", true);
-		GameObject cups = ButtonWithText(panel, "CupsBookmark", "Cups", true);
+		GameObject cups = Labelled(panel, "CupsBookmark", "Cups", true);
 		cups.transform.localPosition = new Vector3(-150, 330, 0);
-		GameObject towers = ButtonWithText(panel, "TowersBookmark", "Towers", true);
+		GameObject towers = Labelled(panel, "TowersBookmark", "Towers", true);
 		towers.transform.localPosition = new Vector3(150, 335, 0);
 		TextObject(panel, "UpPanelName", "Name", true);
 		TextObject(panel, "UpPanelHeight", "Height", true);
@@ -259,10 +259,10 @@ public static class MainMenuScene {
 
 		GameObject shadow = ImageObject(panel, "ratingShadow", true);
 		TextObject(shadow, "ratingLogInText", "In order to participate in the rating, login through your account:", true);
-		ButtonWithText(shadow, "ratingVKButton", "VK", true);
-		ButtonWithText(shadow, "ratingGooglePlusButton", "Google Play", true);
+		Labelled(shadow, "ratingVKButton", "VK", true);
+		Labelled(shadow, "ratingGooglePlusButton", "Google Play", true);
 
-		ButtonWithText(panel, "ratingBackButton", null, true);
+		Labelled(panel, "ratingBackButton", null, true);
 
 		table.RatingButtonPrefab = BuildRatingRowPrefab();
 		table.ShowMoreButtonPrefab = BuildShowMorePrefab();
@@ -342,24 +342,25 @@ public static class MainMenuScene {
 		ImageObject(panel, "crownBronzeImage2", false);
 
 		GameObject exitGroup = UIObject(panel, "socialExitGroup");
-		ButtonWithText(exitGroup, "fbExitButton", null, false);
-		ButtonWithText(exitGroup, "gplusExitButton", null, false);
-		ButtonWithText(exitGroup, "vkExitButton", null, false);
+		Labelled(exitGroup, "fbExitButton", null, false);
+		Labelled(exitGroup, "gplusExitButton", null, false);
+		Labelled(exitGroup, "vkExitButton", null, false);
 		TextObject(exitGroup, "logOutText", "Log out", false);
 
 		GameObject enterGroup = UIObject(panel, "socailEnterGroup");
 		TextObject(enterGroup, "logInText", "Log in through", false);
-		ButtonWithText(enterGroup, "vkEnterButton", "VK", false);
-		ButtonWithText(enterGroup, "gplusEnterButton", "Google Play", false);
+		Labelled(enterGroup, "vkEnterButton", "VK", false);
+		Labelled(enterGroup, "gplusEnterButton", "Google Play", false);
 
-		GameObject showURL = ButtonWithText(panel, "showSocialURLButton", "Show page to other users", true);
+		GameObject showURL = Labelled(panel, "showSocialURLButton", "Show page to other users", true);
 		ImageObject(showURL, "checkShowSocialURL", true);
 
-		ButtonWithText(panel, "userBackButton", null, true);
+		Labelled(panel, "userBackButton", null, true).AddComponent<Button>();
 		return canvasUserProfile;
 	}
 
-	// The store: one button a product, each wired in the scene to utils.initPurchase with its id.
+	// The store: one item a product, its Buy button wired in the scene to utils.initPurchase with the
+	// product id (here: call tools initPurchase <id>).
 	static GameObject BuildStore() {
 		GameObject canvasStore = Root("canvasStore", true);
 		canvasStore.AddComponent<Canvas>().enabled = false;
@@ -367,10 +368,18 @@ public static class MainMenuScene {
 		TextObject(panel, "storeTitle", "Store", true);
 		string[] coins = { "5000", "12000", "20000", "40000", "100000", "300000" };
 		for (int i = 0; i < coins.Length; i++) {
-			GameObject item = ButtonWithText(panel, "storeItem" + coins[i], coins[i], true);
-			ButtonWithText(item, "buyButton", "Buy", true);
+			GameObject item = Labelled(panel, "storeItem" + coins[i], coins[i], true);
+			Labelled(item, "buyButton", "Buy", true);
 		}
-		ButtonWithText(panel, "storeBackButton", null, true);
+		// The scene wires the back button to hide the store and rebuild the menu's screen.
+		GameObject back = Labelled(panel, "storeBackButton", null, true);
+		back.AddComponent<Button>().onClick.AddListener(() => {
+			canvasStore.GetComponent<Canvas>().enabled = false;
+			GameObject menu = GameObject.Find("mainMenuScript");
+			if (menu != null) {
+				menu.GetComponent<mainMenuScript>().CloseShop();
+			}
+		});
 		return canvasStore;
 	}
 
@@ -381,8 +390,12 @@ public static class MainMenuScene {
 		GameObject panel = ImageObject(dialog, "DialogBoxPanel", true);
 		TextObject(panel, "DialogBoxTitle", "Exit", true);
 		TextObject(panel, "DialogBoxText", "Do you really want to exit?", true);
-		ButtonWithText(panel, "DialogBoxYesButton", "Yes", true);
-		ButtonWithText(panel, "DialogBoxNoButton", "No", true);
+		// Yes gets its listener from mainMenuScript; the scene wires No to hide the dialog.
+		Labelled(panel, "DialogBoxYesButton", "Yes", true).AddComponent<Button>();
+		GameObject no = Labelled(panel, "DialogBoxNoButton", "No", true);
+		no.AddComponent<Button>().onClick.AddListener(() => {
+			dialog.GetComponent<Canvas>().enabled = false;
+		});
 		return dialog;
 	}
 
@@ -434,10 +447,10 @@ public static class MainMenuScene {
 		return go;
 	}
 
-	// A button: its image, its Button, and its label as a child named after it when it has one.
-	static GameObject ButtonWithText(GameObject parent, string name, string label, bool shown) {
+	// A button as the scripts see it: its image, and its label as a child named after it when it has
+	// one. The Button itself only where a script or the scene's wiring uses it.
+	static GameObject Labelled(GameObject parent, string name, string label, bool shown) {
 		GameObject go = ImageObject(parent, name, shown);
-		go.AddComponent<Button>();
 		if (label != null) {
 			TextObject(go, name + "Text", label, shown);
 		}

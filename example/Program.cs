@@ -26,7 +26,7 @@ namespace Example {
   --vk ID:FIRST:LAST   the account the VK stand-in signs in (default: none)
 commands, one a line:
   call <object> <method> [argument]   SendMessage to the named object, as a button wired in the scene
-  click <object>                      invoke the object's Button.onClick listeners
+  click <object>                      invoke the object's Button.onClick listeners (added at run time)
   escape                              the Escape key down for one frame
   wait <seconds>                      let the frames run
   texts                               the Text components on screen, by object name
@@ -65,9 +65,21 @@ commands, one a line:
 			try {
 				SetUpEngine(options, dataPath);
 				Console.WriteLine("Stone Tower: scene \"" + MainMenuScene.SceneName + "\", server stand-in on 127.0.0.1 (TCP " + options.TcpPort + ", HTTP " + options.HttpPort + "). Commands: call, click, escape, wait, texts, user, quit.");
+				if (options.TcpPort != 8080) {
+					Console.WriteLine("note: ClientWork connects to TCP port 8080 whatever this option says, so sign-in reaches whatever listens there");
+				}
+				Console.CancelKeyPress += (sender, e) => {
+					e.Cancel = true;
+					inputEnded = true;
+					quitting = true;
+				};
 				StartReadingInput();
 				Application.LoadLevel(MainMenuScene.SceneName);
 				RunFrames();
+				if (!EngineHost.QuitRequested) {
+					// The program ends as the application would: the scripts hear of it first.
+					EngineHost.Broadcast("OnApplicationQuit");
+				}
 			} finally {
 				server.Dispose();
 				try {
@@ -133,15 +145,11 @@ commands, one a line:
 			reader.Start();
 		}
 
-		// 30 frames a second on the real-time clock; one command, if one is due, between two frames.
+		// 30 frames a second on the real-time clock; after each frame, one command if one is due.
 		static void RunFrames() {
 			clock = Stopwatch.StartNew();
 			double next = 0;
 			while (!quitting) {
-				RunNextCommand();
-				if (quitting) {
-					break;
-				}
 				EngineHost.Frame(FrameTime);
 				next += FrameTime;
 				double ahead = next - clock.Elapsed.TotalSeconds;
@@ -149,6 +157,9 @@ commands, one a line:
 					Thread.Sleep(TimeSpan.FromSeconds(ahead));
 				} else if (ahead < -1) {
 					next = clock.Elapsed.TotalSeconds;
+				}
+				if (!quitting) {
+					RunNextCommand();
 				}
 			}
 		}
@@ -182,60 +193,71 @@ commands, one a line:
 			string rest;
 			string command = NextWord(line, out rest);
 			switch (command) {
-			case "call": {
-					string objectName = NextWord(rest, out rest);
-					string method = NextWord(rest, out rest);
-					if (method.Length == 0) {
-						Console.WriteLine("usage: call <object> <method> [argument]");
-						return;
-					}
-					GameObject target = Find(objectName);
-					if (target == null) {
-						return;
-					}
-					object[] arguments = rest.Length == 0 ? new object[0] : new object[] { Argument(target, method, rest) };
-					if (!EngineHost.SendMessage(target, method, arguments)) {
-						Console.WriteLine("no script on \"" + objectName + "\" has a method " + method);
-					}
-				}
-				break;
-			case "click": {
-					GameObject target = Find(rest);
-					if (target == null) {
-						return;
-					}
-					if (target.GetComponent<Button>() == null) {
-						Console.WriteLine("\"" + rest + "\" has no Button");
-						return;
-					}
-					EngineHost.Click(target);
-				}
-				break;
-			case "escape":
-				EngineHost.PressKey(KeyCode.Escape);
-				break;
-			case "wait": {
-					double seconds;
-					if (!double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds) || seconds < 0) {
-						Console.WriteLine("usage: wait <seconds>");
-						return;
-					}
-					waitUntil = clock.Elapsed.TotalSeconds + seconds;
-				}
-				break;
-			case "texts":
-				PrintTexts();
-				break;
-			case "user":
-				PrintUser();
-				break;
-			case "quit":
-				quitting = true;
-				break;
-			default:
-				Console.WriteLine("unknown command \"" + command + "\": call, click, escape, wait, texts, user, quit");
-				break;
+				case "call":
+					Call(rest);
+					break;
+				case "click":
+					Click(rest);
+					break;
+				case "escape":
+					EngineHost.PressKey(KeyCode.Escape);
+					break;
+				case "wait":
+					Wait(rest);
+					break;
+				case "texts":
+					PrintTexts();
+					break;
+				case "user":
+					PrintUser();
+					break;
+				case "quit":
+					quitting = true;
+					break;
+				default:
+					Console.WriteLine("unknown command \"" + command + "\": call, click, escape, wait, texts, user, quit");
+					break;
 			}
+		}
+
+		// call <object> <method> [argument]: what a button wired in the scene does.
+		static void Call(string text) {
+			string rest;
+			string objectName = NextWord(text, out rest);
+			string method = NextWord(rest, out rest);
+			if (method.Length == 0) {
+				Console.WriteLine("usage: call <object> <method> [argument]");
+				return;
+			}
+			GameObject target = Find(objectName);
+			if (target == null) {
+				return;
+			}
+			object[] arguments = rest.Length == 0 ? new object[0] : new object[] { Argument(target, method, rest) };
+			if (!EngineHost.SendMessage(target, method, arguments)) {
+				Console.WriteLine("no script on \"" + objectName + "\" has a method " + method);
+			}
+		}
+
+		static void Click(string objectName) {
+			GameObject target = Find(objectName);
+			if (target == null) {
+				return;
+			}
+			if (target.GetComponent<Button>() == null) {
+				Console.WriteLine("\"" + objectName + "\" has no Button: for a button wired in the scene, call the method it calls");
+				return;
+			}
+			EngineHost.Click(target);
+		}
+
+		static void Wait(string text) {
+			double seconds;
+			if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds) || seconds < 0) {
+				Console.WriteLine("usage: wait <seconds>");
+				return;
+			}
+			waitUntil = clock.Elapsed.TotalSeconds + seconds;
 		}
 
 		static string NextWord(string text, out string rest) {
@@ -357,56 +379,70 @@ commands, one a line:
 					value = args[++i];
 				}
 				switch (name) {
-				case "--tcp-port":
-					o.TcpPort = Port(name, value);
-					break;
-				case "--http-port":
-					o.HttpPort = Port(name, value);
-					break;
-				case "--version":
-					o.Version = value;
-					break;
-				case "--server-version":
-					o.ServerVersion = value;
-					break;
-				case "--language": {
-						SystemLanguage language;
-						if (!Enum.TryParse(value, true, out language) || int.TryParse(value, out _)) {
-							throw new ArgumentException("--language: not a system language: " + value);
-						}
-						o.Language = language;
-					}
-					break;
-				case "--google": {
-						string[] parts = value.Split(':', 2);
-						if (parts.Length < 2 || parts[0].Length == 0) {
-							throw new ArgumentException("--google wants ID:NAME");
-						}
-						o.Google = new GooglePlayGames.PlayGamesPlatform.Account();
-						o.Google.Id = parts[0];
-						o.Google.Name = parts[1];
-					}
-					break;
-				case "--vk": {
-						string[] parts = value.Split(':', 3);
-						long id;
-						if (parts.Length < 3 || !long.TryParse(parts[0], out id)) {
-							throw new ArgumentException("--vk wants ID:FIRST:LAST with a numeric ID");
-						}
-						o.VK = new VKPlugin.Account();
-						o.VK.Id = id;
-						o.VK.FirstName = parts[1];
-						o.VK.LastName = parts[2];
-					}
-					break;
-				default:
-					throw new ArgumentException("unknown option " + name);
+					case "--tcp-port":
+						o.TcpPort = Port(name, value);
+						break;
+					case "--http-port":
+						o.HttpPort = Port(name, value);
+						break;
+					case "--version":
+						o.Version = value;
+						break;
+					case "--server-version":
+						o.ServerVersion = value;
+						break;
+					case "--language":
+						o.Language = ParseLanguage(value);
+						break;
+					case "--google":
+						o.Google = GoogleAccount(value);
+						break;
+					case "--vk":
+						o.VK = VKAccount(value);
+						break;
+					default:
+						throw new ArgumentException("unknown option " + name);
 				}
 			}
 			if (o.ServerVersion == null) {
 				o.ServerVersion = o.Version;
 			}
 			return o;
+		}
+
+		static SystemLanguage ParseLanguage(string value) {
+			SystemLanguage language;
+			int number;
+			if (int.TryParse(value, out number) || !Enum.TryParse(value, true, out language)) {
+				throw new ArgumentException("--language: not a system language: " + value);
+			}
+			return language;
+		}
+
+		// ID:NAME
+		static GooglePlayGames.PlayGamesPlatform.Account GoogleAccount(string value) {
+			string[] parts = value.Split(':', 2);
+			if (parts.Length < 2 || parts[0].Length == 0) {
+				throw new ArgumentException("--google wants ID:NAME");
+			}
+			GooglePlayGames.PlayGamesPlatform.Account account = new GooglePlayGames.PlayGamesPlatform.Account();
+			account.Id = parts[0];
+			account.Name = parts[1];
+			return account;
+		}
+
+		// ID:FIRST:LAST, the id a number as VK's are
+		static VKPlugin.Account VKAccount(string value) {
+			string[] parts = value.Split(':', 3);
+			long id;
+			if (parts.Length < 3 || !long.TryParse(parts[0], out id)) {
+				throw new ArgumentException("--vk wants ID:FIRST:LAST with a numeric ID");
+			}
+			VKPlugin.Account account = new VKPlugin.Account();
+			account.Id = id;
+			account.FirstName = parts[1];
+			account.LastName = parts[2];
+			return account;
 		}
 
 		static int Port(string name, string value) {

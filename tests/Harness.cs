@@ -39,6 +39,14 @@ public class Harness : IDisposable
 		return client;
 	}
 
+	/// <summary>The main-menu scene as the example builds it, pointed at the server stand-in; returns the
+	/// "mainMenuScript" object. The scene's scripts connect on their own as the frames run.</summary>
+	public GameObject MainMenu()
+	{
+		MainMenuScene.PointAtServer(Host, Server.HttpPort);
+		return MainMenuScene.Build();
+	}
+
 	/// <summary>Connects as the main menu does once the server list is read; false when it is not.</summary>
 	public static bool Connect(ClientWork client, float seconds = 30f)
 	{
