@@ -1,0 +1,62 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static OnlineScene;
+
+/// <summary>The lobby of the online mode: the stakes, the search for an opponent, the review reward.</summary>
+public class RoomTests
+{
+	[Fact]
+	public void LobbyBuildsAStakeButtonPerBetAndEscapeGoesBackToTheMainMenu()
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h);
+			RoomWithStakes(h, client);
+
+			var buttons = StakeButtons();
+			for (int i = 0; i < buttons.Count; i++) {
+				GameServer.Bet bet = GameServer.Server.Bets[i];
+				Assert.Equal("Fee: " + bet.Fee, Child(buttons[i], "betFee").GetComponent<Text>().text);
+				Assert.Equal(bet.Prize.ToString(), Child(buttons[i], "betPrize").GetComponent<Text>().text);
+				Assert.Equal(bet.WinCups.ToString(), Child(buttons[i], "winCups").GetComponent<Text>().text);
+				Assert.Equal("Fail: -" + bet.LoseCups, Child(buttons[i], "loseCups").GetComponent<Text>().text);
+			}
+			Assert.Equal(client.user.name, GameObject.Find("player1NameText").GetComponent<Text>().text);
+			Assert.False(Shown("gameOverFogFromHighToLow"));
+
+			EngineHost.PressKey(KeyCode.Escape);
+			EngineHost.Frame();
+			Assert.Equal("mainMenu", Application.loadedLevelName);
+			Assert.Null(Find("unityNetwork"));
+			AssertNoException();
+		}
+	}
+
+	[Fact]
+	public void AStakeSearchesThenPlaysTheServersBotInTheOnlineScene()
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h);
+			RoomWithStakes(h, client);
+			networkRoom net = Network();
+
+			EngineHost.Click(StakeButtons()[1]);
+			float searchStart = Time.realtimeSinceStartup;
+			Assert.True(Shown("challengeBackImage"));
+			Assert.True(Harness.RunUntil(() => PhotonNetwork.room != null && Shown("playersOnlineText")));
+			Assert.Equal("Players Online: 1", GameObject.Find("playersOnlineText").GetComponent<Text>().text);
+			Assert.True(Harness.RunUntil(() => Application.loadedLevelName == "online", 30f));
+
+			Assert.True(Time.realtimeSinceStartup - searchStart > 7f + 2f);
+			Assert.True(client.user.flgPlayWithBot);
+			Assert.False(PhotonNetwork.connected);
+			Assert.Same(net, Network());
+			Assert.Equal(100u, Get<Packet.GetBetsAnswerBetDcr>(net, "betDcr").betSum);
+			Assert.Equal(900001u, net.player2Params.userID);
+			Assert.Equal(31u, net.player2Params.Wins);
+			Assert.Equal("900001", net.player2NameText.text);
+			AssertNoException();
+		}
+	}
+}
