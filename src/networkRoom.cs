@@ -590,10 +590,10 @@ public class networkRoom : Photon.MonoBehaviour {
                     }
                     else
                     {
-                        // A nonzero server error means no bot was given, so the search restarts
-                        // from the beginning with the same bet.
-                        state = ENetworkRoomState.WAIT_FOR_BET_ROOM;
-                        StartSearch();
+                        // A nonzero server error means no bot was given for this bet (not enough
+                        // coins, or a bet the server does not offer).
+                        ShowChallengeSomethingWrong();
+                        state = ENetworkRoomState.ERROR;
                     }
                 }
                 else if (getBotOperation.state == ClientWork.EOperationState.FAIL)

@@ -59,4 +59,47 @@ public class RoomTests
 			AssertNoException();
 		}
 	}
+
+	[Fact]
+	public void WithCoinsShortOfTheFeeTheServerRefusesTheBotAndTheSearchSaysSomethingWentWrong()
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h);
+			RoomWithStakes(h, client);
+			h.Server.FindUser(client.user.userID).Coins = 20;	// spent elsewhere since the sign-in
+
+			EngineHost.Click(StakeButtons()[0]);
+
+			Assert.True(Harness.RunUntil(() => Shown("somethingWrongTryAgainText"), 30f));
+			Assert.True(Shown("randomBackButton"));
+			Assert.NotEqual(0, client.user.botAnswer.serverError);
+			EngineHost.Run(10f);
+			Assert.Equal("room", Application.loadedLevelName);
+			Assert.Null(PhotonNetwork.room);
+
+			EngineHost.PressKey(KeyCode.Escape);	// back from the search to the stakes
+			EngineHost.Frame();
+			Assert.False(Shown("challengeBackImage"));
+			Assert.True(Shown("bidsBackground"));
+			Assert.Equal("room", Application.loadedLevelName);
+			AssertNoException();
+		}
+	}
+
+	[Fact]
+	public void WithCoinsShortOfTheFeeTheLobbyOffersTheStoreInsteadOfSearching()
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h);
+			RoomWithStakes(h, client);
+
+			EngineHost.Click(StakeButtons()[4]);	// 5000 coins
+			EngineHost.Run(1f);
+
+			Assert.True(Shown("noMoneyBackgroundImage"));
+			Assert.False(Shown("challengeBackImage"));
+			Assert.False(PhotonNetwork.connected);
+			AssertNoException();
+		}
+	}
 }
