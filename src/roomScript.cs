@@ -79,9 +79,6 @@ public class roomScript : MonoBehaviour
 		}
 		
 		clientWork = GameObject.Find("scripts").GetComponent<ClientWork>();
-		// The review panel is hidden on every start, so the conditional call below runs
-		// HideReviewImage a second time and shifts the content by another 298.
-		HideReviewImage();
 		if (clientWork.user.Wins + clientWork.user.Fails < 10 || clientWork.user.userReviewed)
 		{
 			HideReviewImage();

@@ -102,4 +102,42 @@ public class RoomTests
 			AssertNoException();
 		}
 	}
+
+	[Fact]
+	public void TheReviewRewardAddsTheCoinsAndSetsTheReviewedFlag()
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h, wins: 7, fails: 3);
+			roomScript room = RoomWithStakes(h, client);
+			Assert.NotNull(GameObject.Find("reviewImage"));
+
+			room.reviewImageClick();
+			Assert.True(Shown("backImage"));
+			Assert.False(Shown("faceImage"));
+			room.reviewClick();
+
+			Assert.True(Harness.RunUntil(() => ServerCoins(h, client) == 1500));
+			Assert.Equal(2, h.Server.FindUser(client.user.userID).Flags & 2);
+			Assert.True(client.user.userReviewed);
+			Assert.Contains("market://details?id=com.ixnevo.towerstones", EngineHost.OpenedURLs);
+			Assert.Null(GameObject.Find("reviewImage"));
+			AssertNoException();
+		}
+	}
+
+	[Theory]
+	[InlineData(7u, 3u, (ushort)1, true)]
+	[InlineData(6u, 3u, (ushort)1, false)]
+	[InlineData(20u, 20u, (ushort)3, false)]
+	public void TheReviewOfferShowsOnlyToAPlayerOfTenGamesWhoHasNotReviewed(uint wins, uint fails, ushort flags, bool offered)
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h, wins, fails, flags);
+			RoomWithStakes(h, client);
+
+			Assert.Equal(offered, GameObject.Find("reviewImage") != null);
+			Assert.Equal(offered ? -429f : -131f, StakeButtons()[0].transform.localPosition.y);
+			AssertNoException();
+		}
+	}
 }
