@@ -2733,10 +2733,10 @@ public class onlineMode : Photon.MonoBehaviour
         takePhysics = true;
         utils.sDisableAllAndAnimations(GameObject.Find("waitToStopText"));
         tempStones = GameObject.FindGameObjectsWithTag("Stone");
-        for (int i = 0; i < stones.Length; i++)
+        for (int i = 0; i < tempStones.Length; i++)
         {
-            for (int j = stones[i].transform.childCount - 1; j >= 0; j--)
-                stones[i].transform.GetChild(j).gameObject.SetActive(false);
+            for (int j = tempStones[i].transform.childCount - 1; j >= 0; j--)
+                tempStones[i].transform.GetChild(j).gameObject.SetActive(false);
         }
         if (unityNetworkHandler.GetComponent<networkRoom>().type != playerState)
         {
