@@ -68,4 +68,106 @@ public class OnlineModeTests
 			AssertNoException();
 		}
 	}
+
+	// The player's move if the bot does not start.
+	static void UntilTheBotsTurn(onlineMode game)
+	{
+		WaitForTurn(game);
+		if (PlayersTurn(game)) {
+			Land(PlayerTakesAStone(), Top());
+			TurnPasses(game, true);
+		}
+	}
+
+	// ---- the result ----
+
+	[Fact]
+	public void TheBotsStoneOnTheGroundGivesTheWinAndThePrizeThenThePlayerGoesBackToTheRoom()
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h, cups: 5);
+			onlineMode game = Online(h, client, bot: true);
+			UntilTheBotsTurn(game);
+
+			Land(BotTakesAStone(client, new List<byte>(), new List<TestTower>()), GameObject.Find("ground"));
+
+			Assert.True(Shown("youWinLosePanel"));
+			Assert.True(GameObject.Find("youWin").GetComponent<Animator>().enabled);
+			Assert.True(GameObject.Find("coinGift").GetComponent<coinsGenerator>().win);
+			Assert.Equal("180", GameObject.Find("bet2ChallengeText").GetComponent<Text>().text);
+			Assert.Equal(1u, client.user.Wins);
+			Assert.Equal(7u, client.user.Cups);
+			GameServer.ServerUser user = h.Server.FindUser(client.user.userID);
+			Assert.True(Harness.RunUntil(() => user.Coins == 1000 - 100 + 180));
+			Assert.Equal(1u, user.Wins);
+			Assert.Equal(7u, user.Cups);
+
+			networkRoom search = Network();
+			EngineHost.PressKey(KeyCode.Escape);
+			EngineHost.Frame();
+			Assert.Equal("room", Application.loadedLevelName);
+			Assert.True(search == null);	// the room starts a new search object
+			AssertNoException();
+		}
+	}
+
+	[Fact]
+	public void ThePlayersOwnStoneOnTheGroundGivesTheLossThenTheRoom()
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h, cups: 5);
+			onlineMode game = Online(h, client, bot: true);
+			WaitForTurn(game);
+			if (!PlayersTurn(game)) {
+				Land(BotTakesAStone(client, new List<byte>(), new List<TestTower>()), Top());
+				TurnPasses(game, false);
+			}
+
+			Land(PlayerTakesAStone(), GameObject.Find("ground"));
+
+			Assert.True(Shown("youWinLosePanel"));
+			Assert.True(GameObject.Find("youLose").GetComponent<Animator>().enabled);
+			Assert.Equal("-1", GameObject.Find("betChallengeText").GetComponent<Text>().text);
+			Assert.Equal(1u, client.user.Fails);
+			Assert.Equal(4u, client.user.Cups);
+			GameServer.ServerUser user = h.Server.FindUser(client.user.userID);
+			Assert.True(Harness.RunUntil(() => user.Fails == 1));
+			Assert.Equal(4u, user.Cups);
+			Assert.Equal(900u, user.Coins);
+
+			Assert.True(Harness.RunUntil(() => Application.loadedLevelName == "room", 31f));
+			AssertNoException();
+		}
+	}
+
+	[Theory]
+	[InlineData(1, false, true, false)]		// the player's time runs out: lost
+	[InlineData(2, false, true, true)]		// the opponent's time runs out: won
+	[InlineData(2, false, false, false)]	// ... but the connectivity check fails: lost
+	[InlineData(1, true, true, true)]		// the opponent leaves: won
+	public void AgainstAPlayerTheTimeOrTheOpponentLeavingDecides(int side, bool opponentLeaves, bool connected, bool won)
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h);
+			onlineMode game = Online(h, client, bot: false, type: side);
+			if (!connected)
+				game.connectivityCheckURL = "http://" + Harness.Host + ":1/clock";
+			WaitForTurn(game);
+			GameServer.ServerUser user = h.Server.FindUser(client.user.userID);
+
+			if (opponentLeaves)
+				EngineHost.Broadcast("OnPhotonPlayerDisconnected", new object[] { null });
+			else
+				EngineHost.Run(ThinkTime + 1f);
+
+			Assert.True(Get<bool>(game, "showGOMenu"));
+			Assert.Equal(won, GameObject.Find("youWin").GetComponent<Animator>().enabled);
+			Assert.Equal(opponentLeaves, Shown("opponentDisconnected"));
+			Assert.Equal(!won, GameObject.Find("youLose").GetComponent<Animator>().enabled);
+			if (!opponentLeaves)
+				Assert.Equal("00:00", (side == 1 ? game.player1TimerText : game.player2TimerText).text);
+			Assert.True(Harness.RunUntil(() => won ? user.Wins == 1 && user.Coins == 1080 : user.Fails == 1));
+			AssertNoException();
+		}
+	}
 }
