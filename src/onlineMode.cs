@@ -1744,6 +1744,7 @@ public class onlineMode : Photon.MonoBehaviour
                                 }
                                 else
                                 {
+                                    botOperation = null;
                                     timeBetweenBotMove = 2.0f;
                                 }
                             }

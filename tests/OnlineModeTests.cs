@@ -9,7 +9,8 @@ using static OnlineScene;
 public class OnlineModeTests
 {
 	// The bot's move: the server's answers it gets on the way (answer types), its stone in hand
-	// (the emulated mouse), the trial drops of its test towers when the tower has two stones.
+	// (the emulated mouse), the trial drops of its test towers when the tower has two stones (none
+	// land without trials).
 	static GameObject BotTakesAStone(ClientWork client, List<byte> answers, List<TestTower> trials)
 	{
 		Packet.GetBotMoveAnswer last = null;
@@ -19,7 +20,7 @@ public class OnlineModeTests
 				last = client.lastServerBotAnswer;
 				answers.Add(last.header.answerType);
 			}
-			if (!tried)
+			if (!tried && trials != null)
 				tried = TrialDrop(trials);
 			GameObject raw = Raw();
 			return raw != null && raw.GetComponent<stoneTransform>().flgMouseEmulate;
@@ -76,6 +77,31 @@ public class OnlineModeTests
 		if (PlayersTurn(game)) {
 			Land(PlayerTakesAStone(), Top());
 			TurnPasses(game, true);
+		}
+	}
+
+	[Fact]
+	public void AfterABotQuestionFailsTheBotAsksAgainAndPlaysItsTurn()
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h);
+			onlineMode game = Online(h, client, bot: true);
+			WaitForTurn(game);
+			if (!PlayersTurn(game)) {
+				Land(BotTakesAStone(client, new List<byte>(), new List<TestTower>()), Top());
+				TurnPasses(game, false);
+			}
+
+			// on the player's turn the bot asks only whether it has a move: that question and its two
+			// resends get bad answers, the operation fails and the client reconnects
+			h.Server.CorruptNextAnswers(3);
+			Assert.True(Harness.RunUntil(() => h.Server.ConnectionsAccepted == 2 && client.IsReadyToWorkWithServer()));
+			Land(PlayerTakesAStone(), Top());
+			TurnPasses(game, true);
+
+			Land(BotTakesAStone(client, new List<byte>(), null), Top());	// the server's move, no trial's
+			TurnPasses(game, false);
+			AssertNoException();
 		}
 	}
 
