@@ -196,4 +196,53 @@ public class OnlineModeTests
 			AssertNoException();
 		}
 	}
+
+	// ---- the chat ----
+
+	static readonly string[] Phrases = { "Hi", "Surrender!", "Master!", "Watch me do it!", "Good game", "Oops!", "ha ha!", "Fall!", "You're lucky!", "It’s over...", "Oh nooo!..", "To where?" };
+
+	// The chat bubble shown on that player's panel, with its text ("" when none).
+	static string Bubble(string panel)
+	{
+		GameObject bubble = GameObject.FindGameObjectsWithTag("chatMessage").FirstOrDefault(b => b.transform.parent.gameObject.name == panel);
+		return bubble == null ? "" : Child(bubble, "Text").GetComponent<Text>().text;
+	}
+
+	[Fact]
+	public void ThePlayersPhraseShowsInABubbleAndTheBotsAnswerInAnotherBothGoneAfterFiveSeconds()
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h);
+			onlineMode game = Online(h, client, bot: true);
+			WaitForTurn(game);
+
+			game.ShowChatTable();
+			Assert.True(Shown("chatCloseButton"));
+			GameObject content = Child(GameObject.Find("chatTable"), "content");
+			Assert.Equal(Phrases, Enumerable.Range(1, 12).Select(i => Child(Child(content, "messageButton" + i), "Text").GetComponent<Text>().text));
+			EngineHost.Click(Child(content, "messageButton5"));
+
+			Assert.False(Shown("chatCloseButton"));
+			Assert.True(Harness.RunUntil(() => Bubble("player1Panel") == "Good game", 1f));
+			Assert.True(Harness.RunUntil(() => Bubble("player2Panel") == "Good game", 10f));	// the bot's, in a server answer
+			Assert.True(Harness.RunUntil(() => GameObject.FindGameObjectsWithTag("chatMessage").Length == 0, 5.5f));
+			AssertNoException();
+		}
+	}
+
+	[Fact]
+	public void APhraseFromAPlayerOpponentShowsInItsBubble()
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h);
+			onlineMode game = Online(h, client, bot: false);
+			WaitForTurn(game);
+
+			game.GetComponent<PhotonView>().RPC("OpponentSendChatMessage", PhotonTargets.All, 7);
+
+			Assert.True(Harness.RunUntil(() => Bubble("player2Panel") == "Fall!", 1f));
+			Assert.Equal("", Bubble("player1Panel"));
+			AssertNoException();
+		}
+	}
 }

@@ -231,6 +231,7 @@ namespace GameServer {
 		 * The bot. onlineMode asks GET_BOT_MOVE; on the bot's turn, before it has commands for the move,
 		 * the server asks for the stones (GET_BOT_STONES), then for the placed stones (GET_PLACED_STONES),
 		 * then for the up edge (GET_UP_EDGE), and answers that with the commands built from what it was told.
+		 * It answers a chat message of the player's (in GET_BOT_MOVE) with the same phrase.
 		 * */
 		private static void ResetBot(Connection connection) {
 			connection.BotStones = new byte[0];
@@ -245,13 +246,13 @@ namespace GameServer {
 					byte botMoveFlg = r.U8();
 					r.U8();	// placedStonesNum
 					byte stateNum = r.U8();
-					r.U8();	// the player's last chat message
+					byte chat = r.U8();	// the player's last chat message (255 none)
 					byte receivedCommands = r.U8();
 					if (botMoveFlg != 0 && receivedCommands == 0 && (stateNum == 1 || stateNum == 2)) {
 						ResetBot(connection);
-						return Answers.BotMove(type, Protocol.NoError, Protocol.GetBotStones, 255, null);
+						return Answers.BotMove(type, Protocol.NoError, Protocol.GetBotStones, chat, null);
 					}
-					return Answers.BotMove(type, Protocol.NoError, Protocol.NoMove, 255, null);
+					return Answers.BotMove(type, Protocol.NoError, Protocol.NoMove, chat, null);
 				}
 				case Protocol.BotStones:
 					connection.BotStones = r.Bytes8();
