@@ -140,4 +140,86 @@ public class RoomTests
 			AssertNoException();
 		}
 	}
+
+	// ---- a player opponent: the RPCs its client sends, as they arrive here ----
+
+	static void Rpc(string method, params object[] args)
+	{
+		GameObject.Find("loadLevelSync").GetComponent<PhotonView>().RPC(method, PhotonTargets.All, args);
+	}
+
+	static bool Loaded(networkRoom net)
+	{
+		return net.player2Params.loadingPicture == EPictureLoadingState.LOADED_STATE;
+	}
+
+	[Fact]
+	public void APlayerWhoJoinsTheRoomGivesItsValuesAndAvatarAndTheGameStarts()
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h);
+			RoomWithStakes(h, client);
+			networkRoom net = Network();
+			EngineHost.Click(StakeButtons()[1]);
+			Assert.True(Harness.RunUntil(() => State(net) == "WAIT_FOR_CONNECT_TO_ROOM"));
+
+			EngineHost.Broadcast("OnPhotonPlayerConnected", new object[] { null });
+			EngineHost.Frame();
+			Assert.Equal("WAIT_FOR_CLIENT_QUESTION", State(net));
+			Assert.False(Shown("randomBackButton"));
+			string avatar = "http://" + Harness.Host + ":" + h.Server.HttpPort + "/avatar/vk77.png";
+			Rpc("SetChallengeValues", 1, "77", "Ivan", avatar, 77, 5, 3, 12, 9, 1, 1, 2, 700);
+			Assert.Equal("Ivan", net.player2NameText.text);
+			Assert.Equal("Wins: 5", net.player2WinCountText.text);
+			Assert.Equal("Defeats: 3", net.player2FailCountText.text);
+			Assert.Equal("Tower: 9", net.player2TowerText.text);
+			Assert.True(Child(GameObject.Find("player2Avatar"), "goldCrownImage1").activeSelf);	// first in cups
+			Assert.True(Child(GameObject.Find("player2Avatar"), "silverCrownImage2").activeSelf);	// second in towers
+			Assert.True(Harness.RunUntil(() => Loaded(net), 5f));
+			Assert.Equal(8, GameObject.Find("player2Avatar").GetComponent<Image>().sprite.texture.width);
+
+			Rpc("ClientAreYouHere", 1234);
+			Assert.Equal("WAIT_FOR_LOAD_PICTURE", State(net));
+			Rpc("OponentPhotoWasLevel");
+			EngineHost.Frame();
+			Assert.Equal("SHOW_AVATAR_BEFORE_START", State(net));
+			Assert.True(Harness.RunUntil(() => Application.loadedLevelName == "online", 3f));	// its LoadLevel, to all
+			Assert.False(client.user.flgPlayWithBot);
+			Assert.Equal(1, Get<int>(net, "type"));
+			Assert.Equal(77u, net.player2Params.userID);
+			AssertNoException();
+		}
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]	// an answer that does not echo the question: something went wrong
+	public void JoiningAPlayersRoomAsksWhetherItIsThereAndWaitsForItsLoadLevel(bool echoed)
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h);
+			RoomWithStakes(h, client);
+			networkRoom net = Network();
+
+			// the stand-in's random join always fails (and creates a room), so the join is told here
+			// as Photon tells it
+			EngineHost.Broadcast("OnJoinedRoom");
+			EngineHost.Frame();
+			Assert.Equal(2, Get<int>(net, "type"));
+			Assert.Equal("WAIT_FOR_SERVER_ANSWER", State(net));
+			Rpc("SetChallengeValues", 0, "", "", "", 77, 5, 3, 12, 9, 1, -1, -1, 700);
+			Assert.Equal("77", net.player2NameText.text);
+			Rpc("ServerToClientIamHere", Get<int>(net, "clientRandVal") + (echoed ? 0 : 1));
+			EngineHost.Frame();
+			if (echoed) {
+				Assert.Equal("WAIT_START_GAME", State(net));
+				Rpc("LoadLevel", "online");
+				Assert.Equal("online", Application.loadedLevelName);
+			} else {
+				Assert.Equal("ERROR", State(net));
+				Assert.True(Shown("randomBackButton"));
+			}
+			AssertNoException();
+		}
+	}
 }
