@@ -197,6 +197,60 @@ public class OnlineModeTests
 		}
 	}
 
+	// ---- a player opponent: its RPCs as they arrive here ----
+
+	static void Rpc(GameObject target, string method, params object[] args)
+	{
+		target.GetComponent<PhotonView>().RPC(method, PhotonTargets.All, args);
+	}
+
+	[Fact]
+	public void APlayerOpponentsRPCsShowItsChooserPlaceItsStoneHandOverThePhysicsAndEndTheGame()
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h);
+			onlineMode game = Online(h, client, bot: false, type: 2);	// the joiner: the creator starts
+			WaitForTurn(game);
+			Assert.False(PlayersTurn(game));
+			GameObject script = game.gameObject;
+			stonesChooserScript chooser = GameObject.Find("stoneChooserPanelOpponent").GetComponent<stonesChooserScript>();
+
+			Rpc(script, "OpponentPlaceStone", new byte[] { 3, 1, 2 }, (byte)1);
+			Assert.True(chooser.GetComponent<Image>().enabled);
+			Assert.Equal(new byte[] { 3, 1, 2 }, chooser.GetCurrentStonesBytesArray());
+			Assert.Equal(1, chooser.GetCurrentStoneID());
+			Rpc(script, "HideStonesChooser");
+			Assert.False(chooser.GetComponent<Image>().enabled);
+
+			// its stone, instantiated by Photon, comes to rest where it says, then the turn passes
+			GameObject stone = (GameObject)Object.Instantiate(EngineHost.Resources["stone1"]);
+			EngineHost.Frame();
+			Rpc(stone, "CorrectTransform", 0.5f, PlatformTop + StoneHeight / 2, 10f, 1f, 0f, 0f, 0);
+			Assert.Equal("Stone", stone.tag);
+			Assert.Equal(new Vector3(0.5f, PlatformTop + StoneHeight / 2, 0), stone.transform.position);
+			Assert.Equal("1", GameObject.Find("stoneCountText").GetComponent<Text>().text);
+			Rpc(stone, "SetMove");
+			WaitForTurn(game);
+			Assert.True(PlayersTurn(game));
+
+			// the player's stone: the opponent takes the physics over, then hands the turn back
+			Land(PlayerTakesAStone(), stone);
+			Rpc(script, "OpponentTakePhysics");
+			EngineHost.Run(2f);
+			Assert.Equal("WAITING_FOR_STOP_STONES", State(game));
+			Rpc(script, "EndOpponentTakedPhysicsMove");
+			WaitForTurn(game);
+			Assert.False(PlayersTurn(game));
+
+			Rpc(GameObject.Find("playerState"), "Send", false, 2);	// its onlinePlayerState
+			Assert.Equal(2, game.playerState);
+			Rpc(script, "OpponentWin", 1);
+			Assert.True(GameObject.Find("youLose").GetComponent<Animator>().enabled);
+			Assert.True(Harness.RunUntil(() => h.Server.FindUser(client.user.userID).Fails == 1));
+			AssertNoException();
+		}
+	}
+
 	// ---- the chat ----
 
 	static readonly string[] Phrases = { "Hi", "Surrender!", "Master!", "Watch me do it!", "Good game", "Oops!", "ha ha!", "Fall!", "You're lucky!", "It’s over...", "Oh nooo!..", "To where?" };
