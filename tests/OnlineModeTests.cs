@@ -299,4 +299,42 @@ public class OnlineModeTests
 			AssertNoException();
 		}
 	}
+
+	// ---- the tutorial ----
+
+	[Fact]
+	public void TheFirstOnlineGameGoesThroughTheTutorialWhoseLastNextSavesItAndLoadsTheRoom()
+	{
+		using (var h = new Harness()) {
+			utils tools = Tools();	// the main menu's
+			EngineHost.SceneLoader = level => {
+				if (level == "tutorOnline")
+					BuildTutorial();
+			};
+			tools.PlayOneVsOneClick();
+			Assert.Equal("tutorOnline", Application.loadedLevelName);
+			EngineHost.Frame();
+			tutorialOnlineScript tutorial = GameObject.Find("tutorialScript").GetComponent<tutorialOnlineScript>();
+			Assert.Equal("Wins: 12", GameObject.Find("player2WinCountText").GetComponent<Text>().text);
+
+			for (int screen = 0; screen < TutorialScreens; screen++) {
+				Assert.Equal(screen, tutorial.currTutorialID);
+				Assert.Equal(new[] { "tutorial" + screen }, Enumerable.Range(0, TutorialScreens).Select(i => "tutorial" + i).Where(n => GameObject.Find(n) != null));
+				Assert.Equal(screen < 2, Shown("coinsPanel"));
+				Assert.Equal(screen >= 2 && screen != 5, Shown("chatButton"));
+				if (screen >= 2)
+					Assert.Equal(screen == 4 ? "10" : "0", GameObject.Find("stoneCountText").GetComponent<Text>().text);
+				Assert.Equal(0, EncryptedPlayerPrefs.GetInt("onlineTutorial", 0));
+				tutorial.buttonNextClick();
+				EngineHost.Frame();
+			}
+
+			Assert.Equal("room", Application.loadedLevelName);
+			Assert.Equal(2, EncryptedPlayerPrefs.GetInt("onlineTutorial", 0));
+			Assert.Equal(Application.version, EncryptedPlayerPrefs.GetString("tutorAppVersion", ""));
+			Tools().PlayOneVsOneClick();	// seen: straight to the room
+			Assert.Equal("room", Application.loadedLevelName);
+			AssertNoException();
+		}
+	}
 }
