@@ -12,7 +12,7 @@ public class RoomTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h);
-			RoomWithStakes(h, client);
+			RoomWithStakes();
 
 			var buttons = StakeButtons();
 			for (int i = 0; i < buttons.Count; i++) {
@@ -38,7 +38,7 @@ public class RoomTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h);
-			RoomWithStakes(h, client);
+			RoomWithStakes();
 			networkRoom net = Network();
 
 			EngineHost.Click(StakeButtons()[1]);
@@ -65,7 +65,7 @@ public class RoomTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h);
-			RoomWithStakes(h, client);
+			RoomWithStakes();
 			h.Server.FindUser(client.user.userID).Coins = 20;	// spent elsewhere since the sign-in
 
 			EngineHost.Click(StakeButtons()[0]);
@@ -91,7 +91,7 @@ public class RoomTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h);
-			RoomWithStakes(h, client);
+			RoomWithStakes();
 
 			EngineHost.Click(StakeButtons()[4]);	// 5000 coins
 			EngineHost.Run(1f);
@@ -108,7 +108,7 @@ public class RoomTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h, wins: 7, fails: 3);
-			roomScript room = RoomWithStakes(h, client);
+			roomScript room = RoomWithStakes();
 			Assert.NotNull(GameObject.Find("reviewImage"));
 
 			room.reviewImageClick();
@@ -133,7 +133,7 @@ public class RoomTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h, wins, fails, flags);
-			RoomWithStakes(h, client);
+			RoomWithStakes();
 
 			Assert.Equal(offered, GameObject.Find("reviewImage") != null);
 			Assert.Equal(offered ? -429f : -131f, StakeButtons()[0].transform.localPosition.y);
@@ -158,7 +158,7 @@ public class RoomTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h);
-			RoomWithStakes(h, client);
+			RoomWithStakes();
 			networkRoom net = Network();
 			EngineHost.Click(StakeButtons()[1]);
 			Assert.True(Harness.RunUntil(() => State(net) == "WAIT_FOR_CONNECT_TO_ROOM"));
@@ -198,7 +198,7 @@ public class RoomTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h);
-			RoomWithStakes(h, client);
+			RoomWithStakes();
 			networkRoom net = Network();
 
 			// the stand-in's random join always fails (and creates a room), so the join is told here
