@@ -22,6 +22,8 @@ public class RoomTests
 				Assert.Equal(bet.WinCups.ToString(), Child(buttons[i], "winCups").GetComponent<Text>().text);
 				Assert.Equal("Fail: -" + bet.LoseCups, Child(buttons[i], "loseCups").GetComponent<Text>().text);
 			}
+			// a stake that needs cups is off for a new player (no cups), the server's inactive one too
+			Assert.Equal(new[] { true, false, false, false, false }, buttons.Select(b => b.GetComponent<Button>().enabled));
 			Assert.Equal(client.user.name, GameObject.Find("player1NameText").GetComponent<Text>().text);
 			Assert.False(Shown("gameOverFogFromHighToLow"));
 
@@ -41,7 +43,7 @@ public class RoomTests
 			RoomWithStakes();
 			networkRoom net = Network();
 
-			EngineHost.Click(StakeButtons()[1]);
+			EngineHost.Click(StakeButtons()[0]);
 			float searchStart = Time.realtimeSinceStartup;
 			Assert.True(Shown("challengeBackImage"));
 			Assert.True(Harness.RunUntil(() => PhotonNetwork.room != null && Shown("playersOnlineText")));
@@ -52,7 +54,7 @@ public class RoomTests
 			Assert.True(client.user.flgPlayWithBot);
 			Assert.False(PhotonNetwork.connected);
 			Assert.Same(net, Network());
-			Assert.Equal(100u, Get<Packet.GetBetsAnswerBetDcr>(net, "betDcr").betSum);
+			Assert.Equal(50u, Get<Packet.GetBetsAnswerBetDcr>(net, "betDcr").betSum);
 			Assert.Equal(900001u, net.player2Params.userID);
 			Assert.Equal(31u, net.player2Params.Wins);
 			Assert.Equal("900001", net.player2NameText.text);
@@ -90,10 +92,10 @@ public class RoomTests
 	public void WithCoinsShortOfTheFeeTheLobbyOffersTheStoreInsteadOfSearching()
 	{
 		using (var h = new Harness()) {
-			ClientWork client = SignIn(h);
+			ClientWork client = SignIn(h, coins: 40);
 			RoomWithStakes();
 
-			EngineHost.Click(StakeButtons()[4]);	// 5000 coins
+			EngineHost.Click(StakeButtons()[0]);	// 50 coins
 			EngineHost.Run(1f);
 
 			Assert.True(Shown("noMoneyBackgroundImage"));
@@ -160,7 +162,7 @@ public class RoomTests
 			ClientWork client = SignIn(h);
 			RoomWithStakes();
 			networkRoom net = Network();
-			EngineHost.Click(StakeButtons()[1]);
+			EngineHost.Click(StakeButtons()[0]);
 			Assert.True(Harness.RunUntil(() => State(net) == "WAIT_FOR_CONNECT_TO_ROOM"));
 
 			EngineHost.Broadcast("OnPhotonPlayerConnected", new object[] { null });
