@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using GameServer;
 using UnityEngine;
@@ -86,7 +87,8 @@ public class WheelTests
 			uint prize = Server.WheelPrizes[(border + 12) % 16];
 
 			EngineHost.SendMessage(wheel, "StartRotateWheel");
-			Assert.Equal(new[] { "255", "20", (before + 20).ToString() }, Journal()[1..4]);	// the smallest prize is saved as the spin starts
+			uint least = Server.WheelPrizes.Min();
+			Assert.Equal(new[] { "255", least.ToString(), (before + least).ToString() }, Journal()[1..4]);	// the smallest prize is saved as the spin starts
 			Assert.Equal(prize.ToString(), TextOf("WheelWinText").text);
 			Assert.True(Harness.RunUntil(() => Shown("singleModeButton"), 60f));
 
@@ -115,7 +117,7 @@ public class WheelTests
 			EngineHost.Frame();
 			Assert.False(TextOf("PushToRotatateWheelText").enabled);
 
-			EngineHost.Frame(3720f);
+			EngineHost.Frame(3720f);	// an hour on the menu, in one frame
 			Assert.Matches("^00:00:0[45]$", TextOf("prizeTimeText").text);
 			EngineHost.Run(5f);
 			Assert.Equal("Get bonus!", TextOf("prizeTimeText").text);
@@ -171,8 +173,8 @@ public class WheelTests
 
 			Assert.True(SignInAsGuest(Restart(h)));
 			Assert.True(Harness.RunUntil(() => Shown("singleModeButton")));
-			Assert.Equal(1020u, server.Coins);
-			Assert.Equal(1020u, Client.user.CoinsNum);
+			Assert.Equal(1000u + Server.WheelPrizes.Min(), server.Coins);
+			Assert.Equal(1000u + Server.WheelPrizes.Min(), Client.user.CoinsNum);
 			Assert.True(server.SpinSecondsLeft > 0);
 			Assert.Null(Journal());
 			Assert.False(TextOf("PushToRotatateWheelText").enabled);
