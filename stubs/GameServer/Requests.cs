@@ -38,7 +38,7 @@ namespace GameServer {
 						user.Flags = (ushort)((user.Flags & ~1) | (r.U8() != 0 ? 1 : 0));
 						return Answers.SetParams(Protocol.NoError);
 					case Protocol.Purchase:
-						r.U32(); r.I64(); r.U32(); r.Bytes(32);
+						purchases.Add(new Purchase { UserID = user.UserID, Coins = r.U32(), PurchaseTime = r.I64(), CRC32 = r.U32(), ReceiptSHA256 = r.Bytes(32) });
 						return Answers.Purchase(Protocol.ErrPurchaseRefused, user.Coins);	// no purchase key here
 					case Protocol.GetBets:
 						return Answers.Bets(Protocol.NoError, Bets);

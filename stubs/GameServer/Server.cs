@@ -21,6 +21,15 @@ namespace GameServer {
 		public uint StartCoins = 1000;
 	}
 
+	/// <summary>A purchase request as the server read it.</summary>
+	public class Purchase {
+		public uint UserID;
+		public uint Coins;
+		public long PurchaseTime;
+		public uint CRC32;
+		public byte[] ReceiptSHA256;
+	}
+
 	public partial class Server : IDisposable {
 		/// <summary>Time between two spins of the wheel of fortune.</summary>
 		public const int WheelPeriodSeconds = 24 * 60 * 60;
@@ -44,6 +53,7 @@ namespace GameServer {
 		private readonly List<ServerUser> users = new List<ServerUser>();
 		private readonly List<ServerUser> bots = new List<ServerUser>();
 		private readonly List<Connection> connections = new List<Connection>();
+		private readonly List<Purchase> purchases = new List<Purchase>();
 		private readonly Random random = new Random();
 		private uint nextUserID = 1;
 		private int nextBot;
@@ -160,6 +170,11 @@ namespace GameServer {
 		/// <summary>Protocol connections accepted, and request frames received, since the start.</summary>
 		public int ConnectionsAccepted { get; private set; }
 		public int FramesReceived { get; private set; }
+
+		/// <summary>The purchase requests received (all refused), oldest first; a resend is not counted.</summary>
+		public IList<Purchase> Purchases {
+			get { lock (sync) { return purchases.ToList(); } }
+		}
 
 		/// <summary>Players signed in on an open connection.</summary>
 		public int PlayersOnline {

@@ -204,6 +204,12 @@ namespace UnityEngine
 			Engine.SendToAllScripts("OnApplicationPause", pause);
 		}
 
+		// The clip that source's PlayOneShot was last given (null: none).
+		public static AudioClip LastOneShot(AudioSource source)
+		{
+			return source == null ? null : source.lastOneShot;
+		}
+
 		internal static void AddLog(string text)
 		{
 			lock (Logs)
