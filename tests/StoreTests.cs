@@ -172,6 +172,7 @@ public class StoreTests
 			Assert.False(client.HaveToSendPurchase());
 			Assert.Empty(h.Server.Purchases);
 			Assert.Null(LastSound());
+			AssertNoException();
 		}
 	}
 
