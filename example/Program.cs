@@ -278,8 +278,8 @@ commands, one a line:
 			return target;
 		}
 
-		// The argument as the method takes it: an int, a float or a bool when its one parameter is
-		// one, a string otherwise.
+		// The argument as the method takes it: an int, a uint, a float or a bool when its one parameter
+		// is one, a string otherwise.
 		static object Argument(GameObject target, string method, string text) {
 			foreach (MonoBehaviour script in target.GetComponents<MonoBehaviour>()) {
 				foreach (MethodInfo info in script.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
@@ -289,6 +289,8 @@ commands, one a line:
 					Type type = info.GetParameters()[0].ParameterType;
 					if (type == typeof(int)) {
 						return int.Parse(text, CultureInfo.InvariantCulture);
+					} else if (type == typeof(uint)) {
+						return uint.Parse(text, CultureInfo.InvariantCulture);
 					} else if (type == typeof(float)) {
 						return float.Parse(text, CultureInfo.InvariantCulture);
 					} else if (type == typeof(bool)) {
