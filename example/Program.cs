@@ -24,6 +24,7 @@ namespace Example {
   --language L         the system language: English, Russian, ... (default English)
   --google ID:NAME     the account the Google Play stand-in signs in (default: none)
   --vk ID:FIRST:LAST   the account the VK stand-in signs in (default: none)
+  --players N          N other players on the server, for the rating table (default 0)
 commands, one a line:
   call <object> <method> [argument]   SendMessage to the named object, as a button wired in the scene
   click <object>                      invoke the object's Button.onClick listeners (added at run time)
@@ -98,6 +99,13 @@ commands, one a line:
 			serverOptions.Version = options.ServerVersion;
 			GameServer.Server server = new GameServer.Server(serverOptions);
 			server.Start();
+			// Player i: cups 100 - 5i and best tower 40 - 2i (places i + 1 while N <= 20), a guest, a VK
+			// player or a Google player in turn.
+			for (int i = 0; i < options.Players; i++) {
+				byte type = (byte)(i % 3);
+				server.AddPlayer("Player " + (i + 1), type, type == 0 ? "" : (type * 1000 + i + 1).ToString(),
+					(uint)Math.Max(100 - 5 * i, 0), (ushort)Math.Max(40 - 2 * i, 0), (uint)i, (uint)(i + 1));
+			}
 			return server;
 		}
 
@@ -355,6 +363,7 @@ commands, one a line:
 		public string ServerVersion;
 		public SystemLanguage Language = SystemLanguage.English;
 		public GooglePlayGames.PlayGamesPlatform.Account Google;
+		public int Players;
 		public VKPlugin.Account VK;
 		public bool Help;
 
@@ -393,6 +402,11 @@ commands, one a line:
 						break;
 					case "--language":
 						o.Language = ParseLanguage(value);
+						break;
+					case "--players":
+						if (!int.TryParse(value, out o.Players) || o.Players < 0 || o.Players > 1000) {
+							throw new ArgumentException("--players: not a number of players: " + value);
+						}
 						break;
 					case "--google":
 						o.Google = GoogleAccount(value);
