@@ -15,7 +15,7 @@ public class RatingTableTests
 	/// <summary>Twenty players: player i has cups 100 - 5i, best tower 40 - 2i, i wins, i + 1 fails, so
 	/// places i + 1 in both orders; guests, VK and Google players in turn, with social ids no other test uses
 	/// (the avatar cache lives as long as the process).</summary>
-	public static List<ServerUser> AddPlayers(Harness h)
+	internal static List<ServerUser> AddPlayers(Harness h)
 	{
 		idBlock++;
 		var players = new List<ServerUser>();
@@ -28,7 +28,7 @@ public class RatingTableTests
 
 	/// <summary>The VK player "Ivan Petrov" (id 555) that the VK stand-in signs in, already known to the
 	/// server with these numbers; the wheel is not due, so the menu opens on the game modes.</summary>
-	public static ServerUser AddMe(Harness h, uint cups, ushort maxTower)
+	internal static ServerUser AddMe(Harness h, uint cups, ushort maxTower)
 	{
 		ServerUser me = h.Server.AddPlayer("", 1, "555", cups, maxTower, 7, 3);
 		me.WheelReadyAt = DateTime.UtcNow.AddHours(1);
@@ -38,7 +38,7 @@ public class RatingTableTests
 
 	/// <summary>Builds the main menu, waits for the sign-in choice, signs in by the menu's method
 	/// (StartGuestMode, StartVKMode...) and waits for the wheel or the game modes.</summary>
-	public static ClientWork SignIn(Harness h, string method, out GameObject menu)
+	internal static ClientWork SignIn(Harness h, string method, out GameObject menu)
 	{
 		menu = h.MainMenu();
 		Assert.True(Harness.RunUntil(() => GameObject.Find("guestButton").GetComponent<Image>().enabled));
@@ -52,12 +52,12 @@ public class RatingTableTests
 		return GameObject.Find("Wheel").GetComponent<CircleCollider2D>().enabled || GameObject.Find("ratingButton").GetComponent<Image>().enabled;
 	}
 
-	public static bool Shown(string canvas)
+	internal static bool Shown(string canvas)
 	{
 		return GameObject.Find(canvas).GetComponent<Canvas>().enabled;
 	}
 
-	public static void OpenTable(GameObject menu)
+	internal static void OpenTable(GameObject menu)
 	{
 		EngineHost.SendMessage(menu, "RatingButtonClick");
 		Assert.True(Harness.RunUntil(() => Shown("canvasRatingTable")));
@@ -98,7 +98,7 @@ public class RatingTableTests
 	}
 
 	/// <summary>A row of the table, named by its index as the table names them.</summary>
-	public static GameObject Row(string index)
+	internal static GameObject Row(string index)
 	{
 		return utils.FindChildByName(GameObject.Find("Content"), index);
 	}
