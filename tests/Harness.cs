@@ -53,6 +53,19 @@ public class Harness : IDisposable
 		return RunUntil(client.AreYouReadToConnectToServer, seconds) && client.TryToConnectToServerIfReady() && RunUntil(client.IsReadyToWorkWithServer, seconds);
 	}
 
+	/// <summary>No script threw: the engine logs what a script's message throws and goes on.</summary>
+	public static void AssertNoException()
+	{
+		lock (EngineHost.Logs)
+			Xunit.Assert.DoesNotContain(EngineHost.Logs, line => line.Contains("Exception"));
+	}
+
+	/// <summary>The text of the scene's Text object of that name.</summary>
+	public static string TextOf(string name)
+	{
+		return GameObject.Find(name).GetComponent<UnityEngine.UI.Text>().text;
+	}
+
 	public static bool RunUntil(Func<bool> condition, float seconds = 30f)
 	{
 		return EngineHost.RunUntil(condition, seconds);

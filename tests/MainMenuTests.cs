@@ -52,10 +52,6 @@ public class MainMenuTests : IDisposable
 		return go.GetComponent<Image>() != null ? go.GetComponent<Image>().enabled : go.GetComponent<Text>().enabled;
 	}
 
-	static string TextOf(string name)
-	{
-		return GameObject.Find(name).GetComponent<Text>().text;
-	}
 
 	static bool DialogOpen()
 	{
@@ -75,11 +71,6 @@ public class MainMenuTests : IDisposable
 		return menu;
 	}
 
-	static void NoExceptions()
-	{
-		lock (EngineHost.Logs)
-			Assert.DoesNotContain(EngineHost.Logs, line => line.Contains("Exception"));
-	}
 
 	static bool Logged(string text)
 	{
@@ -114,7 +105,7 @@ public class MainMenuTests : IDisposable
 			Assert.Equal(user.socialNetPictureURL, server.PictureURL);
 			Assert.Equal(1, SavedSocialNet());
 			Assert.True(Harness.RunUntil(() => user.socialNetPictureTexture != null));
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -129,7 +120,7 @@ public class MainMenuTests : IDisposable
 			Assert.True(Harness.RunUntil(InMenu));
 			Assert.Equal("Olga Ivanova", Client().user.socialNetName);
 			Assert.Equal(Client().user.userID, h.Server.FindUserBySocialID(1, "77").UserID);
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -158,7 +149,7 @@ public class MainMenuTests : IDisposable
 			Assert.True(Shown("enterChoosePanel"));
 			Assert.False(Client().IsConnectedToServer());
 			Assert.Null(h.Server.FindUserBySocialID(1, "4242"));
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -184,7 +175,7 @@ public class MainMenuTests : IDisposable
 			Assert.Equal("Anna", server.Name);
 			Assert.Equal(2, SavedSocialNet());
 			Assert.True(Harness.RunUntil(() => user.socialNetPictureTexture != null));
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -201,7 +192,7 @@ public class MainMenuTests : IDisposable
 			Assert.True(Harness.RunUntil(InMenu));
 			Assert.Equal(2, Client().user.socialNetType);
 			Assert.Equal(userID, Client().user.userID);
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -217,7 +208,7 @@ public class MainMenuTests : IDisposable
 			Assert.True(Harness.RunUntil(InMenu));
 			Assert.Null(Client().user.socialNetPictureURL);
 			Assert.Equal("", h.Server.FindUserBySocialID(2, "g17").PictureURL);
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -238,7 +229,7 @@ public class MainMenuTests : IDisposable
 			Assert.True(Shown("enterChoosePanel"));
 			Assert.False(Client().IsConnectedToServer());
 			Assert.Empty(h.Server.Users);
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -271,7 +262,7 @@ public class MainMenuTests : IDisposable
 			Assert.False(Client().IsConnectedToServer());
 			Assert.True(Client().AreYouReadToConnectToServer());
 			Assert.True(Harness.RunUntil(() => h.Server.PlayersOnline == 0));
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -300,7 +291,7 @@ public class MainMenuTests : IDisposable
 			EngineHost.SendMessage(GameObject.Find("tools"), "GoToUpdateAppURL");
 			lock (EngineHost.OpenedURLs)
 				Assert.Equal(new[] { StoreURL }, EngineHost.OpenedURLs);
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -347,7 +338,7 @@ public class MainMenuTests : IDisposable
 			Assert.False(Shown("volumeOffButton"));
 			Assert.False(sfx.mute);
 			Assert.Equal(1f, EncryptedPlayerPrefs.GetFloat("volume", -1f));
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -379,7 +370,7 @@ public class MainMenuTests : IDisposable
 			EngineHost.Frame();
 			EngineHost.Click(GameObject.Find("DialogBoxYesButton"));
 			Assert.True(EngineHost.QuitRequested);
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -409,13 +400,13 @@ public class MainMenuTests : IDisposable
 			EngineHost.SystemLanguage = language;
 			GameObject menu = AtSignInChoice(h);
 
-			Assert.Equal(guest, TextOf("guestButtonText"));
-			Assert.Equal(logIn, TextOf("logInThroughText"));
-			Assert.Equal(yes, TextOf("DialogBoxYesButtonText"));
+			Assert.Equal(guest, Harness.TextOf("guestButtonText"));
+			Assert.Equal(logIn, Harness.TextOf("logInThroughText"));
+			Assert.Equal(yes, Harness.TextOf("DialogBoxYesButtonText"));
 			VKPlugin.SignInAccount = new VKPlugin.Account { Id = 4242 };
 			EngineHost.SendMessage(menu, "StartVKMode");
-			Assert.Equal(connectingToVK, TextOf("checkInternetConnectionText"));
-			NoExceptions();
+			Assert.Equal(connectingToVK, Harness.TextOf("checkInternetConnectionText"));
+			Harness.AssertNoException();
 		}
 	}
 
@@ -464,7 +455,7 @@ public class MainMenuTests : IDisposable
 			if (change == ParamsChange)
 				Assert.Equal(17, server.MaxTower);
 			Assert.Equal(server.Coins, client.user.CoinsNum);
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 

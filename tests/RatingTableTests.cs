@@ -108,11 +108,6 @@ public class RatingTableTests
 		return utils.FindChildByName(row, name).GetComponent<Text>().text;
 	}
 
-	static void AssertNoException()
-	{
-		lock (EngineHost.Logs)
-			Assert.DoesNotContain(EngineHost.Logs, l => l.Contains("Exception"));
-	}
 
 	[Fact]
 	public void SignedInPlayerSeesTheTopNineByTowerThenByCupsAndEscapeClosesIt()
@@ -144,7 +139,7 @@ public class RatingTableTests
 			EngineHost.Frame();
 			Assert.False(Shown("canvasRatingTable"));
 			Assert.True(GameObject.Find("ratingButton").GetComponent<Image>().enabled);
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -175,7 +170,7 @@ public class RatingTableTests
 			EngineHost.Click(GameObject.Find("ToRatingTopButton"));
 			Loaded(client);
 			Assert.Equal("gold silver bronze 4 5 6 7 8 9 down me15", Layout());
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -266,7 +261,7 @@ public class RatingTableTests
 			Assert.False(utils.FindChildByName(GameObject.Find("canvasRatingTable"), "ratingShadow").activeSelf);
 			Assert.Equal("gold silver bronze 4 5 6 7 8 9 down me22", Layout());
 			Assert.Equal("Olga Sidorova", Child(GameObject.Find("ToUserRatingButton"), "name1"));
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 }

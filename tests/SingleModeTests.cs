@@ -189,16 +189,7 @@ public class SingleModeTests
 		return b.enabled;
 	}
 
-	static string Text(string name)
-	{
-		return GameObject.Find(name).GetComponent<Text>().text;
-	}
 
-	static void NoExceptions()
-	{
-		lock (EngineHost.Logs)
-			Assert.DoesNotContain(EngineHost.Logs, l => l.Contains("Exception"));
-	}
 
 	static void Near(float expected, float actual, float within = 0.01f)
 	{
@@ -242,7 +233,7 @@ public class SingleModeTests
 				Assert.True(stone.GetComponent<stoneTransform>().enabled);
 				Assert.True(stone.transform.GetChild(0).gameObject.activeSelf);
 			}
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -283,7 +274,7 @@ public class SingleModeTests
 				Assert.True(stone.transform.GetChild(i).gameObject.activeSelf);
 				Assert.True(stone.transform.GetChild(i).GetComponent<stoneRotate>().enabled);
 			}
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -334,7 +325,7 @@ public class SingleModeTests
 			s.Point(at.x, at.y - 3f);
 			EngineHost.Frame();
 			Near(180f, stone.transform.rotation.eulerAngles.z);
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -349,8 +340,8 @@ public class SingleModeTests
 			s.Land(first, 0f, 1f, s.Floor);
 
 			Assert.Equal("Stone", first.tag);
-			Assert.Equal("1", Text("stoneCountText"));
-			Assert.Equal("1", Text("stoneCountGOText"));
+			Assert.Equal("1", Harness.TextOf("stoneCountText"));
+			Assert.Equal("1", Harness.TextOf("stoneCountGOText"));
 			Assert.False(first.GetComponent<stoneTransform>().enabled);
 			Assert.False(first.transform.GetChild(0).gameObject.activeSelf);
 			Assert.Equal(1f, first.GetComponent<Rigidbody2D>().gravityScale);
@@ -368,9 +359,9 @@ public class SingleModeTests
 
 			GameObject second = s.Pull();
 			s.Land(second, 0.2f, 2f, first);
-			Assert.Equal("2", Text("stoneCountText"));
+			Assert.Equal("2", Harness.TextOf("stoneCountText"));
 			Assert.False(first.GetComponent<Rigidbody2D>().isKinematic);
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -391,7 +382,7 @@ public class SingleModeTests
 				Assert.Equal(3, s.Single.currentMenuIndex);
 				Assert.True(Shown("saveBackground") && Shown("skipButton") && Shown("savePriceButton"));
 				Assert.False(Shown("resumeButton") || Shown("goToStoreButton"));
-				Assert.Equal("100", Text("stonesLeftPriceText"));
+				Assert.Equal("100", Harness.TextOf("stonesLeftPriceText"));
 				Assert.True(stone.GetComponent<Rigidbody2D>().isKinematic);
 				Assert.False(Shown("pauseButton"));
 				Assert.False(s.Single.waitToStopStones);
@@ -403,7 +394,7 @@ public class SingleModeTests
 			stone.GetComponent<Rigidbody2D>().Sleep();
 			EngineHost.Run(1.5f);
 			Assert.False(s.Offered);
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -426,7 +417,7 @@ public class SingleModeTests
 				EngineHost.Frame();
 			}
 			EngineHost.SendMessage(top, "OnCollisionEnter2D", EngineHost.Collision(s.Ground));
-			Assert.Equal("100", Text("stonesLeftPriceText"));
+			Assert.Equal("100", Harness.TextOf("stonesLeftPriceText"));
 
 			s.Single.removeLastStoneButtonClick();
 			Assert.Equal(900u, s.Client.user.CoinsNum);
@@ -447,7 +438,7 @@ public class SingleModeTests
 			Assert.False(Shown("saveBackground"));
 			Assert.True(Shown("pauseButton"));
 			Assert.True(s.Offered);
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -475,7 +466,7 @@ public class SingleModeTests
 			Assert.Equal(1f, Time.timeScale);
 			Assert.True(s.Single.showSaveMenu);
 			Assert.True(Shown("saveBackground") && Shown("youDontHaveCoinsImage"));
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -504,7 +495,7 @@ public class SingleModeTests
 			Assert.False(s.Single.showSaveMenu);
 			Assert.Equal(1, s.Single.currentMenuIndex);
 			Assert.True(Shown("gameOverBackground"));
-			Assert.Equal("2", Text("stoneCountGOText"));
+			Assert.Equal("2", Harness.TextOf("stoneCountGOText"));
 			Assert.True(Harness.RunUntil(() => h.Server.FindUser(user).MaxTower == 2));
 			Assert.Equal((ushort)2, s.Client.user.maxTower);
 
@@ -517,7 +508,7 @@ public class SingleModeTests
 				Assert.Equal("mainMenu", Application.loadedLevelName);
 			}
 			Assert.True(bottom == null);
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -568,7 +559,7 @@ public class SingleModeTests
 			EngineHost.Click(GameObject.Find("DialogBoxYesButton"));
 			Assert.Equal("mainMenu", Application.loadedLevelName);
 			Assert.Equal(1f, Time.timeScale);
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -598,8 +589,8 @@ public class SingleModeTests
 			}
 
 			s.Single.ShowSaveMenu(true);
-			Assert.Equal(price.ToString(), Text("stonesLeftPriceText"));
-			NoExceptions();
+			Assert.Equal(price.ToString(), Harness.TextOf("stonesLeftPriceText"));
+			Harness.AssertNoException();
 		}
 	}
 
@@ -628,7 +619,7 @@ public class SingleModeTests
 			Assert.Equal(!nextStone, s.Single.waitToStopStones);
 			Assert.Equal(nextStone, s.Offered);
 			Assert.Equal(nextStone, stone.GetComponent<Rigidbody2D>().isKinematic);
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -657,7 +648,7 @@ public class SingleModeTests
 			Assert.True(Harness.RunUntil(() => !s.Chooser.AreYouMovingNow(), 3f));
 			Near(endSlot * slot, s.Chooser.virtPositionX);
 			Assert.Equal(endSlot + 1, s.Chooser.GetCurrentStoneID());
-			NoExceptions();
+			Harness.AssertNoException();
 		}
 	}
 }

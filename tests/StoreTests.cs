@@ -39,11 +39,6 @@ public class StoreTests
 		return EngineHost.LastOneShot(GameObject.Find("sfx").GetComponent<AudioSource>());
 	}
 
-	static void AssertNoException()
-	{
-		lock (EngineHost.Logs)
-			Assert.DoesNotContain(EngineHost.Logs, line => line.Contains("Exception"));
-	}
 
 	[Fact]
 	public void StoreOpensAndClosesByEscapeAndBackButton()
@@ -68,7 +63,7 @@ public class StoreTests
 			EngineHost.Click(GameObject.Find("storeBackButton"));
 			Assert.False(Shown("canvasStore"));
 			Assert.True(modes.enabled);
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -100,7 +95,7 @@ public class StoreTests
 			Assert.Equal(5, client.lastServerError);	// purchase refused
 			Assert.Equal(before, client.user.CoinsNum);	// the server's count
 			Assert.True(client.IsReadyToWorkWithServer());
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -136,7 +131,7 @@ public class StoreTests
 			Assert.Equal(before, client.user.CoinsNum);
 			EngineHost.SendMessage(menu, "showShop");
 			Assert.True(Shown("canvasStore"));
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -155,7 +150,7 @@ public class StoreTests
 			Assert.False(client.HaveToSendPurchase());
 			Assert.Empty(h.Server.Purchases);
 			Assert.True(Shown("canvasStore"));
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -172,7 +167,7 @@ public class StoreTests
 			Assert.False(client.HaveToSendPurchase());
 			Assert.Empty(h.Server.Purchases);
 			Assert.Null(LastSound());
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 

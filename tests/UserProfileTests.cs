@@ -9,10 +9,6 @@ using Xunit;
 /// other users" flag sent to the server and the link to the player's page.</summary>
 public class UserProfileTests
 {
-	static string Text(string name)
-	{
-		return GameObject.Find(name).GetComponent<Text>().text;
-	}
 
 	static bool ImageShown(string name)
 	{
@@ -46,8 +42,8 @@ public class UserProfileTests
 			EngineHost.Click(RatingTableTests.Row(row));
 			Assert.True(RatingTableTests.Shown("canvasUserProfile"));
 			Assert.Equal(new[] { player.Name, player.UserID.ToString(), player.Cups.ToString(), place, player.Wins.ToString(), player.Fails.ToString(), player.MaxTower.ToString(), place, "1000" },
-				new[] { Text("userProfileName"), Text("userProfileId"), Text("userProfileCups"), Text("userProfileCupsPlace"), Text("userProfileWins"), Text("userProfileFails"),
-					Text("userProfileMaxTower"), Text("userProfileMaxTowerPlace"), Text("userProfileCoins") });
+				new[] { Harness.TextOf("userProfileName"), Harness.TextOf("userProfileId"), Harness.TextOf("userProfileCups"), Harness.TextOf("userProfileCupsPlace"), Harness.TextOf("userProfileWins"), Harness.TextOf("userProfileFails"),
+					Harness.TextOf("userProfileMaxTower"), Harness.TextOf("userProfileMaxTowerPlace"), Harness.TextOf("userProfileCoins") });
 			Assert.Equal(new[] { !google, google }, new[] { ImageShown("vkUserIcon"), ImageShown("gplusUserIcon") });
 			string crown = google ? "crownBronzeImage" : "crownSilverImage";
 			Assert.True(ImageShown(crown) && ImageShown(crown + "2"));
@@ -94,8 +90,8 @@ public class UserProfileTests
 			RatingTableTests.OpenTable(menu);
 
 			EngineHost.Click(RatingTableTests.Row("0"));
-			Assert.Equal(socialNetType == 0 ? "1" : "Top", Text("userProfileName"));	// a guest by id
-			Assert.Equal(socialNetType == 0 ? "---" : "1", Text("userProfileCupsPlace"));
+			Assert.Equal(socialNetType == 0 ? "1" : "Top", Harness.TextOf("userProfileName"));	// a guest by id
+			Assert.Equal(socialNetType == 0 ? "---" : "1", Harness.TextOf("userProfileCupsPlace"));
 			EngineHost.Click(GameObject.Find("userProfileImage"));
 
 			Assert.Equal(url == null ? new string[0] : new[] { url }, EngineHost.OpenedURLs);
@@ -115,8 +111,8 @@ public class UserProfileTests
 			EngineHost.SendMessage(menu, "UpdateUserProfilePanel");
 			Assert.True(RatingTableTests.Shown("canvasUserProfile"));
 			Assert.Equal(new[] { "Ivan Petrov", me.UserID.ToString(), "120", "1", "7", "3", "13", "15", "1000" },
-				new[] { Text("userProfileName"), Text("userProfileId"), Text("userProfileCups"), Text("userProfileCupsPlace"), Text("userProfileWins"), Text("userProfileFails"),
-					Text("userProfileMaxTower"), Text("userProfileMaxTowerPlace"), Text("userProfileCoins") });
+				new[] { Harness.TextOf("userProfileName"), Harness.TextOf("userProfileId"), Harness.TextOf("userProfileCups"), Harness.TextOf("userProfileCupsPlace"), Harness.TextOf("userProfileWins"), Harness.TextOf("userProfileFails"),
+					Harness.TextOf("userProfileMaxTower"), Harness.TextOf("userProfileMaxTowerPlace"), Harness.TextOf("userProfileCoins") });
 			Assert.True(ImageShown("crownGoldImage") && ImageShown("vkUserIcon") && ImageShown("vkExitButton"));
 			Assert.False(ImageShown("crownBronzeImage2"));
 			Assert.Same(client.user.socialNetPictureTexture, Picture());

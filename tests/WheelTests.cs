@@ -62,11 +62,6 @@ public class WheelTests
 		return Restart(h);
 	}
 
-	static void AssertNoException()
-	{
-		lock (EngineHost.Logs)
-			Assert.DoesNotContain(EngineHost.Logs, l => l.Contains("Exception"));
-	}
 
 	[Fact]
 	public void NewPlayerSpinsTheWheelAndGetsThePrize()
@@ -99,7 +94,7 @@ public class WheelTests
 			Assert.Null(Journal());
 			Assert.False(TextOf("PushToRotatateWheelText").enabled);
 			Assert.True(Shown("versusModeButton"));
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -126,7 +121,7 @@ public class WheelTests
 			EngineHost.Frame();
 			Assert.True(TextOf("PushToRotatateWheelText").enabled);
 			Assert.False(Shown("singleModeButton"));
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -158,7 +153,7 @@ public class WheelTests
 
 			Assert.Equal(new uint[] { 1000, 1002, 1005, 1009, 1015, 1024, 1037, 1056, 1084, 1126, 1189, 1283, 1424, 1500 }, shown.ToArray());
 			Assert.Equal(1500u, server.Coins);
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -178,7 +173,7 @@ public class WheelTests
 			Assert.True(server.SpinSecondsLeft > 0);
 			Assert.Null(Journal());
 			Assert.False(TextOf("PushToRotatateWheelText").enabled);
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -203,7 +198,7 @@ public class WheelTests
 			Assert.True(Harness.RunUntil(() => Shown("singleModeButton"), 60f));
 			Assert.Equal(1000u + prize, server.Coins);
 			Assert.Equal(1000u + prize, Client.user.CoinsNum);
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
