@@ -66,7 +66,7 @@ public class OnlineModeTests
 			// the placed stones have put their rotate handles away; the prefabs keep theirs
 			Assert.All(Placed(), s => Assert.False(s.transform.GetChild(0).gameObject.activeSelf));
 			Assert.All(game.stones, s => Assert.True(s.transform.GetChild(0).gameObject.activeSelf));
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -101,7 +101,7 @@ public class OnlineModeTests
 
 			Land(BotTakesAStone(client, new List<byte>(), null), Top());	// the server's move, no trial's
 			TurnPasses(game, false);
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -133,7 +133,7 @@ public class OnlineModeTests
 			EngineHost.Frame();
 			Assert.Equal("room", Application.loadedLevelName);
 			Assert.True(search == null);	// the room starts a new search object
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -162,7 +162,7 @@ public class OnlineModeTests
 			Assert.Equal(900u, user.Coins);
 
 			Assert.True(Harness.RunUntil(() => Application.loadedLevelName == "room", 31f));
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -193,7 +193,7 @@ public class OnlineModeTests
 			if (!opponentLeaves)
 				Assert.Equal("00:00", (side == 1 ? game.player1TimerText : game.player2TimerText).text);
 			Assert.True(Harness.RunUntil(() => won ? user.Wins == 1 && user.Coins == 1080 : user.Fails == 1));
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -247,7 +247,7 @@ public class OnlineModeTests
 			Rpc(script, "OpponentWin", 1);
 			Assert.True(GameObject.Find("youLose").GetComponent<Animator>().enabled);
 			Assert.True(Harness.RunUntil(() => h.Server.FindUser(client.user.userID).Fails == 1));
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -280,7 +280,7 @@ public class OnlineModeTests
 			Assert.True(Harness.RunUntil(() => Bubble("player1Panel") == "Good game", 1f));
 			Assert.True(Harness.RunUntil(() => Bubble("player2Panel") == "Good game", 10f));	// the bot's, in a server answer
 			Assert.True(Harness.RunUntil(() => GameObject.FindGameObjectsWithTag("chatMessage").Length == 0, 5.5f));
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -296,7 +296,7 @@ public class OnlineModeTests
 
 			Assert.True(Harness.RunUntil(() => Bubble("player2Panel") == "Fall!", 1f));
 			Assert.Equal("", Bubble("player1Panel"));
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -334,7 +334,7 @@ public class OnlineModeTests
 			Assert.Equal(Application.version, EncryptedPlayerPrefs.GetString("tutorAppVersion", ""));
 			Tools().PlayOneVsOneClick();	// seen: straight to the room
 			Assert.Equal("room", Application.loadedLevelName);
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 }

@@ -31,7 +31,7 @@ public class RoomTests
 			EngineHost.Frame();
 			Assert.Equal("mainMenu", Application.loadedLevelName);
 			Assert.Null(Find("unityNetwork"));
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -58,7 +58,7 @@ public class RoomTests
 			Assert.Equal(900001u, net.player2Params.userID);
 			Assert.Equal(31u, net.player2Params.Wins);
 			Assert.Equal("900001", net.player2NameText.text);
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -84,7 +84,7 @@ public class RoomTests
 			Assert.False(Shown("challengeBackImage"));
 			Assert.True(Shown("bidsBackground"));
 			Assert.Equal("room", Application.loadedLevelName);
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -101,7 +101,7 @@ public class RoomTests
 			Assert.True(Shown("noMoneyBackgroundImage"));
 			Assert.False(Shown("challengeBackImage"));
 			Assert.False(PhotonNetwork.connected);
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -123,7 +123,7 @@ public class RoomTests
 			Assert.True(client.user.userReviewed);
 			Assert.Contains("market://details?id=com.ixnevo.towerstones", EngineHost.OpenedURLs);
 			Assert.Null(GameObject.Find("reviewImage"));
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -139,7 +139,7 @@ public class RoomTests
 
 			Assert.Equal(offered, GameObject.Find("reviewImage") != null);
 			Assert.Equal(offered ? -429f : -131f, StakeButtons()[0].transform.localPosition.y);
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -189,7 +189,7 @@ public class RoomTests
 			Assert.False(client.user.flgPlayWithBot);
 			Assert.Equal(1, Get<int>(net, "type"));
 			Assert.Equal(77u, net.player2Params.userID);
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 
@@ -221,7 +221,7 @@ public class RoomTests
 				Assert.Equal("ERROR", State(net));
 				Assert.True(Shown("randomBackButton"));
 			}
-			AssertNoException();
+			Harness.AssertNoException();
 		}
 	}
 }
