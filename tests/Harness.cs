@@ -14,6 +14,14 @@ public class Harness : IDisposable
 	public readonly Server Server;
 	readonly string dataPath = Path.Combine(Path.GetTempPath(), "stonetower-tests", Guid.NewGuid().ToString("N"));
 
+	// The frames run on a pool thread and time is simulated: with the pool at its minimum (the
+	// cores), the server stand-in's and ClientWork's callbacks can wait long enough in real time for
+	// the scripts' simulated time-outs to expire.
+	static Harness()
+	{
+		System.Threading.ThreadPool.SetMinThreads(32, 32);
+	}
+
 	public Harness() : this(new ServerOptions())
 	{
 	}
