@@ -412,12 +412,7 @@ public static class MainMenuScene {
 	// A prefab under construction: built inactive, so that it gets no messages; OutOfScene then takes
 	// it out of the scene.
 	static GameObject Prefab(string name, bool ui = false) {
-		GameObject go = new GameObject(name);
-		go.SetActive(false);
-		if (ui) {
-			go.AddComponent<RectTransform>();
-		}
-		return go;
+		return Root(name, ui);
 	}
 
 	// Makes a built prefab an asset, as the engine keeps prefabs: not found, not woken, not updated,
