@@ -1134,10 +1134,10 @@ public class ClientWork : MonoBehaviour {
 						state_ = ClientWorkState.INTERNET_ERROR;
 					} else {
 						serverAddress = serversList[currentServerIDToConnect].ToString();
+						state_ = ClientWorkState.WAIT_TO_CONNECT_TO_SERVER;	// ждем ответа еще до начала подключения: ответ может прийти раньше, чем ConnectToServer вернется
 						if (!ConnectToServer(serverAddress, 8080)) { // Если подключение не удалось, повторяем для других IP адресов серверов
 							currentServerIDToConnect++;
-						} else {
-							state_ = ClientWorkState.WAIT_TO_CONNECT_TO_SERVER;
+							state_ = ClientWorkState.TRY_CONNECT_TO_SERVER;
 						}
 					}
 				}
