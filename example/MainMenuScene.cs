@@ -85,7 +85,7 @@ public static class MainMenuScene {
 		GameObject wheel = BuildWheel();
 		GameObject rating = BuildRatingTable();
 		GameObject profile = BuildUserProfile();
-		GameObject shop = BuildStore();
+		GameObject shop = BuildStore("mainMenuScript");
 		GameObject dialog = BuildDialogBox();
 
 		// The objects wake in the order of the scene: the menu first, which makes "scripts", "sfx" and
@@ -360,8 +360,9 @@ public static class MainMenuScene {
 	}
 
 	// The store: one item a product, its Buy button wired in the scene to utils.initPurchase with the
-	// product id (here: call tools initPurchase <id>).
-	static GameObject BuildStore() {
+	// product id (here: call tools initPurchase <id>). The back button closes it through the CloseShop
+	// of the scene's script, the object named owner.
+	internal static GameObject BuildStore(string owner) {
 		GameObject canvasStore = Root("canvasStore", true);
 		canvasStore.AddComponent<Canvas>().enabled = false;
 		GameObject panel = ImageObject(canvasStore, "storePanel", true);
@@ -371,20 +372,20 @@ public static class MainMenuScene {
 			GameObject item = Labelled(panel, "storeItem" + coins[i], coins[i], true);
 			Labelled(item, "buyButton", "Buy", true);
 		}
-		// The scene wires the back button to hide the store and rebuild the menu's screen.
+		// The scene wires the back button to hide the store and rebuild the screen under it.
 		GameObject back = Labelled(panel, "storeBackButton", null, true);
 		back.AddComponent<Button>().onClick.AddListener(() => {
 			canvasStore.GetComponent<Canvas>().enabled = false;
-			GameObject menu = GameObject.Find("mainMenuScript");
-			if (menu != null) {
-				menu.GetComponent<mainMenuScript>().CloseShop();
+			GameObject script = GameObject.Find(owner);
+			if (script != null) {
+				EngineHost.SendMessage(script, "CloseShop");
 			}
 		});
 		return canvasStore;
 	}
 
 	// The dialog that Escape opens on the menu: Yes quits, No closes it.
-	static GameObject BuildDialogBox() {
+	internal static GameObject BuildDialogBox() {
 		GameObject dialog = Root(DialogBoxName, true);
 		dialog.AddComponent<Canvas>().enabled = false;
 		GameObject panel = ImageObject(dialog, "DialogBoxPanel", true);
@@ -400,7 +401,7 @@ public static class MainMenuScene {
 	}
 
 	// A root object of the scene, inactive until Build has filled the whole scene.
-	static GameObject Root(string name, bool ui = false) {
+	internal static GameObject Root(string name, bool ui = false) {
 		GameObject go = new GameObject(name);
 		go.SetActive(false);
 		if (ui) {
@@ -411,30 +412,30 @@ public static class MainMenuScene {
 
 	// A prefab under construction: built inactive, so that it gets no messages; OutOfScene then takes
 	// it out of the scene.
-	static GameObject Prefab(string name, bool ui = false) {
+	internal static GameObject Prefab(string name, bool ui = false) {
 		return Root(name, ui);
 	}
 
 	// Makes a built prefab an asset, as the engine keeps prefabs: not found, not woken, not updated,
 	// not destroyed by LoadLevel, and copied active by Instantiate.
-	static GameObject OutOfScene(GameObject prefab) {
+	internal static GameObject OutOfScene(GameObject prefab) {
 		return EngineHost.Prefab(prefab);
 	}
 
-	static GameObject UIObject(GameObject parent, string name) {
+	internal static GameObject UIObject(GameObject parent, string name) {
 		GameObject go = new GameObject(name);
 		go.AddComponent<RectTransform>();
 		go.transform.SetParent(parent.transform, false);
 		return go;
 	}
 
-	static GameObject ImageObject(GameObject parent, string name, bool shown) {
+	internal static GameObject ImageObject(GameObject parent, string name, bool shown) {
 		GameObject go = UIObject(parent, name);
 		go.AddComponent<Image>().enabled = shown;
 		return go;
 	}
 
-	static GameObject TextObject(GameObject parent, string name, string text, bool shown) {
+	internal static GameObject TextObject(GameObject parent, string name, string text, bool shown) {
 		GameObject go = UIObject(parent, name);
 		Text t = go.AddComponent<Text>();
 		t.text = text;
@@ -444,7 +445,7 @@ public static class MainMenuScene {
 
 	// A button as the scripts see it: its image, and its label as a child named after it when it has
 	// one. The Button itself only where a script or the scene's wiring uses it.
-	static GameObject Labelled(GameObject parent, string name, string label, bool shown) {
+	internal static GameObject Labelled(GameObject parent, string name, string label, bool shown) {
 		GameObject go = ImageObject(parent, name, shown);
 		if (label != null) {
 			TextObject(go, name + "Text", label, shown);
@@ -452,18 +453,18 @@ public static class MainMenuScene {
 		return go;
 	}
 
-	static Sprite BlankSprite() {
+	internal static Sprite BlankSprite() {
 		Texture2D texture = new Texture2D(2, 2);
 		return Sprite.Create(texture, new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
 	}
 
-	static AudioClip Clip(string name) {
+	internal static AudioClip Clip(string name) {
 		AudioClip clip = new AudioClip();
 		clip.name = name;
 		return clip;
 	}
 
-	static AudioClip[] Clips(string name, int count) {
+	internal static AudioClip[] Clips(string name, int count) {
 		AudioClip[] clips = new AudioClip[count];
 		for (int i = 0; i < count; i++) {
 			clips[i] = Clip(name + i);

@@ -1,7 +1,8 @@
-// The host: does the engine's part for the first scene and nothing more. It starts the game's server
-// stand-in in this process, points the scripts' address settings at it, loads "mainMenu" (built by
-// MainMenuScene), runs the frame loop at 30 frames a second in real time, prints what the scripts log
-// and reads commands from standard input, one a line, running each between two frames.
+// The host: does the engine's part for the scenes the scripts load and nothing more. It starts the
+// game's server stand-in in this process, points the scripts' address settings at it, loads "mainMenu"
+// (built by MainMenuScene; "tutorSingle" and "single" by SingleScene), runs the frame loop at 30 frames
+// a second in real time, prints what the scripts log and reads commands from standard input, one a
+// line, running each between two frames.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -135,6 +136,10 @@ commands, one a line:
 		static void LoadScene(string name) {
 			if (name == MainMenuScene.SceneName) {
 				MainMenuScene.Build();
+			} else if (name == SingleScene.TutorialSceneName) {
+				SingleScene.BuildTutorial();
+			} else if (name == SingleScene.SceneName) {
+				SingleScene.Build();
 			} else {
 				Console.WriteLine("scene \"" + name + "\" is not written here: nothing is built");
 			}

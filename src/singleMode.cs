@@ -167,7 +167,7 @@ public class singleMode : MonoBehaviour {
 
 	public void reloadLevel()
 	{
-		Application.LoadLevel ("level1");
+		Application.LoadLevel ("single");
 	}
 
 	/// <summary>

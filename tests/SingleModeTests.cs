@@ -11,10 +11,10 @@ using Xunit;
 public class SingleModeTests
 {
 	/// <summary>
-	/// The objects of the "single" scene that singleMode, the chooser and the stone scripts look up, each
-	/// with the components they use. The camera starts at y 0 (the screen spans y -5..5) and follows a stone
-	/// that lands above y 0; the tower stands on "floor" (a stone lying on it is at y 1); "ground" is below
-	/// it; the chooser strip hangs from the camera 3.5 above its centre.
+	/// The "single" scene as the example builds it, with the "scripts" object that the main menu leaves
+	/// (ClientWork, the game mode, the saved settings). The camera starts at y 0 (the screen spans y -5..5)
+	/// and follows a stone that lands above y 0; the tower stands on "floor" (a stone lying on it is at
+	/// y 1); "ground" is below it; the chooser strip hangs from the camera 3.5 above its centre.
 	/// </summary>
 	class Scene
 	{
@@ -31,96 +31,16 @@ public class SingleModeTests
 			Client.gameObject.AddComponent<stats>();
 			if (connect)
 				Assert.True(Harness.Connect(Client));
-			new GameObject("tools").AddComponent<utils>();
-			GameObject sfx = new GameObject("sfx");
-			sfx.AddComponent<AudioSource>();
-			sounds sounds = sfx.AddComponent<sounds>();
-			sounds.stonePlace = sounds.stoneFall = sounds.gameOver = new[] { new AudioClip() };
-
-			GameObject beginner = new GameObject("stoneBeginner");
-			GameObject cam = new GameObject("cameraMain");
-			cam.transform.position = new Vector3(0f, 0f, -10f);
-			Camera = cam.AddComponent<Camera>();
-			SmoothCamera2D smooth = cam.AddComponent<SmoothCamera2D>();
-			smooth.dampTime = 0.2f;
-			smooth.stoneBeginner = beginner.transform;
-			smooth.moveObjAccordingly = new GameObject[0];
-			smooth.moveObjSpeed = new float[0];
-
-			Floor = new GameObject("floor");
-			Ground = new GameObject("ground");
-			Ground.transform.position = new Vector3(0f, -5f, 0f);
-
-			Make<Text>("stoneCountText", null, true);
-			Make<Text>("stoneCountGOText", null, false);
-			Make<Image>("pauseButton", null, true);
-			Make<Image>("pauseBackground", null, false);
-			Make<Image>("gameOverBackground", null, false);
-			GameObject save = Make<Image>("saveBackground", null, false);
-			foreach (string name in new[] { "skipButton", "resumeButton", "savePriceButton", "youDontHaveCoinsImage", "goToStoreButton" })
-				Make<Image>(name, save, false);
-			Make<Text>("stonesLeftPriceText", save, false);
-			Make<Canvas>("canvasStore", null, false);
-			GameObject dialog = Make<Canvas>("сanvasDialogBox", null, false);   // the scene's name starts with a Cyrillic "с"
-			Make<Button>("DialogBoxYesButton", dialog, true);
-			Make<Button>("DialogBoxNoButton", dialog, true);
-
-			GameObject[] prefabs = { StonePrefab(1), StonePrefab(2), StonePrefab(3) };
-			if (chooser) {
-				GameObject panel = Make<Image>("stoneChooserPanel", cam, true);
-				panel.transform.localPosition = new Vector3(0f, 3.5f, 10f);
-				panel.AddComponent<BoxCollider2D>();
-				Make<Button>("stonesLeftButton", panel, true).AddComponent<Image>().transform.localPosition = new Vector3(-7f, 0f, 0f);
-				Make<Button>("stonesRightButton", panel, true).AddComponent<Image>().transform.localPosition = new Vector3(7f, 0f, 0f);
-				Chooser = panel.AddComponent<stonesChooserScript>();
-			}
-
-			GameObject script = new GameObject("singleModeScript");
-			Single = script.AddComponent<singleMode>();
-			Single.cameraMain = Camera;
-			Single.stones = prefabs;
-			Single.saveBackground = save;
-			Single.ground = Ground;
-			Single.recordTime = 0.1f;
-			Single.playbackTime = 0.02f;
-			script.AddComponent<stoneDrag>().cameraMain = Camera;
+			Single = SingleScene.Build().GetComponent<singleMode>();
+			Camera = Single.cameraMain;
+			Floor = GameObject.Find("floor");
+			Ground = Single.ground;
+			GameObject strip = GameObject.Find("stoneChooserPanel");
+			if (chooser)
+				Chooser = strip.GetComponent<stonesChooserScript>();
+			else
+				strip.SetActive(false);   // a scene without the strip: singleMode finds none when it starts
 			EngineHost.Frame();
-		}
-
-		static GameObject Make<T>(string name, GameObject parent, bool enabled) where T : Behaviour
-		{
-			GameObject go = new GameObject(name);
-			if (parent != null)
-				go.transform.SetParent(parent.transform, false);
-			go.AddComponent<T>().enabled = enabled;
-			return go;
-		}
-
-		/// <summary>A stone prefab as the scene's stones array holds it: a 2 x 1 sprite, body, collider, the
-		/// drop-in animation, the stone scripts, and two rotate handles (hidden until the stone is handed out).</summary>
-		static GameObject StonePrefab(int id)
-		{
-			GameObject stone = new GameObject("stone" + id);
-			stone.SetActive(false);
-			stone.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(200, 100), new Rect(0f, 0f, 200f, 100f), new Vector2(0.5f, 0.5f));
-			stone.AddComponent<Rigidbody2D>();
-			stone.AddComponent<PolygonCollider2D>();
-			stone.AddComponent<Animation>();
-			stone.AddComponent<stoneTransform>();
-			stone.AddComponent<stoneDragTrigger>();
-			spriteFadeOut fade = stone.AddComponent<spriteFadeOut>();
-			fade.time = 0.5f;
-			fade.enabled = false;
-			stone.AddComponent<stoneNetwork>();
-			stone.AddComponent<PhotonView>();
-			for (int i = 0; i < 2; i++) {
-				GameObject handle = new GameObject("handle" + i);
-				handle.transform.SetParent(stone.transform, false);
-				handle.transform.localPosition = new Vector3(i == 0 ? 1f : -1f, 0f, 0f);
-				handle.AddComponent<stoneRotate>().type = 1 - i;
-				handle.SetActive(false);
-			}
-			return EngineHost.Prefab(stone);
 		}
 
 		/// <summary>The screen point the orthographic camera shows at that world point.</summary>
@@ -501,7 +421,7 @@ public class SingleModeTests
 
 			if (replay) {
 				s.Single.reloadLevel();
-				Assert.Equal("level1", Application.loadedLevelName);
+				Assert.Equal("single", Application.loadedLevelName);
 			} else {
 				EngineHost.PressKey(KeyCode.Escape);
 				EngineHost.Frame();
@@ -522,9 +442,9 @@ public class SingleModeTests
 			GameObject dialog = GameObject.Find("сanvasDialogBox");
 
 			// the pause button's menu
-			GameObject.Find("pauseBackground").GetComponent<Image>().enabled = true;
-			s.Single.setCurrentMenuIndex(2);
-			s.Single.freezePhysics();
+			EngineHost.Click(GameObject.Find("pauseButton"));
+			Assert.True(Shown("pauseBackground"));
+			Assert.Equal(0f, Time.timeScale);
 			EngineHost.PressKey(KeyCode.Escape);
 			EngineHost.Frame();
 			Assert.False(Shown("pauseBackground"));
