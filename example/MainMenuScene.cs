@@ -129,6 +129,8 @@ public static class MainMenuScene {
 		s.arrow = Clip("arrow");
 		s.wheelWin = Clip("wheelWin");
 		s.cashbox = Clip("cashbox");
+		// Kept across scenes, as mainMenuScript expects: the other scenes' scripts find it by name.
+		sfx.AddComponent<gameObjectSave>();
 		return OutOfScene(sfx);
 	}
 
@@ -138,6 +140,7 @@ public static class MainMenuScene {
 		music m = music.AddComponent<music>();
 		m.mainMenu = Clips("mainMenu", 2);
 		m.gameLoop = Clips("gameLoop", 2);
+		music.AddComponent<gameObjectSave>();
 		return OutOfScene(music);
 	}
 
@@ -383,8 +386,9 @@ public static class MainMenuScene {
 		return canvasStore;
 	}
 
-	// The dialog that Escape opens on the menu: Yes quits, No closes it.
-	static GameObject BuildDialogBox() {
+	// The dialog that Escape opens on the menu (Yes quits, No closes it) and in the online game (the
+	// game gives both buttons its own listeners).
+	internal static GameObject BuildDialogBox() {
 		GameObject dialog = Root(DialogBoxName, true);
 		dialog.AddComponent<Canvas>().enabled = false;
 		GameObject panel = ImageObject(dialog, "DialogBoxPanel", true);
@@ -400,7 +404,7 @@ public static class MainMenuScene {
 	}
 
 	// A root object of the scene, inactive until Build has filled the whole scene.
-	static GameObject Root(string name, bool ui = false) {
+	internal static GameObject Root(string name, bool ui = false) {
 		GameObject go = new GameObject(name);
 		go.SetActive(false);
 		if (ui) {
@@ -411,30 +415,30 @@ public static class MainMenuScene {
 
 	// A prefab under construction: built inactive, so that it gets no messages; OutOfScene then takes
 	// it out of the scene.
-	static GameObject Prefab(string name, bool ui = false) {
+	internal static GameObject Prefab(string name, bool ui = false) {
 		return Root(name, ui);
 	}
 
 	// Makes a built prefab an asset, as the engine keeps prefabs: not found, not woken, not updated,
 	// not destroyed by LoadLevel, and copied active by Instantiate.
-	static GameObject OutOfScene(GameObject prefab) {
+	internal static GameObject OutOfScene(GameObject prefab) {
 		return EngineHost.Prefab(prefab);
 	}
 
-	static GameObject UIObject(GameObject parent, string name) {
+	internal static GameObject UIObject(GameObject parent, string name) {
 		GameObject go = new GameObject(name);
 		go.AddComponent<RectTransform>();
 		go.transform.SetParent(parent.transform, false);
 		return go;
 	}
 
-	static GameObject ImageObject(GameObject parent, string name, bool shown) {
+	internal static GameObject ImageObject(GameObject parent, string name, bool shown) {
 		GameObject go = UIObject(parent, name);
 		go.AddComponent<Image>().enabled = shown;
 		return go;
 	}
 
-	static GameObject TextObject(GameObject parent, string name, string text, bool shown) {
+	internal static GameObject TextObject(GameObject parent, string name, string text, bool shown) {
 		GameObject go = UIObject(parent, name);
 		Text t = go.AddComponent<Text>();
 		t.text = text;
@@ -444,7 +448,7 @@ public static class MainMenuScene {
 
 	// A button as the scripts see it: its image, and its label as a child named after it when it has
 	// one. The Button itself only where a script or the scene's wiring uses it.
-	static GameObject Labelled(GameObject parent, string name, string label, bool shown) {
+	internal static GameObject Labelled(GameObject parent, string name, string label, bool shown) {
 		GameObject go = ImageObject(parent, name, shown);
 		if (label != null) {
 			TextObject(go, name + "Text", label, shown);
@@ -452,7 +456,7 @@ public static class MainMenuScene {
 		return go;
 	}
 
-	static Sprite BlankSprite() {
+	internal static Sprite BlankSprite() {
 		Texture2D texture = new Texture2D(2, 2);
 		return Sprite.Create(texture, new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
 	}

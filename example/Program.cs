@@ -1,7 +1,8 @@
-// The host: does the engine's part for the first scene and nothing more. It starts the game's server
-// stand-in in this process, points the scripts' address settings at it, loads "mainMenu" (built by
-// MainMenuScene), runs the frame loop at 30 frames a second in real time, prints what the scripts log
-// and reads commands from standard input, one a line, running each between two frames.
+// The host: does the engine's part for the scenes the scripts load and nothing more. It starts the
+// game's server stand-in in this process, points the scripts' address settings at it, loads "mainMenu"
+// (built by MainMenuScene; OnlineScenes builds "tutorOnline", "room" and "online" when the scripts load
+// them), runs the frame loop at 30 frames a second in real time, prints what the scripts log and reads
+// commands from standard input, one a line, running each between two frames.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -135,7 +136,7 @@ commands, one a line:
 		static void LoadScene(string name) {
 			if (name == MainMenuScene.SceneName) {
 				MainMenuScene.Build();
-			} else {
+			} else if (!OnlineScenes.Build(name)) {
 				Console.WriteLine("scene \"" + name + "\" is not written here: nothing is built");
 			}
 		}

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static OnlineScene;
+using static OnlineScenes;
 
 /// <summary>The online match: against the server's bot, the result, the chat, a human opponent's RPCs, the tutorial.</summary>
 public class OnlineModeTests
@@ -47,7 +48,7 @@ public class OnlineModeTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h);
-			onlineMode game = Online(h, client, bot: true);
+			onlineMode game = Online(client, bot: true);
 
 			WaitForTurn(game);
 			Assert.Equal(900u, ServerCoins(h, client));
@@ -85,7 +86,7 @@ public class OnlineModeTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h);
-			onlineMode game = Online(h, client, bot: true);
+			onlineMode game = Online(client, bot: true);
 			WaitForTurn(game);
 			if (!PlayersTurn(game)) {
 				Land(BotTakesAStone(client, new List<byte>(), new List<TestTower>()), Top());
@@ -112,7 +113,7 @@ public class OnlineModeTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h, cups: 5);
-			onlineMode game = Online(h, client, bot: true);
+			onlineMode game = Online(client, bot: true);
 			UntilTheBotsTurn(game);
 
 			Land(BotTakesAStone(client, new List<byte>(), new List<TestTower>()), GameObject.Find("ground"));
@@ -142,7 +143,7 @@ public class OnlineModeTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h, cups: 5);
-			onlineMode game = Online(h, client, bot: true);
+			onlineMode game = Online(client, bot: true);
 			WaitForTurn(game);
 			if (!PlayersTurn(game)) {
 				Land(BotTakesAStone(client, new List<byte>(), new List<TestTower>()), Top());
@@ -175,7 +176,7 @@ public class OnlineModeTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h);
-			onlineMode game = Online(h, client, bot: false, type: side);
+			onlineMode game = Online(client, bot: false, type: side);
 			if (!connected)
 				game.connectivityCheckURL = "http://" + Harness.Host + ":1/clock";
 			WaitForTurn(game);
@@ -209,7 +210,7 @@ public class OnlineModeTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h);
-			onlineMode game = Online(h, client, bot: false, type: 2);	// the joiner: the creator starts
+			onlineMode game = Online(client, bot: false, type: 2);	// the joiner: the creator starts
 			WaitForTurn(game);
 			Assert.False(PlayersTurn(game));
 			GameObject script = game.gameObject;
@@ -267,7 +268,7 @@ public class OnlineModeTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h);
-			onlineMode game = Online(h, client, bot: true);
+			onlineMode game = Online(client, bot: true);
 			WaitForTurn(game);
 
 			game.ShowChatTable();
@@ -289,7 +290,7 @@ public class OnlineModeTests
 	{
 		using (var h = new Harness()) {
 			ClientWork client = SignIn(h);
-			onlineMode game = Online(h, client, bot: false);
+			onlineMode game = Online(client, bot: false);
 			WaitForTurn(game);
 
 			game.GetComponent<PhotonView>().RPC("OpponentSendChatMessage", PhotonTargets.All, 7);
@@ -306,9 +307,9 @@ public class OnlineModeTests
 	public void TheFirstOnlineGameGoesThroughTheTutorialWhoseLastNextSavesItAndLoadsTheRoom()
 	{
 		using (var h = new Harness()) {
-			utils tools = Tools();	// the main menu's
+			utils tools = new GameObject("tools").AddComponent<utils>();	// the main menu's
 			EngineHost.SceneLoader = level => {
-				if (level == "tutorOnline")
+				if (level == TutorialSceneName)
 					BuildTutorial();
 			};
 			tools.PlayOneVsOneClick();
@@ -332,7 +333,7 @@ public class OnlineModeTests
 			Assert.Equal("room", Application.loadedLevelName);
 			Assert.Equal(2, EncryptedPlayerPrefs.GetInt("onlineTutorial", 0));
 			Assert.Equal(Application.version, EncryptedPlayerPrefs.GetString("tutorAppVersion", ""));
-			Tools().PlayOneVsOneClick();	// seen: straight to the room
+			new GameObject("tools").AddComponent<utils>().PlayOneVsOneClick();	// seen: straight to the room
 			Assert.Equal("room", Application.loadedLevelName);
 			Harness.AssertNoException();
 		}
