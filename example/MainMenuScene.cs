@@ -129,6 +129,8 @@ public static class MainMenuScene {
 		s.arrow = Clip("arrow");
 		s.wheelWin = Clip("wheelWin");
 		s.cashbox = Clip("cashbox");
+		// Kept across scenes, as mainMenuScript expects: the other scenes' scripts find it by name.
+		sfx.AddComponent<gameObjectSave>();
 		return OutOfScene(sfx);
 	}
 
@@ -138,6 +140,7 @@ public static class MainMenuScene {
 		music m = music.AddComponent<music>();
 		m.mainMenu = Clips("mainMenu", 2);
 		m.gameLoop = Clips("gameLoop", 2);
+		music.AddComponent<gameObjectSave>();
 		return OutOfScene(music);
 	}
 
@@ -384,7 +387,8 @@ public static class MainMenuScene {
 		return canvasStore;
 	}
 
-	// The dialog that Escape opens on the menu: Yes quits, No closes it.
+	// The dialog that Escape opens on the menu (Yes quits, No closes it) and in the games (which give
+	// both buttons their own listeners).
 	internal static GameObject BuildDialogBox() {
 		GameObject dialog = Root(DialogBoxName, true);
 		dialog.AddComponent<Canvas>().enabled = false;
@@ -426,6 +430,14 @@ public static class MainMenuScene {
 		GameObject go = new GameObject(name);
 		go.AddComponent<RectTransform>();
 		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	// An object placed in the world under parent, at that local position.
+	internal static GameObject WorldObject(GameObject parent, string name, Vector3 localPosition) {
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		go.transform.localPosition = localPosition;
 		return go;
 	}
 

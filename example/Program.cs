@@ -1,8 +1,9 @@
 // The host: does the engine's part for the scenes the scripts load and nothing more. It starts the
 // game's server stand-in in this process, points the scripts' address settings at it, loads "mainMenu"
-// (built by MainMenuScene; "tutorSingle" and "single" by SingleScene), runs the frame loop at 30 frames
-// a second in real time, prints what the scripts log and reads commands from standard input, one a
-// line, running each between two frames.
+// (built by MainMenuScene; SingleScene builds "tutorSingle" and "single", OnlineScenes "tutorOnline",
+// "room" and "online" when the scripts load them), runs the frame loop at 30 frames a second in real
+// time, prints what the scripts log and reads commands from standard input, one a line, running each
+// between two frames.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -140,7 +141,7 @@ commands, one a line:
 				SingleScene.BuildTutorial();
 			} else if (name == SingleScene.SceneName) {
 				SingleScene.Build();
-			} else {
+			} else if (!OnlineScenes.Build(name)) {
 				Console.WriteLine("scene \"" + name + "\" is not written here: nothing is built");
 			}
 		}

@@ -1,8 +1,8 @@
 // The single-player scenes as the engine would load them: "tutorSingle", the tutorial's screens before
 // a first single game, and "single", the game. Like MainMenuScene: the objects that carry the scripts
 // and the objects those scripts look up without a null check on their way, each with just the
-// components the scripts use, built inactive and woken together. The "scripts" object comes from the
-// main menu, kept across scenes; the main menu's "sfx" is not kept, so "single" has its own.
+// components the scripts use, built inactive and woken together. The "scripts" and "sfx" objects come
+// from the main menu, kept across scenes.
 //
 // World units: cameraMain stands at (0, 0, -10) and shows y -5..5 (x -8.3..8.3 on the 800 x 480
 // screen). The tower stands on "floor" at the origin, whose collider is 6 x 1 (a stone lying on it is
@@ -11,6 +11,7 @@
 // either side.
 using UnityEngine;
 using UnityEngine.UI;
+using static MainMenuScene;
 
 public static class SingleScene {
 	public const string TutorialSceneName = "tutorSingle";
@@ -30,14 +31,14 @@ public static class SingleScene {
 	/// tutorialSingleScript buttonNextClick); after the last screen the game starts.
 	/// </summary>
 	public static GameObject BuildTutorial() {
-		GameObject canvas = MainMenuScene.Root("canvasTutorial", true);
+		GameObject canvas = Root("canvasTutorial", true);
 		canvas.AddComponent<Canvas>();
 		for (int i = 0; i < tutorialTexts.Length; i++) {
-			MainMenuScene.TextObject(canvas, "tutorial" + i, tutorialTexts[i], true);
+			TextObject(canvas, "tutorial" + i, tutorialTexts[i], true);
 		}
-		MainMenuScene.TextObject(canvas, "stoneCountText", "0", true);
+		TextObject(canvas, "stoneCountText", "0", true);
 
-		GameObject script = MainMenuScene.Root("tutorialSingleScript");
+		GameObject script = Root("tutorialSingleScript");
 		script.AddComponent<tutorialSingleScript>();
 		canvas.SetActive(true);
 		script.SetActive(true);
@@ -50,21 +51,14 @@ public static class SingleScene {
 	/// saveTowerShopButtonClick, reloadLevel); the pause button is wired here.
 	/// </summary>
 	public static GameObject Build() {
-		GameObject tools = MainMenuScene.Root("tools");
+		GameObject tools = Root("tools");
 		tools.AddComponent<utils>();
 
-		GameObject sfx = MainMenuScene.Root("sfx");
-		sfx.AddComponent<AudioSource>();
-		sounds s = sfx.AddComponent<sounds>();
-		s.stonePlace = MainMenuScene.Clips("stonePlace", 3);
-		s.stoneFall = MainMenuScene.Clips("stoneFall", 2);
-		s.gameOver = MainMenuScene.Clips("gameOver", 1);
-
 		// The camera; stones are handed out under stoneBeginner, which it raises with the tower.
-		GameObject cameraMain = MainMenuScene.Root("cameraMain");
+		GameObject cameraMain = Root("cameraMain");
 		cameraMain.transform.position = new Vector3(0, 0, -10);
 		Camera camera = cameraMain.AddComponent<Camera>();
-		GameObject beginner = MainMenuScene.Root("stoneBeginner");
+		GameObject beginner = Root("stoneBeginner");
 		SmoothCamera2D smooth = cameraMain.AddComponent<SmoothCamera2D>();
 		smooth.dampTime = 0.2f;
 		smooth.stoneBeginner = beginner.transform;
@@ -72,13 +66,13 @@ public static class SingleScene {
 		smooth.moveObjSpeed = new float[0];
 		BuildStrip(cameraMain);
 
-		GameObject floor = MainMenuScene.Root("floor");
+		GameObject floor = Root("floor");
 		floor.AddComponent<BoxCollider2D>().size = new Vector2(6, 1);
-		GameObject ground = MainMenuScene.Root("ground");
+		GameObject ground = Root("ground");
 		ground.transform.position = new Vector3(0, -5, 0);
 		ground.AddComponent<BoxCollider2D>().size = new Vector2(40, 1);
 
-		GameObject script = MainMenuScene.Root("singleModeScript");
+		GameObject script = Root("singleModeScript");
 		singleMode single = script.AddComponent<singleMode>();
 		single.cameraMain = camera;
 		single.stones = new GameObject[] { StonePrefab(1), StonePrefab(2), StonePrefab(3) };
@@ -88,10 +82,10 @@ public static class SingleScene {
 		script.AddComponent<stoneDrag>().cameraMain = camera;
 
 		GameObject canvas = BuildCanvas(single);
-		GameObject shop = MainMenuScene.BuildStore(script.name);
-		GameObject dialog = MainMenuScene.BuildDialogBox();
+		GameObject shop = BuildStore(script.name);
+		GameObject dialog = BuildDialogBox();
 
-		foreach (GameObject root in new GameObject[] { tools, sfx, cameraMain, beginner, floor, ground, canvas, shop, dialog, script }) {
+		foreach (GameObject root in new GameObject[] { tools, cameraMain, beginner, floor, ground, canvas, shop, dialog, script }) {
 			root.SetActive(true);
 		}
 		return script;
@@ -100,11 +94,11 @@ public static class SingleScene {
 	// The strip the stones are chosen from, with its arrows; the stones in it are copies of the
 	// prefabs that the chooser makes.
 	static void BuildStrip(GameObject cameraMain) {
-		GameObject strip = Child(cameraMain, "stoneChooserPanel", new Vector3(0, 3.5f, 10));
+		GameObject strip = WorldObject(cameraMain, "stoneChooserPanel", new Vector3(0, 3.5f, 10));
 		strip.AddComponent<Image>();
 		strip.AddComponent<BoxCollider2D>().size = new Vector2(16.6f, 2.6f);
 		foreach (string arrow in new string[] { "stonesLeftButton", "stonesRightButton" }) {
-			GameObject button = Child(strip, arrow, new Vector3(arrow == "stonesLeftButton" ? -7 : 7, 0, 0));
+			GameObject button = WorldObject(strip, arrow, new Vector3(arrow == "stonesLeftButton" ? -7 : 7, 0, 0));
 			button.AddComponent<Image>();
 			button.AddComponent<Button>();
 		}
@@ -115,12 +109,12 @@ public static class SingleScene {
 	// and the offer to save the fallen tower with its price, or the way to the store when the coins
 	// are short.
 	static GameObject BuildCanvas(singleMode single) {
-		GameObject canvas = MainMenuScene.Root("canvas", true);
+		GameObject canvas = Root("canvas", true);
 		canvas.AddComponent<Canvas>();
-		MainMenuScene.TextObject(canvas, "stoneCountText", "0", true);
+		TextObject(canvas, "stoneCountText", "0", true);
 
-		GameObject pause = MainMenuScene.ImageObject(canvas, "pauseButton", true);
-		GameObject pauseMenu = MainMenuScene.ImageObject(canvas, "pauseBackground", false);
+		GameObject pause = ImageObject(canvas, "pauseButton", true);
+		GameObject pauseMenu = ImageObject(canvas, "pauseBackground", false);
 		// The scene wires the pause button to open the pause menu and stop the game; Escape closes it.
 		pause.AddComponent<Button>().onClick.AddListener(() => {
 			utils.sDisableAllImagesAndText(pause);
@@ -129,17 +123,17 @@ public static class SingleScene {
 			single.freezePhysics();
 		});
 
-		GameObject gameOver = MainMenuScene.ImageObject(canvas, "gameOverBackground", false);
-		MainMenuScene.TextObject(gameOver, "stoneCountGOText", "0", false);
+		GameObject gameOver = ImageObject(canvas, "gameOverBackground", false);
+		TextObject(gameOver, "stoneCountGOText", "0", false);
 
-		GameObject save = MainMenuScene.ImageObject(canvas, "saveBackground", false);
-		MainMenuScene.TextObject(save, "saveTowerText", "Save the tower?", false);
-		GameObject price = MainMenuScene.Labelled(save, "savePriceButton", "Remove\nthe stone", false);
-		MainMenuScene.TextObject(price, "stonesLeftPriceText", "0", false);
-		MainMenuScene.Labelled(save, "skipButton", "Cancel", false);
-		MainMenuScene.Labelled(save, "resumeButton", null, false);
-		MainMenuScene.Labelled(save, "youDontHaveCoinsImage", "Not enough\ncoins", false);
-		MainMenuScene.Labelled(save, "goToStoreButton", "To the store", false);
+		GameObject save = ImageObject(canvas, "saveBackground", false);
+		TextObject(save, "saveTowerText", "Save the tower?", false);
+		GameObject price = Labelled(save, "savePriceButton", "Remove\nthe stone", false);
+		TextObject(price, "stonesLeftPriceText", "0", false);
+		Labelled(save, "skipButton", "Cancel", false);
+		Labelled(save, "resumeButton", null, false);
+		Labelled(save, "youDontHaveCoinsImage", "Not enough\ncoins", false);
+		Labelled(save, "goToStoreButton", "To the store", false);
 		single.saveBackground = save;
 		return canvas;
 	}
@@ -147,7 +141,7 @@ public static class SingleScene {
 	// A stone as the scene's stones array holds it: a 2 x 1 sprite, its body and collider, the
 	// drop-in animation, the stone scripts, and two rotate handles (hidden until it is handed out).
 	static GameObject StonePrefab(int id) {
-		GameObject stone = MainMenuScene.Prefab("stone" + id);
+		GameObject stone = Prefab("stone" + id);
 		stone.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(200, 100), new Rect(0, 0, 200, 100), new Vector2(0.5f, 0.5f));
 		stone.AddComponent<Rigidbody2D>();
 		stone.AddComponent<PolygonCollider2D>();
@@ -161,17 +155,10 @@ public static class SingleScene {
 		stone.AddComponent<PhotonView>();
 		// The right handle turns the stone's right end to the finger, the left one its left end.
 		foreach (int type in new int[] { 1, 0 }) {
-			GameObject handle = Child(stone, type == 1 ? "stoneRotateRight" : "stoneRotateLeft", new Vector3(type == 1 ? 1 : -1, 0, 0));
+			GameObject handle = WorldObject(stone, type == 1 ? "stoneRotateRight" : "stoneRotateLeft", new Vector3(type == 1 ? 1 : -1, 0, 0));
 			handle.AddComponent<stoneRotate>().type = type;
 			handle.SetActive(false);
 		}
-		return MainMenuScene.OutOfScene(stone);
-	}
-
-	static GameObject Child(GameObject parent, string name, Vector3 localPosition) {
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		go.transform.localPosition = localPosition;
-		return go;
+		return OutOfScene(stone);
 	}
 }

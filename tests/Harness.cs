@@ -55,6 +55,16 @@ public class Harness : IDisposable
 		return MainMenuScene.Build();
 	}
 
+	/// <summary>The main menu's "sfx" object, kept across scenes.</summary>
+	public static void Sfx()
+	{
+		GameObject sfx = new GameObject("sfx");
+		sfx.AddComponent<AudioSource>();
+		sounds s = sfx.AddComponent<sounds>();
+		s.stonePlace = s.stoneFall = s.gameOver = s.searchPlayerOnline = s.coinGift = s.click = new AudioClip[] { new AudioClip() };
+		UnityEngine.Object.DontDestroyOnLoad(sfx);
+	}
+
 	/// <summary>Connects as the main menu does once the server list is read; false when it is not.</summary>
 	public static bool Connect(ClientWork client, float seconds = 30f)
 	{

@@ -29,6 +29,7 @@ public class SingleModeTests
 			Client = h.AddClient();
 			Client.gameObject.AddComponent<gameMode>();
 			Client.gameObject.AddComponent<stats>();
+			Harness.Sfx();
 			if (connect)
 				Assert.True(Harness.Connect(Client));
 			Single = SingleScene.Build().GetComponent<singleMode>();
