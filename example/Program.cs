@@ -30,6 +30,10 @@ namespace Example {
 commands, one a line:
   call <object> <method> [argument]   SendMessage to the named object, as a button wired in the scene
   click <object>                      invoke the object's Button.onClick listeners (added at run time)
+  press <object>                      the pointer goes down on the object, which gets OnMouseDown
+  move <x> <y>                        the pointer moves to that world point (through cameraMain)
+  release                             the pointer goes up; the pressed object gets OnMouseUp
+  land <object>                       the stone in play comes down on the object and the tower sleeps
   escape                              the Escape key down for one frame
   wait <seconds>                      let the frames run
   texts                               the Text components on screen, by object name
@@ -67,7 +71,7 @@ commands, one a line:
 			}
 			try {
 				SetUpEngine(options, dataPath);
-				Console.WriteLine("Stone Tower: scene \"" + MainMenuScene.SceneName + "\", server stand-in on 127.0.0.1 (TCP " + options.TcpPort + ", HTTP " + options.HttpPort + "). Commands: call, click, escape, wait, texts, user, quit.");
+				Console.WriteLine("Stone Tower: scene \"" + MainMenuScene.SceneName + "\", server stand-in on 127.0.0.1 (TCP " + options.TcpPort + ", HTTP " + options.HttpPort + "). Commands: call, click, press, move, release, land, escape, wait, texts, user, quit.");
 				if (options.TcpPort != 8080) {
 					Console.WriteLine("note: ClientWork connects to TCP port 8080 whatever this option says, so sign-in reaches whatever listens there");
 				}
@@ -213,6 +217,18 @@ commands, one a line:
 				case "click":
 					Click(rest);
 					break;
+				case "press":
+					Press(rest);
+					break;
+				case "move":
+					Move(rest);
+					break;
+				case "release":
+					HostInput.Release();
+					break;
+				case "land":
+					Land(rest);
+					break;
 				case "escape":
 					EngineHost.PressKey(KeyCode.Escape);
 					break;
@@ -229,7 +245,7 @@ commands, one a line:
 					quitting = true;
 					break;
 				default:
-					Console.WriteLine("unknown command \"" + command + "\": call, click, escape, wait, texts, user, quit");
+					Console.WriteLine("unknown command \"" + command + "\": call, click, press, move, release, land, escape, wait, texts, user, quit");
 					break;
 			}
 		}
@@ -263,6 +279,31 @@ commands, one a line:
 				return;
 			}
 			EngineHost.Click(target);
+		}
+
+		static void Press(string objectName) {
+			GameObject target = Find(objectName);
+			if (target != null) {
+				HostInput.Press(target);
+			}
+		}
+
+		static void Move(string text) {
+			string rest;
+			float x, y;
+			if (!float.TryParse(NextWord(text, out rest), NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+				|| !float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out y)) {
+				Console.WriteLine("usage: move <x> <y>");
+				return;
+			}
+			HostInput.MoveTo(x, y);
+		}
+
+		static void Land(string objectName) {
+			GameObject on = Find(objectName);
+			if (on != null && HostInput.Land(on) == null) {
+				Console.WriteLine("no stone in play");
+			}
 		}
 
 		static void Wait(string text) {

@@ -47,8 +47,8 @@ public static class SingleScene {
 
 	/// <summary>
 	/// Creates "single" and returns the "singleModeScript" object. The scene's buttons call
-	/// singleMode's methods (removeLastStoneButtonClick, SkipSaveButtonClick, resumeAfterSaveTowerClick,
-	/// saveTowerShopButtonClick, reloadLevel); the pause button is wired here.
+	/// singleMode's methods (removeLastStoneButtonClick, resumeAfterSaveTowerClick,
+	/// saveTowerShopButtonClick, reloadLevel); the pause and Skip buttons are wired here.
 	/// </summary>
 	public static GameObject Build() {
 		GameObject tools = Root("tools");
@@ -130,7 +130,11 @@ public static class SingleScene {
 		TextObject(save, "saveTowerText", "Save the tower?", false);
 		GameObject price = Labelled(save, "savePriceButton", "Remove\nthe stone", false);
 		TextObject(price, "stonesLeftPriceText", "0", false);
-		Labelled(save, "skipButton", "Cancel", false);
+		// The scene wires Skip to put the offer away and end the game, as Escape does.
+		Labelled(save, "skipButton", "Cancel", false).AddComponent<Button>().onClick.AddListener(() => {
+			utils.sDisableAllImagesAndText(save);
+			single.SkipSaveButtonClick();
+		});
 		Labelled(save, "resumeButton", null, false);
 		Labelled(save, "youDontHaveCoinsImage", "Not enough\ncoins", false);
 		Labelled(save, "goToStoreButton", "To the store", false);

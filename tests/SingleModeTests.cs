@@ -44,31 +44,16 @@ public class SingleModeTests
 			EngineHost.Frame();
 		}
 
-		/// <summary>The screen point the orthographic camera shows at that world point.</summary>
-		public Vector3 ToScreen(Vector3 world)
-		{
-			Vector3 eye = Camera.transform.position;
-			float w = EngineHost.ScreenWidth, ht = EngineHost.ScreenHeight, size = Camera.orthographicSize;
-			return new Vector3(((world.x - eye.x) / (2f * size * w / ht) + 0.5f) * w, ((world.y - eye.y) / (2f * size) + 0.5f) * ht, 0f);
-		}
-
-		public void Point(float x, float y)
-		{
-			EngineHost.MousePosition = ToScreen(new Vector3(x, y, 0f));
-		}
-
 		public GameObject Current => GameObject.FindGameObjectWithTag("RawStone");
 
 		/// <summary>The finger presses the strip's centre stone and pulls it down out of the strip; the
 		/// stone is then the player's, still under the finger.</summary>
 		public GameObject Pull()
 		{
-			Vector3 at = Chooser.transform.position;
-			Point(at.x, at.y);
-			EngineHost.SendMessage(Chooser.gameObject, "OnMouseDown");
+			HostInput.Press(Chooser.gameObject);
 			for (int i = 0; i < 60 && Current == null; i++) {
-				at = Chooser.transform.position;
-				Point(at.x, at.y - 2.5f);
+				Vector3 at = Chooser.transform.position;
+				HostInput.MoveTo(at.x, at.y - 2.5f);
 				EngineHost.Frame();
 			}
 			Assert.NotNull(Current);
@@ -78,7 +63,7 @@ public class SingleModeTests
 		/// <summary>The finger lets go, the stone falls to (x, y) and touches what lies there.</summary>
 		public void Land(GameObject stone, float x, float y, GameObject on)
 		{
-			EngineHost.MouseUp(EngineHost.MousePosition);
+			HostInput.Release();
 			EngineHost.Frame();
 			stone.transform.position = new Vector3(x, y, stone.transform.position.z);
 			EngineHost.SendMessage(stone, "OnCollisionEnter2D", EngineHost.Collision(on));
@@ -174,10 +159,10 @@ public class SingleModeTests
 			Assert.Equal(1, s.Chooser.GetCurrentStoneID());
 
 			// a swipe to the left, 1.5 units in a tenth of a second
-			s.Point(0f, 3.5f);
+			HostInput.MoveTo(0f, 3.5f);
 			EngineHost.SendMessage(s.Chooser.gameObject, "OnMouseDown");
 			for (int i = 1; i <= 3; i++) {
-				s.Point(-0.5f * i, 3.5f);
+				HostInput.MoveTo(-0.5f * i, 3.5f);
 				EngineHost.Frame();
 			}
 			EngineHost.SendMessage(s.Chooser.gameObject, "OnMouseUp");
@@ -210,18 +195,18 @@ public class SingleModeTests
 			Vector3 start = stone.transform.position;
 
 			// still held from the strip: the stone keeps its offset from the finger
-			s.Point(2f, 1f);
+			HostInput.MoveTo(2f, 1f);
 			EngineHost.Run(0.5f);
 			Near(start.x + 2f, stone.transform.position.x);
 			Near(start.y - (s.Chooser.transform.position.y - 2.5f) + 1f, stone.transform.position.y);
-			EngineHost.MouseUp(s.ToScreen(new Vector3(2f, 1f, 0f)));
+			EngineHost.MouseUp(HostInput.ScreenPoint(new Vector3(2f, 1f, 0f)));
 			EngineHost.Frame();
 
 			// a new press drags from where the stone is, at most 10 units a second
 			Vector3 from = stone.transform.position;
-			EngineHost.MouseDown(s.ToScreen(new Vector3(5f, -2f, 0f)));
+			EngineHost.MouseDown(HostInput.ScreenPoint(new Vector3(5f, -2f, 0f)));
 			EngineHost.Frame();
-			s.Point(2f, -4f);
+			HostInput.MoveTo(2f, -4f);
 			EngineHost.Frame();
 			Assert.True(stone.transform.position.x > from.x - 3f + 0.1f);
 			EngineHost.Run(0.5f);
@@ -234,16 +219,16 @@ public class SingleModeTests
 			Vector3 at = stone.transform.position;
 			GameObject handle = stone.transform.GetChild(0).gameObject;
 			EngineHost.SendMessage(handle, "OnMouseDown");
-			s.Point(at.x, at.y + 3f);
+			HostInput.MoveTo(at.x, at.y + 3f);
 			EngineHost.Frame();
 			Near(90f, stone.transform.rotation.eulerAngles.z);
 			Assert.Equal(0f, stone.GetComponent<Rigidbody2D>().gravityScale);
-			s.Point(at.x - 3f, at.y);
+			HostInput.MoveTo(at.x - 3f, at.y);
 			EngineHost.Frame();
 			Near(180f, stone.transform.rotation.eulerAngles.z);
 			Assert.True(at == stone.transform.position);
 			EngineHost.SendMessage(handle, "OnMouseUp");
-			s.Point(at.x, at.y - 3f);
+			HostInput.MoveTo(at.x, at.y - 3f);
 			EngineHost.Frame();
 			Near(180f, stone.transform.rotation.eulerAngles.z);
 			Harness.AssertNoException();
@@ -405,14 +390,14 @@ public class SingleModeTests
 			s.Land(s.Pull(), 3f, -5f, s.Ground);
 			Assert.True(s.Single.showSaveMenu);
 
-			// the skip button, or the back key, which also hides the offer
+			// the skip button, or the back key; either hides the offer
 			if (replay) {
-				s.Single.SkipSaveButtonClick();
+				EngineHost.Click(GameObject.Find("skipButton"));
 			} else {
 				EngineHost.PressKey(KeyCode.Escape);
 				EngineHost.Frame();
-				Assert.False(Shown("saveBackground"));
 			}
+			Assert.False(Shown("saveBackground"));
 			Assert.False(s.Single.showSaveMenu);
 			Assert.Equal(1, s.Single.currentMenuIndex);
 			Assert.True(Shown("gameOverBackground"));
