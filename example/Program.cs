@@ -3,7 +3,7 @@
 // (built by MainMenuScene; SingleScene builds "tutorSingle" and "single", OnlineScenes "tutorOnline",
 // "room" and "online" when the scripts load them), runs the frame loop at 30 frames a second in real
 // time, prints what the scripts log and reads commands from standard input, one a line, running each
-// between two frames.
+// between two frames (a wait counts frames).
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -35,7 +35,7 @@ commands, one a line:
   release                             the pointer goes up; the pressed object gets OnMouseUp
   land <object>                       the stone in play comes down on the object and the tower sleeps
   escape                              the Escape key down for one frame
-  wait <seconds>                      let the frames run
+  wait <seconds>                      let the frames of that many seconds run (30 a second)
   texts                               the Text components on screen, by object name
   user                                the signed-in user's numbers
   quit                                end";
@@ -44,7 +44,7 @@ commands, one a line:
 		static volatile bool inputEnded;
 		static bool quitting;
 		static Stopwatch clock;
-		static double waitUntil;
+		static int waitFrames;
 
 		public static int Main(string[] args) {
 			Options options;
@@ -183,7 +183,8 @@ commands, one a line:
 		}
 
 		static void RunNextCommand() {
-			if (clock.Elapsed.TotalSeconds < waitUntil) {
+			if (waitFrames > 0) {
+				waitFrames--;
 				return;
 			}
 			string line;
@@ -312,7 +313,11 @@ commands, one a line:
 				Console.WriteLine("usage: wait <seconds>");
 				return;
 			}
-			waitUntil = clock.Elapsed.TotalSeconds + seconds;
+			// Counted in frames, the scripts' clock (Time, realtimeSinceStartup), not on the wall clock:
+			// a session then runs each command at the same game time on every run, and what the
+			// scripts draw from that clock (the online mode seeds Random with it to draw who moves
+			// first) comes out the same.
+			waitFrames = (int)Math.Min(Math.Round(seconds / FrameTime), int.MaxValue);
 		}
 
 		static string NextWord(string text, out string rest) {
