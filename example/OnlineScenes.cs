@@ -210,15 +210,9 @@ public static class OnlineScenes {
 
 		// The camera looks at the platform from above it; the choosers hang in its view and rise
 		// with it as the tower grows.
-		GameObject cameraMain = Root("cameraMain");
-		cameraMain.transform.position = new Vector3(0, 0, -10);
-		Camera camera = cameraMain.AddComponent<Camera>();
-		SmoothCamera2D smooth = cameraMain.AddComponent<SmoothCamera2D>();
-		smooth.dampTime = 0.2f;
-		smooth.moveObjAccordingly = new GameObject[0];
-		smooth.moveObjSpeed = new float[0];
-		GameObject stoneBeginner = Root("stoneBeginner");
-		smooth.stoneBeginner = stoneBeginner.transform;
+		Camera camera = SingleScene.BuildCamera();
+		GameObject cameraMain = camera.gameObject;
+		GameObject stoneBeginner = cameraMain.GetComponent<SmoothCamera2D>().stoneBeginner.gameObject;
 		GameObject choosers = WorldObject(cameraMain, "stoneChoosers", new Vector3(0, 0, 10));
 		foreach (string name in new string[] { "stoneChooserPanel", "stoneChooserPanelOpponent" }) {
 			GameObject chooser = WorldObject(choosers, name, new Vector3(0, 3, 0));

@@ -54,16 +54,9 @@ public static class SingleScene {
 		GameObject tools = Root("tools");
 		tools.AddComponent<utils>();
 
-		// The camera; stones are handed out under stoneBeginner, which it raises with the tower.
-		GameObject cameraMain = Root("cameraMain");
-		cameraMain.transform.position = new Vector3(0, 0, -10);
-		Camera camera = cameraMain.AddComponent<Camera>();
-		GameObject beginner = Root("stoneBeginner");
-		SmoothCamera2D smooth = cameraMain.AddComponent<SmoothCamera2D>();
-		smooth.dampTime = 0.2f;
-		smooth.stoneBeginner = beginner.transform;
-		smooth.moveObjAccordingly = new GameObject[0];
-		smooth.moveObjSpeed = new float[0];
+		Camera camera = BuildCamera();
+		GameObject cameraMain = camera.gameObject;
+		GameObject beginner = cameraMain.GetComponent<SmoothCamera2D>().stoneBeginner.gameObject;
 		BuildStrip(cameraMain);
 
 		GameObject floor = Root("floor");
@@ -89,6 +82,19 @@ public static class SingleScene {
 			root.SetActive(true);
 		}
 		return script;
+	}
+
+	// The camera of both games, "cameraMain", with its root "stoneBeginner", under which the stones
+	// are handed out and which it raises with the tower.
+	internal static Camera BuildCamera() {
+		GameObject cameraMain = Root("cameraMain");
+		cameraMain.transform.position = new Vector3(0, 0, -10);
+		SmoothCamera2D smooth = cameraMain.AddComponent<SmoothCamera2D>();
+		smooth.dampTime = 0.2f;
+		smooth.stoneBeginner = Root("stoneBeginner").transform;
+		smooth.moveObjAccordingly = new GameObject[0];
+		smooth.moveObjSpeed = new float[0];
+		return cameraMain.AddComponent<Camera>();
 	}
 
 	// The strip the stones are chosen from, with its arrows; the stones in it are copies of the
