@@ -348,6 +348,34 @@ public class SingleModeTests
 		}
 	}
 
+	/// <summary>Stones taken out of the strip's order: the rescue removes the stone that fell, the one
+	/// that landed last, and the game goes on.</summary>
+	[Fact]
+	public void RescueRemovesTheFallenStoneWhenTheStonesCameOutOfTheStripsOrder()
+	{
+		using (var h = new Harness()) {
+			var s = new Scene(h);
+			GameObject bottom = s.LandOnFloor();
+			EngineHost.Click(GameObject.Find("stonesRightButton"));
+			Assert.True(Harness.RunUntil(() => !s.Chooser.AreYouMovingNow(), 2f));
+			GameObject top = s.Pull();
+			s.Land(top, 0f, 2f, bottom);
+			s.Settle();
+			GameObject fallen = s.Pull();
+			Assert.Equal("stone2", fallen.name);
+			s.Land(fallen, 3f, -5f, s.Ground);
+
+			s.Single.removeLastStoneButtonClick();
+			Assert.True(Harness.RunUntil(() => fallen == null, 5f));
+			Assert.True(top != null && bottom != null);
+			s.Single.resumeAfterSaveTowerClick();
+			Assert.True(s.Offered);
+			s.Land(s.Pull(), 0f, 3f, top);
+			Assert.Equal("3", Harness.TextOf("stoneCountText"));
+			Harness.AssertNoException();
+		}
+	}
+
 	[Fact]
 	public void WithTooFewCoinsTheOfferSaysSoAndLeadsToTheStoreAndBack()
 	{

@@ -105,6 +105,8 @@ namespace UnityEngine
 		internal bool activeInHierarchyState;  // as last applied, with Awake/OnEnable/OnDisable sent
 		internal bool keepOnLoad;
 		internal string tagValue = "Untagged";
+		internal long tagOrder = ++tagCount;   // when the tag was last set: FindGameObjectsWithTag lists in that order
+		static long tagCount;
 
 		public GameObject() : this("New Game Object")
 		{
@@ -130,7 +132,7 @@ namespace UnityEngine
 		public string tag
 		{
 			get { return tagValue; }
-			set { tagValue = value ?? "Untagged"; }
+			set { tagValue = value ?? "Untagged"; tagOrder = ++tagCount; }
 		}
 
 		public bool activeSelf => activeSelfValue;
@@ -211,6 +213,7 @@ namespace UnityEngine
 				if (!go.destroyed && go.activeInHierarchyState && go.tagValue == tag)
 					found.Add(go);
 			}
+			found.Sort((a, b) => a.tagOrder.CompareTo(b.tagOrder));
 			return found.ToArray();
 		}
 	}
