@@ -63,6 +63,27 @@ public class RoomTests
 	}
 
 	[Fact]
+	public void BackingOutOfTheSearchShowsTheStakesAndTheNextStakePlaysTheBot()
+	{
+		using (var h = new Harness()) {
+			SignIn(h);
+			RoomWithStakes();
+			EngineHost.Click(StakeButtons()[0]);
+			Assert.True(Harness.RunUntil(() => PhotonNetwork.room != null));
+
+			EngineHost.PressKey(KeyCode.Escape);
+			EngineHost.Run(2f);
+			Assert.True(Shown("bidsBackground"));
+			Assert.False(Shown("somethingWrongTryAgainText"));
+
+			EngineHost.Click(StakeButtons()[0]);
+			Assert.True(Harness.RunUntil(() => Application.loadedLevelName == "online", 30f));
+			Assert.Equal(900001u, Network().player2Params.userID);
+			Harness.AssertNoException();
+		}
+	}
+
+	[Fact]
 	public void WithCoinsShortOfTheFeeTheServerRefusesTheBotAndTheSearchSaysSomethingWentWrong()
 	{
 		using (var h = new Harness()) {

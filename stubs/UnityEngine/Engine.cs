@@ -527,6 +527,8 @@ namespace UnityEngine
 				if (c.destroyed)
 					continue;
 				var cc = (Component)c.CloneShallow();
+				if (cc.GetType().Assembly != typeof(Engine).Assembly)
+					KeepSerializedFields(cc);
 				cc.gameObjectRef = copy;
 				cc.destroyPending = false;
 				cc.awoken = false;
@@ -547,6 +549,19 @@ namespace UnityEngine
 					CopyTree(child.gameObjectRef, copy.transformRef, map, newObjects);
 			}
 			return copy;
+		}
+
+		// A game script's copy keeps what Unity's serializer keeps, its public fields (no script marks a
+		// field [SerializeField]); its other fields start as in a new instance. The stand-in's own
+		// components, and the fields that their types declare, are copied whole.
+		static void KeepSerializedFields(Component copy)
+		{
+			object fresh = Activator.CreateInstance(copy.GetType(), true);
+			for (Type t = copy.GetType(); t.Assembly != typeof(Engine).Assembly; t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					f.SetValue(copy, f.GetValue(fresh));
+			}
 		}
 
 		static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
