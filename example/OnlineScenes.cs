@@ -358,6 +358,9 @@ public static class OnlineScenes {
 			stone.AddComponent<stoneDragTrigger>();
 			WorldObject(stone, "rotateRight", new Vector3(1, 0, 0)).AddComponent<stoneRotate>().type = 1;
 			WorldObject(stone, "rotateLeft", new Vector3(-1, 0, 0)).AddComponent<stoneRotate>();
+			foreach (Transform handle in stone.transform) {
+				handle.gameObject.SetActive(false);   // onlineMode shows them on the stone it hands out
+			}
 			stones[i] = Resource(stone);
 		}
 		return stones;

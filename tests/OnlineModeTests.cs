@@ -64,9 +64,27 @@ public class OnlineModeTests
 			}
 			Assert.Equal(new byte[] { 1, 2, 3, 9 }, answers.Distinct().Where(a => a != 0).Take(4));
 			Assert.NotEmpty(trials);
-			// the placed stones have put their rotate handles away; the prefabs keep theirs
+			// the placed stones have put their rotate handles away
 			Assert.All(Placed(), s => Assert.False(s.transform.GetChild(0).gameObject.activeSelf));
-			Assert.All(game.stones, s => Assert.True(s.transform.GetChild(0).gameObject.activeSelf));
+			Harness.AssertNoException();
+		}
+	}
+
+	[Fact]
+	public void ThePlayersStoneTurnsByItsHandleTheOnlyOneShown()
+	{
+		using (var h = new Harness()) {
+			ClientWork client = SignIn(h);
+			onlineMode game = Online(client, bot: false, type: 1);	// the creator starts
+			WaitForTurn(game);
+			GameObject stone = PlayerTakesAStone();
+			Vector3 at = stone.transform.position;
+
+			HostInput.Press(GameObject.Find("rotateRight"));	// by name, as the example's press
+			HostInput.MoveTo(at.x, at.y + 3f);
+			EngineHost.Frame();
+			Assert.InRange(stone.transform.rotation.eulerAngles.z, 89.9f, 90.1f);
+			HostInput.Release();
 			Harness.AssertNoException();
 		}
 	}
