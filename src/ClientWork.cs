@@ -939,7 +939,7 @@ public class ClientWork : MonoBehaviour {
 		wreq = null;
 		responseStream = null;
 		RequestData = null;
-		Decoder StreamDecode = Encoding.UTF8.GetDecoder();
+		StreamDecode = Encoding.UTF8.GetDecoder();
 		addValue = 0; 
 		lastServerError = 0;
 		tryResendLastPacketCount = 0;

@@ -79,8 +79,8 @@ public class loadLevelSync : Photon.MonoBehaviour
 
 		if (socialNetType != (byte)0 && socialNetPictureURL != null && socialNetPictureURL.Length > 0) {
 			gameScript.player2Params.loadingPicture = EPictureLoadingState.WAIT_LOADING;
-			// On this branch the coroutine sets LOADED_STATE only if a texture arrives; the
-			// opponent is not told.
+			// On this branch the coroutine sets LOADED_STATE and tells the opponent only if a
+			// texture arrives.
 			StartCoroutine(StartLoadSocilaPictureTexture(socialNetURL, socialNetPictureURL));		// загрузка фотки игрока из соц сетки с отдельной страницы
 		}
 		else {
@@ -108,8 +108,9 @@ public class loadLevelSync : Photon.MonoBehaviour
 		if (texture == null) {							// не получилось
 			WWW www = new WWW (pictureURL);				// загружаем аватарку игрока в системе с соц сетки
 			yield return www;							// ждём пока загрузится
-			// A failed download may still return a placeholder texture rather than null.
-			texture = www.texture;						// получили текстуру
+			// A failed download gives a placeholder texture, so it is taken only without an error.
+			if (string.IsNullOrEmpty(www.error))
+				texture = www.texture;					// получили текстуру
 		}
 		
 		networkRoom roomScript = GameObject.Find ("unityNetwork").GetComponent<networkRoom> ();	// скрипт работы с сетью
@@ -127,6 +128,7 @@ public class loadLevelSync : Photon.MonoBehaviour
 			}
 
 			roomScript.player2Params.loadingPicture = EPictureLoadingState.LOADED_STATE;// фотка загружена
+			GameObject.Find ("loadLevelSync").GetComponent<PhotonView> ().RPC ("OponentPhotoWasLevel", PhotonTargets.OthersBuffered);	// уведомляем противника, что и наша аватарка загружена
 		}
 
 	}

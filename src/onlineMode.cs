@@ -1206,7 +1206,7 @@ public class onlineMode : Photon.MonoBehaviour
                                 float lengthX = 0.0f;
                                 GetBiggestPlace(out iStoneID, out worldCenterOfMassX, out worldCenterOfMassY, out fMass, out fAngle, out lengthX);
                                 byte[] resBytes = GetStonesToStayOn(iStoneID, fMass, fAngle, lengthX);
-                                if (resBytes.Length > 0)
+                                if (resBytes != null && resBytes.Length > 0)
                                 {
                                     if (stoneChooserPanelOpponent.GetComponent<stonesChooserScript>().SetCurrentStoneID(resBytes[UnityEngine.Random.Range(0, resBytes.Length)]))
                                         flgNeedRandomChoosedStone = false;
@@ -1603,7 +1603,8 @@ public class onlineMode : Photon.MonoBehaviour
         //случайным образом пересортируем массив на всякий случай
         System.DateTime dt = System.DateTime.Now;
         System.Random rand = new System.Random(dt.Millisecond);
-        currentStonesToSet = (byte[])currentStonesToSet.OrderBy(x => rand.Next()).ToArray<byte>();
+        if (currentStonesToSet != null)
+            currentStonesToSet = (byte[])currentStonesToSet.OrderBy(x => rand.Next()).ToArray<byte>();
 
         if (currentStonesToSet != null && testTowers != null && testTowers.Length > 0)
         {
@@ -2506,7 +2507,7 @@ public class onlineMode : Photon.MonoBehaviour
                 GameObject rawMSStone = GameObject.FindGameObjectWithTag("RawStone");
                 if (rawMSStone == null)
                     break;
-                if (moveTargetPosition.x != rawMSStone.transform.position.x && moveTargetPosition.y != rawMSStone.transform.position.y)
+                if (moveTargetPosition.x != rawMSStone.transform.position.x || moveTargetPosition.y != rawMSStone.transform.position.y)
                 {
                     Vector2 distCheck = moveTargetPosition - (Vector2)rawMSStone.transform.position;
                     Vector2 spreadCheck = (Vector2)rawMSStone.GetComponent<SpriteRenderer>().sprite.bounds.size;

@@ -55,11 +55,11 @@ public class onlinePlayerState : Photon.MonoBehaviour {
 	
 	void Update ()
 	{
-		// Only the side that owns the current state broadcasts it: state 1 belongs to Player1,
-		// state 2 to Player2. The receiver takes the values through Send and does not echo them
-		// back.
-		if ((onlineModeScript.GetComponent<onlineMode>().playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1)
-			|| (onlineModeScript.GetComponent<onlineMode>().playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
+		// Only the side that owns the current state, or the one it was handed over from, broadcasts
+		// it: state 1 belongs to Player1, state 2 to Player2. The receiver takes the values through
+		// Send.
+		if (((onlineModeScript.GetComponent<onlineMode>().playerState == 1 || prevPlayerState == 1) && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1)
+			|| ((onlineModeScript.GetComponent<onlineMode>().playerState == 2 || prevPlayerState == 2) && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
 		{
 			if ((prevPlayerState != onlineModeScript.GetComponent<onlineMode>().playerState)
 				|| (prevShowGOMenu != onlineModeScript.GetComponent<onlineMode>().showGOMenu))
@@ -72,10 +72,11 @@ public class onlinePlayerState : Photon.MonoBehaviour {
 				onlineModeScript.GetComponent<onlineMode>().showGOMenu, onlineModeScript.GetComponent<onlineMode>().playerState);				
 			}
 			
-			// Once the game-over menu shows, this side leaves Photon; the call repeats every frame
-			// while showGOMenu stays true.
+			// Once the game-over menu shows, this side sends what it queued and leaves Photon; the
+			// call repeats every frame while showGOMenu stays true.
 			if (onlineModeScript.GetComponent<onlineMode>().showGOMenu == true)
 			{
+				PhotonNetwork.SendOutgoingCommands();
 				PhotonNetwork.Disconnect();
 			}
 		}

@@ -36,8 +36,8 @@ public class stoneNetwork : Photon.MonoBehaviour
             tools = GameObject.Find("tools");
         }
 
-        correctPos = transform.position;
-        correctRot = transform.rotation;
+        correctPos = transform.localPosition;
+        correctRot = transform.localRotation;
         correctSpeed = transform.GetComponent<Rigidbody2D>().velocity;
         correctAngularVelocity = transform.GetComponent<Rigidbody2D>().angularVelocity;
     }
@@ -105,8 +105,8 @@ public class stoneNetwork : Photon.MonoBehaviour
             {
                 // Moves 20% of the remaining gap each frame, so the speed of the catch-up depends
                 // on frame rate.
-                transform.position = Vector3.Lerp(transform.position, correctPos, 0.2f);
-                transform.rotation = Quaternion.Lerp(transform.rotation, correctRot, 0.2f);
+                transform.localPosition = Vector3.Lerp(transform.localPosition, correctPos, 0.2f);
+                transform.localRotation = Quaternion.Lerp(transform.localRotation, correctRot, 0.2f);
             }
             else
             {

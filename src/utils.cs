@@ -557,14 +557,13 @@ public class utils : MonoBehaviour {
                 {
                     using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
                     {
-                        // At most one Read of up to 64 characters is done. Cells that Read leaves
-                        // unfilled are still appended as '\0', so the result always has 64
-                        // characters when the request succeeds.
+                        // The body is read 64 characters at a time, and only the characters each
+                        // Read fills are appended.
                         char[] cs = new char[64];
-                        reader.Read(cs, 0, cs.Length);
-                        foreach (char ch in cs)
+                        int count;
+                        while ((count = reader.Read(cs, 0, cs.Length)) > 0)
                         {
-                            html += ch;
+                            html += new string(cs, 0, count);
                         }
                     }
                 }

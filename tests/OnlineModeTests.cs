@@ -138,6 +138,7 @@ public class OnlineModeTests
 
 			Assert.True(Shown("youWinLosePanel"));
 			Assert.True(GameObject.Find("youWin").GetComponent<Animator>().enabled);
+			Assert.Equal("ok", GameObject.Find("tools").GetComponent<utils>().GetHtmlFromUri(game.connectivityCheckURL));	// the page the win was checked on, as served
 			Assert.True(GameObject.Find("coinGift").GetComponent<coinsGenerator>().win);
 			Assert.Equal("180", GameObject.Find("bet2ChallengeText").GetComponent<Text>().text);
 			Assert.Equal(1u, client.user.Wins);

@@ -176,6 +176,11 @@ public static class PhotonNetwork
 		return true;
 	}
 
+	/// <summary>RPCs here run when they are sent, so nothing waits to go out.</summary>
+	public static void SendOutgoingCommands()
+	{
+	}
+
 	public static void Disconnect()
 	{
 		if (!connected)
