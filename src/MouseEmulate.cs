@@ -32,9 +32,9 @@ public class MouseEmulate
                 flgMouseDown = false;
             }
         }
-        // Returns the flag after clearing it, unlike GetMouseButtonUp, so on a later frame this
-        // reports false even if the press was pending.
-        return flgMouseDown;
+        // Returns the flag as it was before clearing, as GetMouseButtonUp does, so a pending
+        // press is reported once on a later frame.
+        return ret;
     }
 
     public void SetMouseButtonDown(bool flgDown)

@@ -217,6 +217,9 @@ public class RatingTableScript : MonoBehaviour
                     curItem.Update (typeOrder_);
                     return false;
                 }
+                // The old row is hidden at once, as in ClearTable, and destroyed with its item.
+                curItem.ratingGO.SetActive (false);
+                GameObject.Destroy (curItem.ratingGO);
                 items_.RemoveAt (i);
             }
             else if (insertPos < 0)

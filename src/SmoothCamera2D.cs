@@ -110,7 +110,7 @@ public class SmoothCamera2D : MonoBehaviour {
 		{
 			// A layer with speed 1 stays at its start height, speed 0 moves with the camera; e.g.
 			// camera at y 10, speed 0.5, start y 2 gives y 7.
-			currentPos.Set(0, beginPositions[i].y + transform.position.y - transform.position.y * moveObjSpeed[i], moveObjAccordingly[i].transform.position.z);
+			currentPos.Set(beginPositions[i].x, beginPositions[i].y + transform.position.y - transform.position.y * moveObjSpeed[i], moveObjAccordingly[i].transform.position.z);
 			moveObjAccordingly[i].transform.position = currentPos;
 		}
 

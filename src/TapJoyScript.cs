@@ -153,9 +153,8 @@ void Start()
 	
 	public void ContentDidDisappear(TapjoyEvent tapjoyEvent) {
 		
-		// diectPlayEvent is never assigned before this point in this class, so it must be set
-		// before content disappears or GetName throws.
-		if(tapjoyEvent.GetName() == diectPlayEvent.GetName()){
+		// diectPlayEvent is set only here, so until then no content is taken for it.
+		if(diectPlayEvent != null && tapjoyEvent.GetName() == diectPlayEvent.GetName()){
 			//reset the direct play event and pre-cache content for the next call
 			diectPlayEvent = new TapjoyEvent("video_unit", this);
 			diectPlayEvent.EnablePreload(true);

@@ -10,6 +10,8 @@ public class TextureScaler {
 		UnityEngine.Texture2D result = new UnityEngine.Texture2D(width, height, UnityEngine.TextureFormat.RGB24, false);
 		result.Resize(width, height);
 		result.ReadPixels(texRect, 0, 0, false);
+		result.Apply(false);
+		_release_target();
 		return result;
 	}
 	public static void scale(UnityEngine.Texture2D tex, int width, int height, UnityEngine.FilterMode mode = UnityEngine.FilterMode.Trilinear) {
@@ -20,11 +22,12 @@ public class TextureScaler {
 		tex.Resize(width, height);
 		tex.ReadPixels(texRect, 0, 0, true);
 		tex.Apply(true);
+		_release_target();
 	}
 	private static void _gpu_scale(UnityEngine.Texture2D src, int width, int height, UnityEngine.FilterMode fmode) {
 		src.filterMode = fmode;
 		src.Apply(true);
-		// A new render texture is created on every call and is never released here.
+		// A new render texture is created on every call; the callers release it after their read.
 		UnityEngine.RenderTexture renderTexture = new UnityEngine.RenderTexture(width, height, 32);
 		UnityEngine.Graphics.SetRenderTarget(renderTexture);
 		// A 0..1 pixel matrix with the top at 0, so the unit rectangle below fills the whole
@@ -32,5 +35,10 @@ public class TextureScaler {
 		UnityEngine.GL.LoadPixelMatrix(0, 1, 1, 0);
 		UnityEngine.GL.Clear(true, true, new UnityEngine.Color(0, 0, 0, 0));
 		UnityEngine.Graphics.DrawTexture(new UnityEngine.Rect(0, 0, 1, 1), src);
+	}
+	private static void _release_target() {
+		UnityEngine.RenderTexture renderTexture = UnityEngine.RenderTexture.active;
+		UnityEngine.RenderTexture.active = null;
+		renderTexture.Release();
 	}
 }

@@ -99,7 +99,7 @@ public class UserParams
 	public IEnumerator StartLoadSocilaPictureTexture(string pictureURL)
 	{
 		// The old picture is cleared first, so GetUserSocialPictureTexture returns null while a
-		// new one loads, or for good if the URL is null or empty.
+		// new one loads, or for good if the URL is null or empty or the download fails.
 		this.socialNetPictureTexture = null;
 
 		this.socialNetPictureURL = pictureURL;
@@ -107,7 +107,8 @@ public class UserParams
 			WWW www = new WWW(socialNetPictureURL);
 			yield return www;
 
-			socialNetPictureTexture = www.texture;
+			if (string.IsNullOrEmpty(www.error))
+				socialNetPictureTexture = www.texture;
 		}
 	}
 
@@ -115,7 +116,7 @@ public class UserParams
 	{
 		get{
 			// Local users (type 0), or users with no social name, are shown by their numeric id.
-			if(socialNetType != 0 && socialNetName != null){
+			if(socialNetType != 0 && socialNetName != null && socialNetName != string.Empty){
 				return socialNetName;
 			}
 

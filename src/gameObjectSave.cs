@@ -1,19 +1,21 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 /// <summary>
 /// Keeps this object alive across scene loads.
 /// </summary>
 public class gameObjectSave : MonoBehaviour
 {
-	private GameObject incredibleGameObject;
+	// The object kept for each name, shared by all instances, so a copy that a later scene load
+	// brings is destroyed while the kept one lives.
+	private static Dictionary<string, GameObject> incredibleGameObjects = new Dictionary<string, GameObject>();
 
 	void Start ()
 	{
-		// The field belongs to each instance and is always null in Start, so every instance is
-		// kept and the else branch never runs.
-		if (this.incredibleGameObject == null) {
+		GameObject incredibleGameObject;
+		if (!incredibleGameObjects.TryGetValue(this.gameObject.name, out incredibleGameObject) || incredibleGameObject == null) {
 			DontDestroyOnLoad (this.gameObject);
-			this.incredibleGameObject = this.gameObject;
+			incredibleGameObjects[this.gameObject.name] = this.gameObject;
 		}
 		else {
 			Destroy(this.gameObject);

@@ -15,9 +15,8 @@ public class panelAdjust : MonoBehaviour
 	void Update () 
 	{
 		pos = transform.position;
-		// Y is set to half the gap between the two anchors, not their midpoint; with upper at 10
-		// and lower at 2 this gives 4, not 6.
-		pos.y = (upper.transform.position.y - lower.transform.position.y)/2.0f;
+		// Y is set to the midpoint of the two anchors; with upper at 10 and lower at 2 this gives 6.
+		pos.y = (upper.transform.position.y + lower.transform.position.y)/2.0f;
 		transform.position = pos;
 	}
 }

@@ -836,7 +836,7 @@ public class singleMode : MonoBehaviour {
 				stones [i].transform.position = stoneTransforms [i].position;
 				stones [i].transform.rotation = stoneTransforms [i].rotation;
 				stones [i].transform.localScale = stoneTransforms [i].localScale;
-				stones [i].GetComponent<Rigidbody2D> ().velocity.Set (0, 0);
+				stones [i].GetComponent<Rigidbody2D> ().velocity = Vector2.zero;
 				stones [i].GetComponent<Rigidbody2D> ().angularVelocity = 0f;
 				stones [i].GetComponent<Rigidbody2D> ().Sleep ();
 				stones [i].GetComponent<Rigidbody2D> ().isKinematic = true;
@@ -868,7 +868,7 @@ public class singleMode : MonoBehaviour {
 		cam.maxHeight = 0;
 		for (i = 0; i < stones.Length; i++) {
 			if(cam.maxHeight < stones[i].transform.position.y) { cam.maxHeight = stones[i].transform.position.y; }
-			stones[i].GetComponent<Rigidbody2D>().velocity.Set(0, 0);
+			stones[i].GetComponent<Rigidbody2D>().velocity = Vector2.zero;
 			stones[i].GetComponent<Rigidbody2D>().angularVelocity = 0f;
 			stones[i].GetComponent<Rigidbody2D>().Sleep();
 		}

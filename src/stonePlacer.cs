@@ -51,8 +51,8 @@ public class stonePlacer : MonoBehaviour
         {
             stones[i].GetComponent<SpriteRenderer>().enabled = false;
             stones[i].GetComponent<Animation>().Stop();
-            stones[i].transform.position = (Vector3)stonesPosBegin[i];
-            stones[i].transform.rotation = stonesRotationBegin[i];
+            stones[i].transform.localPosition = (Vector3)stonesPosBegin[i];
+            stones[i].transform.localRotation = stonesRotationBegin[i];
         }
         // The upper bound of Range(int,int) is exclusive, so any index in the set can come up.
         stoneIndex = UnityEngine.Random.Range(0, stones.Length);

@@ -354,6 +354,7 @@ public class stoneTransform : MonoBehaviour {
 
 				Vector2 ver = GetComponent<Rigidbody2D>().velocity;
 				ver.Set(0f, 0f);
+				GetComponent<Rigidbody2D>().velocity = ver;
 				GetComponent<Rigidbody2D>().angularVelocity = 0f;
 				GetComponent<Animation>().enabled = false;
 				singleModeScript.GetComponent<singleMode>().lastStone = this.gameObject;

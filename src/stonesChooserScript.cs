@@ -432,11 +432,6 @@ public class stonesChooserScript : MonoBehaviour {
         float       newVirtPosition = 0f;
 
         for (int a = 0; a < stonesIDs.Length; a++) {
-            // Stops once every existing copy has been taken, so IDs past that point are dropped
-            // rather than cloned.
-            if (currentStonesArray.Count < 1)
-                break;
-
             string needStoneName = "stone" + stonesIDs[a];
             GameObject go = GetAndRemoveStoneWithID(needStoneName);
 
@@ -455,9 +450,9 @@ public class stonesChooserScript : MonoBehaviour {
             newArray.Add(go);
 
             if (stonesIDs[a] == currentStoneID) {
-                // Uses the index in the received list, not in newArray, so a skipped ID earlier in
-                // the list shifts this.
-                newVirtPosition = (float)(a * screenWidth);
+                // Uses the stone's slot in newArray, so a skipped ID earlier in the list does not
+                // shift this.
+                newVirtPosition = (float)((newArray.Count - 1) * screenWidth);
             }
             position.x += screenWidth;
         }

@@ -186,8 +186,10 @@ public class userProfileScript : MonoBehaviour {
 			if (picture == null) {
 				WWW w = new WWW (pictureURL);
 				yield return w;
-				picture = w.texture;
-				Packet.AddTextureAndURLForUserID (socialNetUrl, pictureURL, picture);
+				if (string.IsNullOrEmpty(w.error)) {
+					picture = w.texture;
+					Packet.AddTextureAndURLForUserID (socialNetUrl, pictureURL, picture);
+				}
 			}
 
 			if (socialNetUrl == socialNetURL_) {

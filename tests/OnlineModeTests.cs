@@ -239,6 +239,8 @@ public class OnlineModeTests
 			Assert.True(chooser.GetComponent<Image>().enabled);
 			Assert.Equal(new byte[] { 3, 1, 2 }, chooser.GetCurrentStonesBytesArray());
 			Assert.Equal(1, chooser.GetCurrentStoneID());
+			Rpc(script, "OpponentPlaceStone", new byte[] { 3, 1, 2, 4 }, (byte)1);	// more stones than it holds
+			Assert.Equal(new byte[] { 3, 1, 2, 4 }, chooser.GetCurrentStonesBytesArray());
 			Rpc(script, "HideStonesChooser");
 			Assert.False(chooser.GetComponent<Image>().enabled);
 

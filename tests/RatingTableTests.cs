@@ -174,6 +174,26 @@ public class RatingTableTests
 		}
 	}
 
+	[Fact]
+	public void APageThatFindsThePlayerAtANewPlaceMovesItsOwnRowThere()
+	{
+		using (var h = new Harness()) {
+			AddPlayers(h);
+			ServerUser me = AddMe(h, 88, 13);
+			GameObject menu;
+			ClientWork client = SignIn(h, "StartVKMode", out menu);
+			OpenTable(menu);
+			EngineHost.Click(GameObject.Find("ToUserRatingButton"));
+			Loaded(client);
+
+			me.MaxTower = 27;	// now eighth
+			EngineHost.Click(GameObject.Find("ShowMoreTopButton"));
+			Loaded(client);
+			Assert.Equal("top up silver bronze 4 5 6 7 8* 9 10 11 12 13 14 16 17 18 down", Layout());
+			Harness.AssertNoException();
+		}
+	}
+
 	[Theory]
 	[InlineData(31, "gold silver bronze 4 5 6* 7 8 9 down")]		// among the rows
 	[InlineData(23, "gold silver bronze 4 5 6 7 8 9 10* down")]	// right below them: the own row is added from the player's numbers

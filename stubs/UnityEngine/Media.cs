@@ -92,6 +92,15 @@ namespace UnityEngine
 			this.height = height;
 			this.depth = depth;
 		}
+
+		public static RenderTexture active {
+			get { return Graphics.renderTarget; }
+			set { Graphics.renderTarget = value; }
+		}
+
+		public void Release()
+		{
+		}
 	}
 
 	static class ImageSize
