@@ -2,7 +2,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The first job: ClientWork connects to the server and signs in; and its error paths.</summary>
+/// <summary>ClientWork connects to the server and signs in; and its error paths.</summary>
 public class ClientWorkTests
 {
 	[Fact]

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The main menu's jobs (issue 5) through the main-menu scene as the example builds it, against the
+/// The main menu's jobs through the main-menu scene as the example builds it, against the
 /// server stand-in: VK and Google Play sign-in, sign-out, the forced update, the sound setting, quit,
 /// the Russian texts and the changes ClientWork saved while the server was away; and their error paths.
 /// </summary>
@@ -83,7 +83,7 @@ public class MainMenuTests : IDisposable
 		return EncryptedPlayerPrefs.GetInt("socialNet", -1);
 	}
 
-	// Job 1: sign in with VK.
+	// Sign in with VK.
 	[Fact]
 	public void VKSignInConnectsAsTheVKPlayer()
 	{
@@ -153,7 +153,7 @@ public class MainMenuTests : IDisposable
 		}
 	}
 
-	// Job 2: sign in with Google Play.
+	// Sign in with Google Play.
 	[Fact]
 	public void GooglePlaySignInConnectsAsTheGooglePlayer()
 	{
@@ -233,7 +233,7 @@ public class MainMenuTests : IDisposable
 		}
 	}
 
-	// Job 3: sign out. The other network's sign-out does nothing.
+	// Sign out. The other network's sign-out does nothing.
 	[Theory]
 	[InlineData(1)]
 	[InlineData(2)]
@@ -266,7 +266,7 @@ public class MainMenuTests : IDisposable
 		}
 	}
 
-	// Job 4: forced update, told by the server list, or by the game server when the list lags behind it.
+	// Forced update, told by the server list, or by the game server when the list lags behind it.
 	[Theory]
 	[InlineData(false)]
 	[InlineData(true)]
@@ -295,7 +295,7 @@ public class MainMenuTests : IDisposable
 		}
 	}
 
-	// Job 5: sound off, kept through quitting and the next start, then on again.
+	// Sound off, kept through quitting and the next start, then on again.
 	[Fact]
 	public void SoundOffIsKeptAcrossARestart()
 	{
@@ -349,7 +349,7 @@ public class MainMenuTests : IDisposable
 		EngineHost.SendMessage(menu, "CheckVolume");
 	}
 
-	// Job 6: quit.
+	// Quit.
 	[Fact]
 	public void EscapeAsksToQuitAndYesQuits()
 	{
@@ -388,7 +388,7 @@ public class MainMenuTests : IDisposable
 		}
 	}
 
-	// Job 7: the texts in Russian for Russian, Ukrainian and Belarusian systems; English stays.
+	// The texts in Russian for Russian, Ukrainian and Belarusian systems; English stays.
 	[Theory]
 	[InlineData(SystemLanguage.Russian, "Играть как гость", "Вход через:", "Да", "Соединение с VK")]
 	[InlineData(SystemLanguage.Ukrainian, "Играть как гость", "Вход через:", "Да", "Соединение с VK")]
@@ -410,7 +410,7 @@ public class MainMenuTests : IDisposable
 		}
 	}
 
-	// Job 8: changes ClientWork saved while the server was away.
+	// Changes ClientWork saved while the server was away.
 	const string CoinChange = "Type", ParamsChange = "Params", Purchase = "Param";
 
 	static void SaveWhileAway(ClientWork client, string change)

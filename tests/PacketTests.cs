@@ -5,7 +5,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-// Packet's rules (issue 2), each once. Answers are built with the server stand-in's encoder and read
+// Packet's rules, each once. Answers are built with the server stand-in's encoder and read
 // by ClientWork's own receive code, so the test shows that both sides of the wire format agree.
 public class PacketTests
 {

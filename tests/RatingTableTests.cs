@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The rating table (issue 7, jobs 1 and 4): the main menu asks the server for it, RatingTableScript
+/// <summary>The rating table: the main menu asks the server for it, RatingTableScript
 /// builds the rows, pages and switches the order; guests are asked to sign in from it.</summary>
 public class RatingTableTests
 {

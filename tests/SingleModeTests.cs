@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The single-player game (issue 9): its jobs through the scripts of the "single" scene, against the
+/// The single-player game: its jobs through the scripts of the "single" scene, against the
 /// server stand-in, and the rules they rest on (the save price, the settle rule, the strip's wrap-around).
 /// </summary>
 public class SingleModeTests

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The coin store (issue 8) through the main-menu scene against the server stand-in: opening and
+/// The coin store through the main-menu scene against the server stand-in: opening and
 /// closing it, buying coins (unpaid, as the Unibill stand-in answers; paid, by the test's own call),
 /// a purchase kept while the server is away; and the rules they rest on (unknown products, the
 /// purchase signature). The server stand-in refuses every purchase: it holds no purchase key.

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The single-player tutorial (issue 9, job 9): the first single game goes through its screens.</summary>
+/// <summary>The single-player tutorial: the first single game goes through its screens.</summary>
 public class TutorialSingleTests
 {
 	static bool ScreenShown(int id)

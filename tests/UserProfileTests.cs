@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Player profiles (issue 7, jobs 2 and 3): another player's from a row of the rating table, with
+/// <summary>Player profiles: another player's from a row of the rating table, with
 /// the avatar from VK or the Google look-up kept in Packet's cache; the player's own, with the "show page to
 /// other users" flag sent to the server and the link to the player's page.</summary>
 public class UserProfileTests

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The wheel of fortune, the bonus countdown and the coin counter (issue 6): their jobs through the
+/// The wheel of fortune, the bonus countdown and the coin counter: their jobs through the
 /// main-menu scene against the server stand-in, and the rules they rest on (the slice under the arrow,
 /// one spin per press, the counter that never shows more than the player has, the saved spin start).
 /// </summary>
