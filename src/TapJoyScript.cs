@@ -12,7 +12,7 @@ public class TapJoyScript : MonoBehaviour , ITapjoyEvent
 	bool shouldTransition;				// Whether content is about to disappear (and we want to rotate the Unity root VC before that)	
 	string tapPointsLabel = string.Empty;
 	
-	TapjoyEvent diectPlayEvent;
+	TapjoyEvent directPlayEvent;
 	TapjoyEvent sampleEvent;	
     int sdkLevel_ = Int32.MaxValue;
 
@@ -153,12 +153,12 @@ void Start()
 	
 	public void ContentDidDisappear(TapjoyEvent tapjoyEvent) {
 		
-		// diectPlayEvent is set only here, so until then no content is taken for it.
-		if(diectPlayEvent != null && tapjoyEvent.GetName() == diectPlayEvent.GetName()){
+		// directPlayEvent is set only here, so until then no content is taken for it.
+		if(directPlayEvent != null && tapjoyEvent.GetName() == directPlayEvent.GetName()){
 			//reset the direct play event and pre-cache content for the next call
-			diectPlayEvent = new TapjoyEvent("video_unit", this);
-			diectPlayEvent.EnablePreload(true);
-			diectPlayEvent.Send();
+			directPlayEvent = new TapjoyEvent("video_unit", this);
+			directPlayEvent.EnablePreload(true);
+			directPlayEvent.Send();
 			tapPointsLabel = "Loading next direct play event.";
 		}
 	}
