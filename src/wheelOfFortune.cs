@@ -41,7 +41,7 @@ public class wheelOfFortune : MonoBehaviour
     private static float onePartDiv = 360.0f / sWheelValues.Length;
     private float rotateTime = 3;
     private float currRotateTime = 3;
-    private float lastArrawSoundPlayTime;
+    private float lastArrowSoundPlayTime;
     private float lastDirection = 1;
 
     GameObject arrow;
@@ -87,7 +87,7 @@ public class wheelOfFortune : MonoBehaviour
         transform.rotation = Quaternion.Euler(0, 0, Random.Range(0, sWheelValues.Length-1) * (360.0f / sWheelValues.Length) + 11);
         rotateTime = cMinRotateTime;
         SetWheelCoinsText(clientWork.user.CoinsNum);
-        lastArrawSoundPlayTime = 0;
+        lastArrowSoundPlayTime = 0;
         // Arrow physics is re-enabled because the previous spin left it kinematic and asleep.
         arrow.GetComponent<Rigidbody2D>().angularVelocity = 0;
         arrow.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
@@ -336,7 +336,7 @@ public class wheelOfFortune : MonoBehaviour
                         }
                 
                     }
-                    lastArrawSoundPlayTime = Time.realtimeSinceStartup;
+                    lastArrowSoundPlayTime = Time.realtimeSinceStartup;
                     lastAngle = arrow.transform.eulerAngles.z;
                 }
             }
