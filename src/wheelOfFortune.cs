@@ -345,7 +345,7 @@ public class wheelOfFortune : MonoBehaviour
     public void StartRotateWheel()
     {
         // Only one spin per showing: a second press during or after the spin is ignored.
-        if((int)wheelState == (int)eWheelState.WheelStay)
+        if(wheelState == eWheelState.WheelStay)
         {
             // Smallest prize on the wheel (10 with the current table); it is handed to
             // SaveWheelRotateAfterStart when the spin starts.
