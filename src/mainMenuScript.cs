@@ -218,17 +218,17 @@ public class mainMenuScript : MonoBehaviour
 			SetMainMenuState(MainMenuState.SHOW_USER_ENTER_MODE_CHOOSE);
 	}
 
-	public void LoginToVKResult(string usertID)
+	public void LoginToVKResult(string userID)
 	{
 		// Late VK callbacks are dropped unless the menu is still waiting for that exact answer.
 		if (state_ != MainMenuState.WAIT_FOR_VK_AUTH)
 			return;
 		
 		// A null or empty user id counts as a failed login.
-		if ((usertID != null) && (usertID != string.Empty))
+		if ((userID != null) && (userID != string.Empty))
 		{
 			clientWork.user.socialNetType = (int)ScoialNetID.SCOIAL_NET_ID_VK;
-			clientWork.user.socialNetURL = usertID;
+			clientWork.user.socialNetURL = userID;
 			SetMainMenuState(MainMenuState.WAIT_FOR_GET_VK_PARAMS);
 			SendGetParamsFromVK();
 		}
