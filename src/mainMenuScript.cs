@@ -784,17 +784,14 @@ public class mainMenuScript : MonoBehaviour
 		        // Social fields are reset to none before the login checks. That makes the test
 		        // below always true while VK is logged in, so this path always asks VK for the
 		        // user parameters again.
-		        clientWork.user.socialNetType = 0;
+		        clientWork.user.socialNetType = (int)ScoialNetID.SCOIAL_NET_ID_NONE;
 				clientWork.user.socialNetURL = string.Empty;
 				clientWork.user.socialNetPictureURL = string.Empty;
 				clientWork.user.socialNetPictureTexture = null;
 
 				if (vkLib.IsLoggedIn())
 				{
-					// The literal 1 here and the 0 above are compared with values stored from
-					// ScoialNetID elsewhere; changing that enum's numbering changes how these
-					// lines read.
-					if ((clientWork.user.socialNetType != 1) || (clientWork.user.socialNetURL == string.Empty))
+					if ((clientWork.user.socialNetType != (int)ScoialNetID.SCOIAL_NET_ID_VK) || (clientWork.user.socialNetURL == string.Empty))
 					{
 						SetMainMenuState(MainMenuState.WAIT_FOR_GET_VK_PARAMS);
 						SendGetParamsFromVK();
