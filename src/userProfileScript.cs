@@ -28,7 +28,7 @@ public class userProfileScript : MonoBehaviour {
 	private Text  userProfileCoins			= null;
 	private GameObject userProfileGold		= null;
 	private GameObject socialExitGroup		= null;
-	private GameObject socailEnterGroup		= null;
+	private GameObject socialEnterGroup		= null;
 	private GameObject checkShowSocialURL	= null;
 	private GameObject crownGoldImage		= null;
 	private GameObject crownSilverImage		= null;
@@ -67,7 +67,7 @@ public class userProfileScript : MonoBehaviour {
 		userProfileCoins		= utils.FindChildByName(gameObject, "userProfileCoins").GetComponent<Text>();
 		userProfileGold			= utils.FindChildByName(userProfileCoins.gameObject, "userProfileGold");
 		socialExitGroup			= utils.FindChildByName(gameObject, "socialExitGroup");
-		socailEnterGroup		= utils.FindChildByName(gameObject, "socailEnterGroup");
+		socialEnterGroup		= utils.FindChildByName(gameObject, "socailEnterGroup");
 		checkShowSocialURL		= utils.FindChildByName(gameObject, "checkShowSocialURL");
 		crownGoldImage			= utils.FindChildByName(gameObject, "crownGoldImage");
 		crownSilverImage		= utils.FindChildByName(gameObject, "crownSilverImage");
@@ -315,7 +315,7 @@ public class userProfileScript : MonoBehaviour {
 				}
 			}
 
-			utils.sDisableAllImagesAndText (socailEnterGroup);
+			utils.sDisableAllImagesAndText (socialEnterGroup);
 			utils.sEnableAllImagesAndText (socialExitGroup);
 			fbExitButton.enabled = false;
 			gplusExitButton.enabled = false;
@@ -338,12 +338,12 @@ public class userProfileScript : MonoBehaviour {
 			userProfileCupsPlace.text = "---";
 			userProfileMaxTowerPlace.text = "---";
 			utils.sDisableAllImagesAndText (socialExitGroup);
-			utils.sEnableAllImagesAndText (socailEnterGroup);
+			utils.sEnableAllImagesAndText (socialEnterGroup);
 		}
 
 		if (flgShowExitEnter == false) {
 			utils.sDisableAllImagesAndText (socialExitGroup);
-			utils.sDisableAllImagesAndText (socailEnterGroup);
+			utils.sDisableAllImagesAndText (socialEnterGroup);
 			float x = userProfilePanel.GetComponent<RectTransform>().sizeDelta.x;
 			float y = 562;
 			userProfilePanel.GetComponent<RectTransform>().sizeDelta = new Vector2(x, y);
