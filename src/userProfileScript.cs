@@ -140,7 +140,7 @@ public class userProfileScript : MonoBehaviour {
 					if (userPictureTexture != null) {
 						UpdateUserProfileImage (userPictureTexture);
 					} else {
-						StartCoroutine(StartLoadSocilaPictureTexture(socialNetUrl, userPictureURL));		
+						StartCoroutine(StartLoadSocialPictureTexture(socialNetUrl, userPictureURL));		
 					}
 				} catch {
 					// Тоже ошибка
@@ -172,7 +172,7 @@ public class userProfileScript : MonoBehaviour {
 			if (userPictureTexture != null) {
 				UpdateUserProfileImage (userPictureTexture);
 			} else {
-				StartCoroutine(StartLoadSocilaPictureTexture(socialNetUrl, userPictureURL));		
+				StartCoroutine(StartLoadSocialPictureTexture(socialNetUrl, userPictureURL));		
 			}
 		} catch (System.Exception) {
 			
@@ -180,7 +180,7 @@ public class userProfileScript : MonoBehaviour {
 	}
 
 
-	public System.Collections.IEnumerator StartLoadSocilaPictureTexture(string socialNetUrl, string pictureURL) {
+	public System.Collections.IEnumerator StartLoadSocialPictureTexture(string socialNetUrl, string pictureURL) {
 		if (pictureURL != null && pictureURL.Length > 0) {
 			Texture picture = null;
 			if (picture == null) {
