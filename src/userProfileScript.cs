@@ -95,7 +95,7 @@ public class userProfileScript : MonoBehaviour {
 			return;	
 		}
 
-		if (socialNetType == 1) {
+		if (socialNetType == (int)ScoialNetID.SCOIAL_NET_ID_VK) {
 			// Вконтактив
 			GameObject scriptObject = GameObject.Find("scripts");
 			if (scriptObject == null) {
@@ -106,7 +106,7 @@ public class userProfileScript : MonoBehaviour {
 				return;
 			}
 			scriptVKLibrary.StartGetUsersParams(gameObject.name, "GetParamsFromVKResult", socialNetUrl, "id, photo_100");
-		} else if (socialNetType == 2) {
+		} else if (socialNetType == (int)ScoialNetID.SCOIAL_NET_ID_GOOGLE_PLUS) {
 			// Гуглик
 			StartCoroutine(StartLoadGooglePlusURL(socialNetUrl));
 		}
@@ -235,7 +235,7 @@ public class userProfileScript : MonoBehaviour {
 	public void ShowProfileURL() {
 		if (socialNetURL_ == null || socialNetURL_.Length <= 0)
 			return;
-		if (socialNetType_ == 1) {
+		if (socialNetType_ == (int)ScoialNetID.SCOIAL_NET_ID_VK) {
 			string url = "http://vk.com/";
 			long k;
 			if (long.TryParse(socialNetURL_, out k)) {
@@ -244,7 +244,7 @@ public class userProfileScript : MonoBehaviour {
 			url = url + socialNetURL_.ToString();
 			
 			Application.OpenURL(url);
-		} else if (socialNetType_ == 2) {
+		} else if (socialNetType_ == (int)ScoialNetID.SCOIAL_NET_ID_GOOGLE_PLUS) {
 			string url = "https://plus.google.com/u/0/" + socialNetURL_;
 			
 			Application.OpenURL(url);
@@ -267,7 +267,7 @@ public class userProfileScript : MonoBehaviour {
 		utils.sDisableAllImages (crownSilverImage2);
 		utils.sDisableAllImages (crownBronzeImage2);
 
-		if (socialNetType != 0) {
+		if (socialNetType != (int)ScoialNetID.SCOIAL_NET_ID_NONE) {
 			if (socialNetName != null)
 				GameObject.Find("userProfileName").GetComponent<Text>().text = socialNetName;
 			else 
@@ -320,10 +320,10 @@ public class userProfileScript : MonoBehaviour {
 			fbExitButton.enabled = false;
 			gplusExitButton.enabled = false;
 			vkExitButton.enabled = false;
-			if (socialNetType == 1) {
+			if (socialNetType == (int)ScoialNetID.SCOIAL_NET_ID_VK) {
 				vkUserIcon.enabled = true;
 				vkExitButton.enabled = true;
-			} else if (socialNetType == 2) {
+			} else if (socialNetType == (int)ScoialNetID.SCOIAL_NET_ID_GOOGLE_PLUS) {
 				// Г+
 				gplusUserIcon.enabled = true;
 				gplusExitButton.enabled = true;
