@@ -15,13 +15,13 @@ public class statData
 
     public statData(){
         volume = 1.0f;
-        socialNetType = 0;
+        socialNetType = (int)ScoialNetID.SCOIAL_NET_ID_NONE;
     }
 
     public void Load()
     {
         volume = EncryptedPlayerPrefs.GetFloat("volume", volume);
-        socialNetType = EncryptedPlayerPrefs.GetInt("socialNet", 0);
+        socialNetType = EncryptedPlayerPrefs.GetInt("socialNet", (int)ScoialNetID.SCOIAL_NET_ID_NONE);
     }
 
     public void Save()
