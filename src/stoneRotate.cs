@@ -76,7 +76,7 @@ public class stoneRotate : MonoBehaviour
                     mouseCurrentPosVec3.z = transform.parent.position.z;
                     Vector3 ctovRes = mouseCurrentPosVec3 - transform.parent.position;
                     ctovRes.Normalize();
-                    float angleRes = (float)tools.GetComponent<utils>().DegreeFromVector(ctovRes);
+                    float angleRes = tools.GetComponent<utils>().DegreeFromVector(ctovRes);
                     // A handle with type 0 or less is on the opposite side, so 180 is taken off to
                     // point the stone away from it.
                     transform.parent.rotation = Quaternion.Euler(0, 0, angleRes - ((type > 0) ? 0 : 180));
@@ -109,7 +109,7 @@ public class stoneRotate : MonoBehaviour
                         mouseCurrentPosVec3.z = transform.parent.position.z;
                         Vector3 ctovRes = mouseCurrentPosVec3 - transform.parent.position;
                         ctovRes.Normalize();
-                        float angleRes = (float)tools.GetComponent<utils>().DegreeFromVector(ctovRes);
+                        float angleRes = tools.GetComponent<utils>().DegreeFromVector(ctovRes);
                         transform.parent.rotation = Quaternion.Euler(0, 0, angleRes - ((type > 0) ? 0 : 180));
                     }
                 }
