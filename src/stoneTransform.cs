@@ -229,9 +229,9 @@ public class stoneTransform : MonoBehaviour {
 			// Only the side whose playerState matches its room type may drag; the emulated mouse
 			// bypasses this so a bot or scripted move can still steer the stone.
 			if ( ( onlineModeScript.GetComponent<onlineMode>().playerState == 1
-			     && unityNetworkHandler.GetComponent<networkRoom>().type == 1 ) ||
+			     && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1 ) ||
 			    ( onlineModeScript.GetComponent<onlineMode>().playerState == 2
-			 	&& unityNetworkHandler.GetComponent<networkRoom>().type == 2 ) ||
+			 	&& unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2 ) ||
 			   	flgMouseEmulate ) {
 				
 				if ( Time.timeScale >= 1f && !onlineModeScript.GetComponent<onlineMode>().dragOn
@@ -419,9 +419,9 @@ public class stoneTransform : MonoBehaviour {
 
 				
 				if ( ( onlineModeScript.GetComponent<onlineMode>().playerState == 1
-				     && unityNetworkHandler.GetComponent<networkRoom>().type == 1 ) ||
+				     && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1 ) ||
 				    ( onlineModeScript.GetComponent<onlineMode>().playerState == 2
-				 	&& unityNetworkHandler.GetComponent<networkRoom>().type == 2 ) ||
+				 	&& unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2 ) ||
 				   	flgMouseEmulate || tag == "RawCopyStone" ) {
 
 					flgMouseEmulate = false;
@@ -501,9 +501,9 @@ public class stoneTransform : MonoBehaviour {
 					// those that own the drag in Update, so the player who is not moving the stone
 					// wins.
 					if ( (onlineModeScript.GetComponent<onlineMode>().playerState == 1
-					     		&& unityNetworkHandler.GetComponent<networkRoom>().type == 2) ||
+					     		&& unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2) ||
 					    (onlineModeScript.GetComponent<onlineMode>().playerState == 2
-					 			&& unityNetworkHandler.GetComponent<networkRoom>().type == 1) ) {
+					 			&& unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) ) {
 						onlineModeScript.GetComponent<onlineMode>().showGameOverMenuWin(false);
 					} else {
 						onlineModeScript.GetComponent<onlineMode>().showGameOverMenuLose();
