@@ -200,7 +200,7 @@ public class RatingTableScript : MonoBehaviour
     {
         int insertPos = -1;
         UInt32 recordPlace;
-        recordPlace = recordPlace = record.header.placeMaxTower;
+        recordPlace = record.header.placeMaxTower;
         if (typeOrder_ == Packet.eTypeOrder.CUPS_RATING_TABLE_TYPE)
             recordPlace = record.header.placeCups;
         for (int i = items_.Count - 1; i >= 0; i--)
