@@ -431,10 +431,10 @@ public class singleMode : MonoBehaviour {
 		}
 
 		if (numStonesLeft < 30)
-			return ((int)(numStonesLeft / 10) + 1) * 100;
+			return ((numStonesLeft / 10) + 1) * 100;
 
 		int over30 = (numStonesLeft - 30);
-		return 300 + ((int)(over30/5) + 1) * 100;
+		return 300 + ((over30/5) + 1) * 100;
 	}
 	/// <summary>
 	/// Opens the rescue offer once, and never over an open game-over menu. A fall onto the ground
@@ -749,7 +749,7 @@ public class singleMode : MonoBehaviour {
 					}
 					// Index of the newest snapshot. For example, 4 snapshots give 12 floats, so
 					// (12 - 1) / 3 = 3.
-					recordIndex = (int)(transformsRecord [0].Count - 1) / 3;
+					recordIndex = (transformsRecord [0].Count - 1) / 3;
 				} else {
 					transformsRecord.Clear ();
 					recordIndex = -1;
