@@ -385,7 +385,7 @@ public class stonesChooserScript : MonoBehaviour {
 
         for (int a = 0; a < currentStonesArray.Count; a++) {
             if (stoneId == GetStoneID((GameObject)currentStonesArray[a])) {
-                virtPositionX = (float)(a * screenWidth);
+                virtPositionX = a * screenWidth;
                 UpdateStonesPositions();
                 UpdateArrows();
 
@@ -452,7 +452,7 @@ public class stonesChooserScript : MonoBehaviour {
             if (stonesIDs[a] == currentStoneID) {
                 // Uses the stone's slot in newArray, so a skipped ID earlier in the list does not
                 // shift this.
-                newVirtPosition = (float)((newArray.Count - 1) * screenWidth);
+                newVirtPosition = (newArray.Count - 1) * screenWidth;
             }
             position.x += screenWidth;
         }
