@@ -265,14 +265,14 @@ public class stonesChooserScript : MonoBehaviour {
 
         // Snap to the nearest slot, then add the leftover so the glide ends exactly on a slot
         // boundary one width away.
-        int fixedPoxX = (int)((virtPositionX / screenWidth) + 0.5f);
+        int fixedPosX = (int)((virtPositionX / screenWidth) + 0.5f);
         pointToMoveX = screenWidth;
 
         // Negative speed means leftward; the sign alone picks the branch below, so the positive
         // branch never runs here.
         moveSpeed = -screenWidth * 3f;
 
-        float deltaX = (fixedPoxX * screenWidth) - virtPositionX;
+        float deltaX = (fixedPosX * screenWidth) - virtPositionX;
 
         if (moveSpeed > 0f) {
             moveDirection = 0;
@@ -292,13 +292,13 @@ public class stonesChooserScript : MonoBehaviour {
         if (currentStonesArray.Count <= 1)
             return;
 
-        int fixedPoxX = (int)((virtPositionX / screenWidth) + 0.5f);
+        int fixedPosX = (int)((virtPositionX / screenWidth) + 0.5f);
         pointToMoveX = screenWidth;
 
         // Positive speed means rightward; only the first branch runs here.
         moveSpeed = screenWidth * 3f;
 
-        float deltaX = (fixedPoxX * screenWidth) - virtPositionX;
+        float deltaX = (fixedPosX * screenWidth) - virtPositionX;
 
         if (moveSpeed > 0f) {
             moveDirection = 0;
@@ -534,16 +534,16 @@ public class stonesChooserScript : MonoBehaviour {
             if (moveSpeed > 0f) {
                 // Rightward: next boundary above the current position. Example: width 11.88,
                 // position 5 gives slot 1 and 6.88 to go.
-                int fixedPoxX = (int)((virtPositionX + screenWidth) / screenWidth);
-                float deltaX = (fixedPoxX * screenWidth) - virtPositionX;
+                int fixedPosX = (int)((virtPositionX + screenWidth) / screenWidth);
+                float deltaX = (fixedPosX * screenWidth) - virtPositionX;
 
                 moveDirection = 0;
                 pointToMoveX = deltaX;
             } else {
                 // Leftward: floor with a small 0.05 slot tolerance, so a position just under a
                 // boundary still snaps to it.
-                int fixedPoxX = (int)((virtPositionX / screenWidth) + 0.05f);
-                float deltaX = (fixedPoxX * screenWidth) - virtPositionX;
+                int fixedPosX = (int)((virtPositionX / screenWidth) + 0.05f);
+                float deltaX = (fixedPosX * screenWidth) - virtPositionX;
 
                 moveDirection = -1;
                 pointToMoveX = -deltaX;
@@ -602,8 +602,8 @@ public class stonesChooserScript : MonoBehaviour {
                     Vector3 moveDelta = cameraMain.ScreenToWorldPoint(Input.mousePosition) - mouseStartPos;
                     float deltaMoveTime = Time.realtimeSinceStartup - startMoveTime;
 
-                    int fixedPoxX = (int)((virtPositionX / screenWidth) + 0.05f);
-                    float deltaX = (fixedPoxX * screenWidth) - virtPositionX;
+                    int fixedPosX = (int)((virtPositionX / screenWidth) + 0.05f);
+                    float deltaX = (fixedPosX * screenWidth) - virtPositionX;
 
                     if ((currentStonesArray.Count > 1) && (deltaMoveTime > 0f)) {
                         // Swipe speed in world units per second, sign flipped so a leftward swipe
@@ -650,7 +650,7 @@ public class stonesChooserScript : MonoBehaviour {
                         }
                     } else {
                         pointToMoveX = 0;
-                        fixedPoxX = 0;
+                        fixedPosX = 0;
                     }
 
                     percentSpeed = 1f;
