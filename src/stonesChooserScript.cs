@@ -838,10 +838,10 @@ public class stonesChooserScript : MonoBehaviour {
                 virtPositionX -= maxPositionX;
 
             if (currentStonesArray.Count > 1) {
-                float virtPosXWithHelf = virtPositionX - screenWidth / 2f;
+                float virtPosXWithHalf = virtPositionX - screenWidth / 2f;
                 // The first stone drawn is the slot left of centre, so stones fill both sides of
                 // the viewport.
-                index = (int)(Mathf.Abs((virtPosXWithHelf / screenWidth) + 0.05f) % currentStonesArray.Count);
+                index = (int)(Mathf.Abs((virtPosXWithHalf / screenWidth) + 0.05f) % currentStonesArray.Count);
                 if (index < 0)
                     index = 0;
             } else {
