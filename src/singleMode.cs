@@ -649,7 +649,7 @@ public class singleMode : MonoBehaviour {
 		}
 
 		// dialog box if user press back
-		GameObject dialogBox = GameObject.Find("сanvasDialogBox") as GameObject;
+		GameObject dialogBox = GameObject.Find("сanvasDialogBox");
 		if (dialogBox != null) {
 			if (dialogBox.GetComponent<Canvas> ().enabled)
 				return;
@@ -683,7 +683,7 @@ public class singleMode : MonoBehaviour {
 	{
 		setCurrentMenuIndex (-1);
 		unfreezePhysics ();
-		GameObject dialogBox = GameObject.Find("сanvasDialogBox") as GameObject;
+		GameObject dialogBox = GameObject.Find("сanvasDialogBox");
 		if (dialogBox != null) {
 			dialogBox.GetComponent<Canvas> ().enabled = false;
 		}
