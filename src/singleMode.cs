@@ -625,11 +625,11 @@ public class singleMode : MonoBehaviour {
 			return;
 		}
 
-		GameObject fogFromLowToHigh = GameObject.Find ("saveBackground");
+		GameObject saveMenu = GameObject.Find ("saveBackground");
 		if ((currentMenuIndex == 3) ||
-			((fogFromLowToHigh != null) && fogFromLowToHigh.GetComponent<Image>().enabled))
+			((saveMenu != null) && saveMenu.GetComponent<Image>().enabled))
 		{
-			utils.sDisableAllImagesAndText(fogFromLowToHigh);
+			utils.sDisableAllImagesAndText(saveMenu);
 			utils.sEnableAllImagesAndText(GameObject.Find("pauseButton"));
 			makeAllStonesDynamic ();
 			setPlaybackRecordDisabled ();
