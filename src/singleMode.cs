@@ -1026,8 +1026,8 @@ public class singleMode : MonoBehaviour {
 			return false;
 
 		// hide game over menu full of buttons
-		GameObject popupGOMenu = GameObject.Find ("canvasStore");
-		if (popupGOMenu == null)
+		GameObject shopMenu = GameObject.Find ("canvasStore");
+		if (shopMenu == null)
 			return false;
 		utils.sDisableAllImagesAndText(GameObject.Find("pauseButton"));
 		utils.sDisableAllImagesAndText(GameObject.Find("pauseBackground"));
@@ -1039,7 +1039,7 @@ public class singleMode : MonoBehaviour {
 		// freeze physics
 		freezePhysics ();
 		// show popup store
-		popupGOMenu.GetComponent<Canvas>().enabled = true;
+		shopMenu.GetComponent<Canvas>().enabled = true;
 		if (stoneChooserPanel != null) { 
 			stoneChooserPanel.SetActive (false);
 		}
