@@ -659,15 +659,15 @@ public class singleMode : MonoBehaviour {
 			// back to 1.
 			freezePhysics ();
 			{
-				GameObject dialogPos = utils.FindChildByName (dialogBox, "DialogBoxYesButton");
-				if (dialogPos != null) {
-					dialogPos.GetComponent<Button> ().onClick.RemoveAllListeners ();
-					dialogPos.GetComponent<Button> ().onClick.AddListener (delegate { ToMainMenu (); });
+				GameObject dialogButton = utils.FindChildByName (dialogBox, "DialogBoxYesButton");
+				if (dialogButton != null) {
+					dialogButton.GetComponent<Button> ().onClick.RemoveAllListeners ();
+					dialogButton.GetComponent<Button> ().onClick.AddListener (delegate { ToMainMenu (); });
 				}
-				dialogPos = utils.FindChildByName (dialogBox, "DialogBoxNoButton");
-				if (dialogPos != null) {
-					dialogPos.GetComponent<Button> ().onClick.RemoveAllListeners ();
-					dialogPos.GetComponent<Button> ().onClick.AddListener (delegate { ResumeGame ();});
+				dialogButton = utils.FindChildByName (dialogBox, "DialogBoxNoButton");
+				if (dialogButton != null) {
+					dialogButton.GetComponent<Button> ().onClick.RemoveAllListeners ();
+					dialogButton.GetComponent<Button> ().onClick.AddListener (delegate { ResumeGame ();});
 				}
 			}
 		}
