@@ -440,9 +440,9 @@ public class singleMode : MonoBehaviour {
 	/// Opens the rescue offer once, and never over an open game-over menu. A fall onto the ground
 	/// shows Skip, and any other fall shows Resume.
 	/// </summary>
-	public void ShowSaveMenu(bool flgCollisonWithGround)
+	public void ShowSaveMenu(bool flgCollisionWithGround)
 	{
-		flgCollisionWithGroundAtSave = flgCollisonWithGround;
+		flgCollisionWithGroundAtSave = flgCollisionWithGround;
 		if (!showSaveMenu && !showGOMenu) {
 			DisableWaitToStop ();
 			towerReturned = false;
