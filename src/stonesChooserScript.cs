@@ -472,7 +472,7 @@ public class stonesChooserScript : MonoBehaviour {
     /// marker used by the other lookups.
     /// </summary>
     public static byte GetStoneID(GameObject go) {
-        byte head = 0xFF;
+        byte stoneID = 0xFF;
 
         if (go != null) {
             // Stone names are expected as a five-character prefix followed by a decimal ID; a name
@@ -480,13 +480,13 @@ public class stonesChooserScript : MonoBehaviour {
             const int skipPrefix = 5; // "skip" from full stone name for getting string with ID, like: "stone1"
             if (go.name.Length > skipPrefix) {
                 string strID = go.name.Substring(skipPrefix);
-                if (byte.TryParse(strID, out head) == false) {
-                    head = 0xFF;
+                if (byte.TryParse(strID, out stoneID) == false) {
+                    stoneID = 0xFF;
                 }
             }
         }
 
-        return head;
+        return stoneID;
     }
 
     public byte[] GetCurrentStonesBytesArray() {
