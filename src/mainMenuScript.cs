@@ -218,17 +218,17 @@ public class mainMenuScript : MonoBehaviour
 			SetMainMenuState(MainMenuState.SHOW_USER_ENTER_MODE_CHOOSE);
 	}
 
-	public void LoginToVKResult(string usertID)
+	public void LoginToVKResult(string userID)
 	{
 		// Late VK callbacks are dropped unless the menu is still waiting for that exact answer.
 		if (state_ != MainMenuState.WAIT_FOR_VK_AUTH)
 			return;
 		
 		// A null or empty user id counts as a failed login.
-		if ((usertID != null) && (usertID != string.Empty))
+		if ((userID != null) && (userID != string.Empty))
 		{
 			clientWork.user.socialNetType = (int)ScoialNetID.SCOIAL_NET_ID_VK;
-			clientWork.user.socialNetURL = usertID;
+			clientWork.user.socialNetURL = userID;
 			SetMainMenuState(MainMenuState.WAIT_FOR_GET_VK_PARAMS);
 			SendGetParamsFromVK();
 		}
@@ -784,17 +784,14 @@ public class mainMenuScript : MonoBehaviour
 		        // Social fields are reset to none before the login checks. That makes the test
 		        // below always true while VK is logged in, so this path always asks VK for the
 		        // user parameters again.
-		        clientWork.user.socialNetType = 0;
+		        clientWork.user.socialNetType = (int)ScoialNetID.SCOIAL_NET_ID_NONE;
 				clientWork.user.socialNetURL = string.Empty;
 				clientWork.user.socialNetPictureURL = string.Empty;
 				clientWork.user.socialNetPictureTexture = null;
 
 				if (vkLib.IsLoggedIn())
 				{
-					// The literal 1 here and the 0 above are compared with values stored from
-					// ScoialNetID elsewhere; changing that enum's numbering changes how these
-					// lines read.
-					if ((clientWork.user.socialNetType != 1) || (clientWork.user.socialNetURL == string.Empty))
+					if ((clientWork.user.socialNetType != (int)ScoialNetID.SCOIAL_NET_ID_VK) || (clientWork.user.socialNetURL == string.Empty))
 					{
 						SetMainMenuState(MainMenuState.WAIT_FOR_GET_VK_PARAMS);
 						SendGetParamsFromVK();

@@ -431,18 +431,18 @@ public class singleMode : MonoBehaviour {
 		}
 
 		if (numStonesLeft < 30)
-			return ((int)(numStonesLeft / 10) + 1) * 100;
+			return ((numStonesLeft / 10) + 1) * 100;
 
 		int over30 = (numStonesLeft - 30);
-		return 300 + ((int)(over30/5) + 1) * 100;
+		return 300 + ((over30/5) + 1) * 100;
 	}
 	/// <summary>
 	/// Opens the rescue offer once, and never over an open game-over menu. A fall onto the ground
 	/// shows Skip, and any other fall shows Resume.
 	/// </summary>
-	public void ShowSaveMenu(bool flgCollisonWithGround)
+	public void ShowSaveMenu(bool flgCollisionWithGround)
 	{
-		flgCollisionWithGroundAtSave = flgCollisonWithGround;
+		flgCollisionWithGroundAtSave = flgCollisionWithGround;
 		if (!showSaveMenu && !showGOMenu) {
 			DisableWaitToStop ();
 			towerReturned = false;
@@ -625,11 +625,11 @@ public class singleMode : MonoBehaviour {
 			return;
 		}
 
-		GameObject fogFromLowToHigh = GameObject.Find ("saveBackground");
+		GameObject saveMenu = GameObject.Find ("saveBackground");
 		if ((currentMenuIndex == 3) ||
-			((fogFromLowToHigh != null) && fogFromLowToHigh.GetComponent<Image>().enabled))
+			((saveMenu != null) && saveMenu.GetComponent<Image>().enabled))
 		{
-			utils.sDisableAllImagesAndText(fogFromLowToHigh);
+			utils.sDisableAllImagesAndText(saveMenu);
 			utils.sEnableAllImagesAndText(GameObject.Find("pauseButton"));
 			makeAllStonesDynamic ();
 			setPlaybackRecordDisabled ();
@@ -649,7 +649,7 @@ public class singleMode : MonoBehaviour {
 		}
 
 		// dialog box if user press back
-		GameObject dialogBox = GameObject.Find("сanvasDialogBox") as GameObject;
+		GameObject dialogBox = GameObject.Find("сanvasDialogBox");
 		if (dialogBox != null) {
 			if (dialogBox.GetComponent<Canvas> ().enabled)
 				return;
@@ -659,15 +659,15 @@ public class singleMode : MonoBehaviour {
 			// back to 1.
 			freezePhysics ();
 			{
-				GameObject dialogPos = utils.FindChildByName (dialogBox, "DialogBoxYesButton");
-				if (dialogPos != null) {
-					dialogPos.GetComponent<Button> ().onClick.RemoveAllListeners ();
-					dialogPos.GetComponent<Button> ().onClick.AddListener (delegate { ToMainMenu (); });
+				GameObject dialogButton = utils.FindChildByName (dialogBox, "DialogBoxYesButton");
+				if (dialogButton != null) {
+					dialogButton.GetComponent<Button> ().onClick.RemoveAllListeners ();
+					dialogButton.GetComponent<Button> ().onClick.AddListener (delegate { ToMainMenu (); });
 				}
-				dialogPos = utils.FindChildByName (dialogBox, "DialogBoxNoButton");
-				if (dialogPos != null) {
-					dialogPos.GetComponent<Button> ().onClick.RemoveAllListeners ();
-					dialogPos.GetComponent<Button> ().onClick.AddListener (delegate { ResumeGame ();});
+				dialogButton = utils.FindChildByName (dialogBox, "DialogBoxNoButton");
+				if (dialogButton != null) {
+					dialogButton.GetComponent<Button> ().onClick.RemoveAllListeners ();
+					dialogButton.GetComponent<Button> ().onClick.AddListener (delegate { ResumeGame ();});
 				}
 			}
 		}
@@ -683,7 +683,7 @@ public class singleMode : MonoBehaviour {
 	{
 		setCurrentMenuIndex (-1);
 		unfreezePhysics ();
-		GameObject dialogBox = GameObject.Find("сanvasDialogBox") as GameObject;
+		GameObject dialogBox = GameObject.Find("сanvasDialogBox");
 		if (dialogBox != null) {
 			dialogBox.GetComponent<Canvas> ().enabled = false;
 		}
@@ -749,7 +749,7 @@ public class singleMode : MonoBehaviour {
 					}
 					// Index of the newest snapshot. For example, 4 snapshots give 12 floats, so
 					// (12 - 1) / 3 = 3.
-					recordIndex = (int)(transformsRecord [0].Count - 1) / 3;
+					recordIndex = (transformsRecord [0].Count - 1) / 3;
 				} else {
 					transformsRecord.Clear ();
 					recordIndex = -1;
@@ -1026,8 +1026,8 @@ public class singleMode : MonoBehaviour {
 			return false;
 
 		// hide game over menu full of buttons
-		GameObject popupGOMenu = GameObject.Find ("canvasStore");
-		if (popupGOMenu == null)
+		GameObject shopMenu = GameObject.Find ("canvasStore");
+		if (shopMenu == null)
 			return false;
 		utils.sDisableAllImagesAndText(GameObject.Find("pauseButton"));
 		utils.sDisableAllImagesAndText(GameObject.Find("pauseBackground"));
@@ -1039,7 +1039,7 @@ public class singleMode : MonoBehaviour {
 		// freeze physics
 		freezePhysics ();
 		// show popup store
-		popupGOMenu.GetComponent<Canvas>().enabled = true;
+		shopMenu.GetComponent<Canvas>().enabled = true;
 		if (stoneChooserPanel != null) { 
 			stoneChooserPanel.SetActive (false);
 		}

@@ -28,7 +28,7 @@ public class userProfileScript : MonoBehaviour {
 	private Text  userProfileCoins			= null;
 	private GameObject userProfileGold		= null;
 	private GameObject socialExitGroup		= null;
-	private GameObject socailEnterGroup		= null;
+	private GameObject socialEnterGroup		= null;
 	private GameObject checkShowSocialURL	= null;
 	private GameObject crownGoldImage		= null;
 	private GameObject crownSilverImage		= null;
@@ -67,7 +67,7 @@ public class userProfileScript : MonoBehaviour {
 		userProfileCoins		= utils.FindChildByName(gameObject, "userProfileCoins").GetComponent<Text>();
 		userProfileGold			= utils.FindChildByName(userProfileCoins.gameObject, "userProfileGold");
 		socialExitGroup			= utils.FindChildByName(gameObject, "socialExitGroup");
-		socailEnterGroup		= utils.FindChildByName(gameObject, "socailEnterGroup");
+		socialEnterGroup		= utils.FindChildByName(gameObject, "socailEnterGroup");
 		checkShowSocialURL		= utils.FindChildByName(gameObject, "checkShowSocialURL");
 		crownGoldImage			= utils.FindChildByName(gameObject, "crownGoldImage");
 		crownSilverImage		= utils.FindChildByName(gameObject, "crownSilverImage");
@@ -95,7 +95,7 @@ public class userProfileScript : MonoBehaviour {
 			return;	
 		}
 
-		if (socialNetType == 1) {
+		if (socialNetType == (int)ScoialNetID.SCOIAL_NET_ID_VK) {
 			// Вконтактив
 			GameObject scriptObject = GameObject.Find("scripts");
 			if (scriptObject == null) {
@@ -106,7 +106,7 @@ public class userProfileScript : MonoBehaviour {
 				return;
 			}
 			scriptVKLibrary.StartGetUsersParams(gameObject.name, "GetParamsFromVKResult", socialNetUrl, "id, photo_100");
-		} else if (socialNetType == 2) {
+		} else if (socialNetType == (int)ScoialNetID.SCOIAL_NET_ID_GOOGLE_PLUS) {
 			// Гуглик
 			StartCoroutine(StartLoadGooglePlusURL(socialNetUrl));
 		}
@@ -140,7 +140,7 @@ public class userProfileScript : MonoBehaviour {
 					if (userPictureTexture != null) {
 						UpdateUserProfileImage (userPictureTexture);
 					} else {
-						StartCoroutine(StartLoadSocilaPictureTexture(socialNetUrl, userPictureURL));		
+						StartCoroutine(StartLoadSocialPictureTexture(socialNetUrl, userPictureURL));		
 					}
 				} catch {
 					// Тоже ошибка
@@ -172,7 +172,7 @@ public class userProfileScript : MonoBehaviour {
 			if (userPictureTexture != null) {
 				UpdateUserProfileImage (userPictureTexture);
 			} else {
-				StartCoroutine(StartLoadSocilaPictureTexture(socialNetUrl, userPictureURL));		
+				StartCoroutine(StartLoadSocialPictureTexture(socialNetUrl, userPictureURL));		
 			}
 		} catch (System.Exception) {
 			
@@ -180,7 +180,7 @@ public class userProfileScript : MonoBehaviour {
 	}
 
 
-	public System.Collections.IEnumerator StartLoadSocilaPictureTexture(string socialNetUrl, string pictureURL) {
+	public System.Collections.IEnumerator StartLoadSocialPictureTexture(string socialNetUrl, string pictureURL) {
 		if (pictureURL != null && pictureURL.Length > 0) {
 			Texture picture = null;
 			if (picture == null) {
@@ -235,7 +235,7 @@ public class userProfileScript : MonoBehaviour {
 	public void ShowProfileURL() {
 		if (socialNetURL_ == null || socialNetURL_.Length <= 0)
 			return;
-		if (socialNetType_ == 1) {
+		if (socialNetType_ == (int)ScoialNetID.SCOIAL_NET_ID_VK) {
 			string url = "http://vk.com/";
 			long k;
 			if (long.TryParse(socialNetURL_, out k)) {
@@ -244,7 +244,7 @@ public class userProfileScript : MonoBehaviour {
 			url = url + socialNetURL_.ToString();
 			
 			Application.OpenURL(url);
-		} else if (socialNetType_ == 2) {
+		} else if (socialNetType_ == (int)ScoialNetID.SCOIAL_NET_ID_GOOGLE_PLUS) {
 			string url = "https://plus.google.com/u/0/" + socialNetURL_;
 			
 			Application.OpenURL(url);
@@ -267,7 +267,7 @@ public class userProfileScript : MonoBehaviour {
 		utils.sDisableAllImages (crownSilverImage2);
 		utils.sDisableAllImages (crownBronzeImage2);
 
-		if (socialNetType != 0) {
+		if (socialNetType != (int)ScoialNetID.SCOIAL_NET_ID_NONE) {
 			if (socialNetName != null)
 				GameObject.Find("userProfileName").GetComponent<Text>().text = socialNetName;
 			else 
@@ -315,15 +315,15 @@ public class userProfileScript : MonoBehaviour {
 				}
 			}
 
-			utils.sDisableAllImagesAndText (socailEnterGroup);
+			utils.sDisableAllImagesAndText (socialEnterGroup);
 			utils.sEnableAllImagesAndText (socialExitGroup);
 			fbExitButton.enabled = false;
 			gplusExitButton.enabled = false;
 			vkExitButton.enabled = false;
-			if (socialNetType == 1) {
+			if (socialNetType == (int)ScoialNetID.SCOIAL_NET_ID_VK) {
 				vkUserIcon.enabled = true;
 				vkExitButton.enabled = true;
-			} else if (socialNetType == 2) {
+			} else if (socialNetType == (int)ScoialNetID.SCOIAL_NET_ID_GOOGLE_PLUS) {
 				// Г+
 				gplusUserIcon.enabled = true;
 				gplusExitButton.enabled = true;
@@ -338,12 +338,12 @@ public class userProfileScript : MonoBehaviour {
 			userProfileCupsPlace.text = "---";
 			userProfileMaxTowerPlace.text = "---";
 			utils.sDisableAllImagesAndText (socialExitGroup);
-			utils.sEnableAllImagesAndText (socailEnterGroup);
+			utils.sEnableAllImagesAndText (socialEnterGroup);
 		}
 
 		if (flgShowExitEnter == false) {
 			utils.sDisableAllImagesAndText (socialExitGroup);
-			utils.sDisableAllImagesAndText (socailEnterGroup);
+			utils.sDisableAllImagesAndText (socialEnterGroup);
 			float x = userProfilePanel.GetComponent<RectTransform>().sizeDelta.x;
 			float y = 562;
 			userProfilePanel.GetComponent<RectTransform>().sizeDelta = new Vector2(x, y);
