@@ -180,7 +180,7 @@ public class stonesChooserScript : MonoBehaviour {
             return null;
 
         mouseStartPos = mouseCurrentPos = transform.position;
-        pushStone = GetScrollStoneID(mouseStartPos);
+        pushStone = GetScrollStone(mouseStartPos);
 
         if (pushStone != null) {
             displFromCenterPushStone =  pushStone.GetComponent<SpriteRenderer>().bounds.center - mouseStartPos;
@@ -503,13 +503,13 @@ public class stonesChooserScript : MonoBehaviour {
         if (AreYouMovingNow())
             return null;
 
-        return GetScrollStoneID(gameObject.transform.position);
+        return GetScrollStone(gameObject.transform.position);
     }
 
     /// <summary>
     /// Returns the first stone whose sprite spans pos.x horizontally; y is ignored.
     /// </summary>
-    private GameObject GetScrollStoneID(Vector3 pos) {
+    private GameObject GetScrollStone(Vector3 pos) {
         if (currentStonesArray.Count <= 0)
             return null;
 
@@ -566,7 +566,7 @@ public class stonesChooserScript : MonoBehaviour {
         mouseCurrentPos = mouseStartPos = cameraMain.ScreenToWorldPoint(Input.mousePosition);
         pushStone = null;
 
-        pushStone = GetScrollStoneID(mouseStartPos);
+        pushStone = GetScrollStone(mouseStartPos);
         if (pushStone != null) {
             displFromCenterPushStone = pushStone.GetComponent<SpriteRenderer>().bounds.center - mouseStartPos;
             displFromCenterPushStone.z = 0f;
