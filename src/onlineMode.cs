@@ -2445,9 +2445,9 @@ public class onlineMode : Photon.MonoBehaviour
             case EBotWorkDoCommandsState.BOT_WORK_RIGHT_CHOOSE_STONE_IN_CHOOSER:
                 if (!stoneChooserPanelOpponent.GetComponent<stonesChooserScript>().AreYouMovingNow())
                 {
-                    GameObject tmp0 = stoneChooserPanelOpponent.GetComponent<stonesChooserScript>().GetCurrentStone();
-                    byte tmp0StoneID = stonesChooserScript.GetStoneID(tmp0);
-                    if (tmp0StoneID == needChooseStoneID)
+                    GameObject chooserStone = stoneChooserPanelOpponent.GetComponent<stonesChooserScript>().GetCurrentStone();
+                    byte chooserStoneID = stonesChooserScript.GetStoneID(chooserStone);
+                    if (chooserStoneID == needChooseStoneID)
                     {
                         //дебажим - пока валим выбор
                         string s = stoneChooserPanelOpponent.GetComponent<stonesChooserScript>().currentStonesArray.Count.ToString() + "):";
@@ -2523,8 +2523,8 @@ public class onlineMode : Photon.MonoBehaviour
                     }
                     if (botMoveStoneSpeed <= 0.0f)
                         botMoveStoneSpeed = 0.1f;
-                    Vector2 tmp18 = Vector2.MoveTowards(rawMSStone.transform.position, moveTargetPosition, botMoveStoneSpeed * Time.fixedDeltaTime);
-                    rawMSStone.GetComponent<stoneTransform>().transform.position = tmp18;
+                    Vector2 nextStonePosition = Vector2.MoveTowards(rawMSStone.transform.position, moveTargetPosition, botMoveStoneSpeed * Time.fixedDeltaTime);
+                    rawMSStone.GetComponent<stoneTransform>().transform.position = nextStonePosition;
                 }
                 else
                 {
@@ -3274,9 +3274,9 @@ public class onlineMode : Photon.MonoBehaviour
         if (textObjTemplateGOR != null)
         {
             textObjTemplateGOR.GetComponent<Text>().text = chatMessages[messageID];
-            Vector2 cala = templateGOR.GetComponent<RectTransform>().sizeDelta;
-            cala.x = textObjTemplateGOR.GetComponent<Text>().preferredWidth + (textObjTemplateGOR.GetComponent<Text>().preferredWidth / 2.0f) + 20.0f;
-            templateGOR.GetComponent<RectTransform>().sizeDelta = cala;
+            Vector2 messageSize = templateGOR.GetComponent<RectTransform>().sizeDelta;
+            messageSize.x = textObjTemplateGOR.GetComponent<Text>().preferredWidth + (textObjTemplateGOR.GetComponent<Text>().preferredWidth / 2.0f) + 20.0f;
+            templateGOR.GetComponent<RectTransform>().sizeDelta = messageSize;
         }
 
         messagesMoveSpeed = (textGOR.GetComponent<RectTransform>().rect.height + 10.0f) / 0.15f;
