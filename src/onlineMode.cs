@@ -106,7 +106,7 @@ public class onlineMode : Photon.MonoBehaviour
     internal bool playbackRecord = false;       //is playbackRecord playing
     internal GameObject firstStone = null;      //first placed stone
     internal GameObject lastStone = null;       //last placed stone
-    internal GameObject currentStone = null;    //currrent placed stone
+    internal GameObject currentStone = null;    //current placed stone
     internal GameObject tools;                  //tools gameobject handler
     internal int stoneCount = 0;                //total placed stone count
     internal int prevStoneCount = 0;            //previous placed stone count
@@ -144,7 +144,7 @@ public class onlineMode : Photon.MonoBehaviour
     };
 
     internal Vector3[] stonesPosBegin;          //stones beginning positions
-    internal Quaternion[] stonesRotationBegin;  //stones beginning rotaions
+    internal Quaternion[] stonesRotationBegin;  //stones beginning rotations
     internal List<Transform> stoneTransforms = null;    //stone transforms list
     internal List<List<float>> transformsRecord = null; //record list
 
