@@ -438,7 +438,7 @@ public class onlineMode : Photon.MonoBehaviour
         }
         catch (System.Exception)
         {
-            EndAndSomethigWrong();
+            EndAndSomethingWrong();
         }
 
         GameObject coinsPS = GameObject.Find("coinsParticleSystem");
@@ -947,7 +947,7 @@ public class onlineMode : Photon.MonoBehaviour
         return true;
     }
     
-    private void EndAndSomethigWrong()
+    private void EndAndSomethingWrong()
     {
         DisconnectFromRoom();
         ShowSomethingWrong();
@@ -1176,7 +1176,7 @@ public class onlineMode : Photon.MonoBehaviour
                     catch (Exception e)
                     {
                         Debug.Log("Error bet:" + e.Message);
-                        EndAndSomethigWrong();
+                        EndAndSomethingWrong();
                     }
                 }
                 break;
