@@ -608,7 +608,7 @@ public class onlineMode : Photon.MonoBehaviour
         state = EOnlineModeState.END_GAME;
     }
 
-    public void showGameOverMenuWin(bool flgShowOpponenetDisconnected)
+    public void showGameOverMenuWin(bool flgShowOpponentDisconnected)
     {
         if (showOnce && showGOMenu)
             return;
@@ -643,7 +643,7 @@ public class onlineMode : Photon.MonoBehaviour
         tools.GetComponent<utils>().disableAllImages(GameObject.Find("youLose"));
         tools.GetComponent<utils>().disableAllImagesAndText(GameObject.Find("player1Panel"));
         tools.GetComponent<utils>().disableAllImagesAndText(GameObject.Find("player2Panel"));
-        if (flgShowOpponenetDisconnected)
+        if (flgShowOpponentDisconnected)
         {
             tools.GetComponent<utils>().enableAllImagesAndText(GameObject.Find("opponentDisconnected"));
         }
