@@ -530,7 +530,7 @@ public class ClientWork : MonoBehaviour {
 
 		return true;
 	}
-	public bool SendGetBotAndOpponetStones(byte [] botStones, byte [] opponentStones, ref ClientOperation operation) {
+	public bool SendGetBotAndOpponentStones(byte [] botStones, byte [] opponentStones, ref ClientOperation operation) {
 		if (!IsReadyToWorkWithServer()) {
 			return false;
 		}

@@ -1761,7 +1761,7 @@ public class onlineMode : Photon.MonoBehaviour
                         botOperation = new ClientWork.ClientOperation();
                         byte[] botStonesBytesArray = stoneChooserPanelOpponent.GetComponent<stonesChooserScript>().GetCurrentStonesBytesArray();
                         byte[] opponenetStonesBytesArray = stoneChooserPanel.GetComponent<stonesChooserScript>().GetCurrentStonesBytesArray();
-                        if (!clientWork.SendGetBotAndOpponetStones(botStonesBytesArray, opponenetStonesBytesArray, ref botOperation))
+                        if (!clientWork.SendGetBotAndOpponentStones(botStonesBytesArray, opponenetStonesBytesArray, ref botOperation))
                         {
                             botOperation = null;
                             botWorkState = EBotWorkState.BOT_WORK_GET_MOVE;
