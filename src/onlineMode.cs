@@ -1760,8 +1760,8 @@ public class onlineMode : Photon.MonoBehaviour
                         //из чужих камней выбираем те, которые наименьший мас камешек кроме платформы
                         botOperation = new ClientWork.ClientOperation();
                         byte[] botStonesBytesArray = stoneChooserPanelOpponent.GetComponent<stonesChooserScript>().GetCurrentStonesBytesArray();
-                        byte[] opponenetStonesBytesArray = stoneChooserPanel.GetComponent<stonesChooserScript>().GetCurrentStonesBytesArray();
-                        if (!clientWork.SendGetBotAndOpponentStones(botStonesBytesArray, opponenetStonesBytesArray, ref botOperation))
+                        byte[] opponentStonesBytesArray = stoneChooserPanel.GetComponent<stonesChooserScript>().GetCurrentStonesBytesArray();
+                        if (!clientWork.SendGetBotAndOpponentStones(botStonesBytesArray, opponentStonesBytesArray, ref botOperation))
                         {
                             botOperation = null;
                             botWorkState = EBotWorkState.BOT_WORK_GET_MOVE;
