@@ -96,7 +96,7 @@ public class UserParams
 
 	public uint CoinsNum;
 
-	public IEnumerator StartLoadSocilaPictureTexture(string pictureURL)
+	public IEnumerator StartLoadSocialPictureTexture(string pictureURL)
 	{
 		// The old picture is cleared first, so GetUserSocialPictureTexture returns null while a
 		// new one loads, or for good if the URL is null or empty or the download fails.

@@ -184,7 +184,7 @@ public class mainMenuScript : MonoBehaviour
 				if (clientWork.user.socialNetPictureURL.Length < 7)
 					clientWork.user.socialNetPictureURL = null;
 				if (clientWork.user.socialNetPictureURL != null)
-					StartCoroutine(clientWork.user.StartLoadSocilaPictureTexture(clientWork.user.socialNetPictureURL));
+					StartCoroutine(clientWork.user.StartLoadSocialPictureTexture(clientWork.user.socialNetPictureURL));
 				SetMainMenuState(MainMenuState.WAIT_TO_READY_TO_CONNECT);
            }
            else
@@ -280,7 +280,7 @@ public class mainMenuScript : MonoBehaviour
 			clientWork.user.socialNetURL = vkUserID.ToString();
 			clientWork.user.socialNetName = firstName + " " + lastName;
 			clientWork.user.socialNetPictureURL = vkPictureURL;
-			StartCoroutine(clientWork.user.StartLoadSocilaPictureTexture(vkPictureURL));
+			StartCoroutine(clientWork.user.StartLoadSocialPictureTexture(vkPictureURL));
 			
 			SetMainMenuState(MainMenuState.WAIT_TO_READY_TO_CONNECT);
 
