@@ -81,7 +81,7 @@ public class loadLevelSync : Photon.MonoBehaviour
 			gameScript.player2Params.loadingPicture = EPictureLoadingState.WAIT_LOADING;
 			// On this branch the coroutine sets LOADED_STATE and tells the opponent only if a
 			// texture arrives.
-			StartCoroutine(StartLoadSocilaPictureTexture(socialNetURL, socialNetPictureURL));		// загрузка фотки игрока из соц сетки с отдельной страницы
+			StartCoroutine(StartLoadSocialPictureTexture(socialNetURL, socialNetPictureURL));		// загрузка фотки игрока из соц сетки с отдельной страницы
 		}
 		else {
 			gameScript.player2Params.loadingPicture = EPictureLoadingState.LOADED_STATE;
@@ -97,7 +97,7 @@ public class loadLevelSync : Photon.MonoBehaviour
 	/// Loads the opponent's avatar from the cache first and downloads it only if the cache has
 	/// none.
 	/// </summary>
-	public IEnumerator StartLoadSocilaPictureTexture(string socialNetURL, string pictureURL) {
+	public IEnumerator StartLoadSocialPictureTexture(string socialNetURL, string pictureURL) {
 		
 		if (pictureURL == null || pictureURL.Length < 1) {
 			yield break;
