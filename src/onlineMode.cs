@@ -473,7 +473,7 @@ public class onlineMode : Photon.MonoBehaviour
                 stoneChooserPanelOpponent.GetComponent<stonesChooserScript>().setStoneDelegate = setCurrentStone;
             }
         }
-        utils.UdateEventSystem();
+        utils.UpdateEventSystem();
     }
 
     void OnDestroy()

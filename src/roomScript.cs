@@ -96,7 +96,7 @@ public class roomScript : MonoBehaviour
 			Time.timeScale = 1;
 		}
 		
-		utils.UdateEventSystem();
+		utils.UpdateEventSystem();
 		
 		clientWork.SendCheckByteIfYouCan();
 		

@@ -154,7 +154,7 @@ public class singleMode : MonoBehaviour {
 		}
 		// first stone
 		placeStone ();
-		utils.UdateEventSystem();
+		utils.UpdateEventSystem();
     }
 
 	public void showGameOverMenu()

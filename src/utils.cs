@@ -717,7 +717,7 @@ public class utils : MonoBehaviour {
 	#endregion
 
 
-	public static void UdateEventSystem () {
+	public static void UpdateEventSystem () {
 		GameObject objectEventSystem = GameObject.Find("eventSystem");
 		if (objectEventSystem != null && Screen.height > 800) {
 			// Each full 85 pixels above 800 adds one pixel of drag threshold to a base of 8.
