@@ -8,9 +8,9 @@ using UnityEngine;
 /*
  * Packet: the client's side of the protocol with the game's server (TCP, port 8080), the user state
  * that the answers fill, and the avatar texture cache. Written for this project from what ClientWork
- * and the other scripts require (../shared/MISSING.md B.1).
+ * and the other scripts require.
  *
- * WIRE FORMAT. The server stand-in (stubs/GameServer) is written from this text.
+ * WIRE FORMAT. The server in stubs/GameServer is written from this text.
  *
  * Numbers are little-endian; u8/u16/u32/i64 unsigned/signed integers of 1/2/4/8 bytes; f32 an IEEE-754
  * single. No padding anywhere. str8 = one length byte n (0..255), then n bytes of UTF-8 (no terminator;
