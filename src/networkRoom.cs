@@ -228,9 +228,9 @@ public class networkRoom : Photon.MonoBehaviour {
     {
         // type 1 means this client created the room and type 2 means it joined one; OnJoinedRoom
         // also fires for the creator, and this check keeps the creator's role.
-        if (type != 1)
+        if (type != Side.Player1)
         {
-            type = 2;
+            type = Side.Player2;
             if(PhotonNetwork.room != null)
                 PhotonNetwork.room.open = false;
             currentPlayerSearchTime = playerSearchTime;
@@ -291,7 +291,7 @@ public class networkRoom : Photon.MonoBehaviour {
         // The creator keeps its room open for 7 seconds, with WAIT_FOR_CONNECT_TO_ROOM timing out
         // to a bot.
         PhotonNetwork.room.open = true;
-        type = 1;
+        type = Side.Player1;
         connectedToServer = 2;
         requestHostList = false;
         loadLevelSync.oponentLoadedSocialPicture = false;
@@ -354,7 +354,7 @@ public class networkRoom : Photon.MonoBehaviour {
     /// </summary>
     public void ServerAnswered(int randVal)
     {
-        if (randVal == clientRandVal && type == 2 && state == ENetworkRoomState.WAIT_FOR_SERVER_ANSWER)
+        if (randVal == clientRandVal && type == Side.Player2 && state == ENetworkRoomState.WAIT_FOR_SERVER_ANSWER)
         {
             waitTime = 0;
             state = ENetworkRoomState.WAIT_FOR_LOAD_PICTURE;
@@ -372,7 +372,7 @@ public class networkRoom : Photon.MonoBehaviour {
     /// </summary>
     public void ClientQuestion(int randVal)
     {
-        if (type == 1 && state == ENetworkRoomState.WAIT_FOR_CLIENT_QUESTION)
+        if (type == Side.Player1 && state == ENetworkRoomState.WAIT_FOR_CLIENT_QUESTION)
         {
             GameObject.Find("loadLevelSync").GetComponent<PhotonView>().RPC("ServerToClientIamHere", PhotonTargets.Others, randVal);
             waitTime = 0;
@@ -453,7 +453,7 @@ public class networkRoom : Photon.MonoBehaviour {
                 break;
             case ENetworkRoomState.CONNECTED_TO_ROOM:
                 waitTime = 0;
-                if (type == 2)
+                if (type == Side.Player2)
                 {
                     // Milliseconds since startup act as the handshake token; it only needs to
                     // differ between attempts, not be random.
@@ -484,7 +484,7 @@ public class networkRoom : Photon.MonoBehaviour {
                 break;
             case ENetworkRoomState.WAIT_FOR_LOAD_PICTURE:
                 waitTime += Time.deltaTime;
-                if (type == 2)
+                if (type == Side.Player2)
                 {
                     // The joiner waits up to 10 seconds for the opponent picture, then tells the
                     // creator so the creator can start the level.
