@@ -1182,7 +1182,7 @@ public class onlineMode : Photon.MonoBehaviour
                 break;
             case EOnlineModeState.PLACE_STONE:
                 {
-                    if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == 1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == 2))
+                    if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
                     {
                         if (clientWork.user.flgPlayWithBot == false)
                             RequestNetworkOwner();
@@ -1367,11 +1367,11 @@ public class onlineMode : Photon.MonoBehaviour
                     if (unityNetworkHandler.GetComponent<networkRoom>().type == playerState)
                     {
                         // переключить состояние
-                        if (unityNetworkHandler.GetComponent<networkRoom>().type == 1)
+                        if (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1)
                         {
                             playerState = 2;
                         }
-                        else if (unityNetworkHandler.GetComponent<networkRoom>().type == 2)
+                        else if (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2)
                         {
                             playerState = 1;
                         }
@@ -1633,7 +1633,7 @@ public class onlineMode : Photon.MonoBehaviour
         bool flgNeedToProcess = true;
         if (unityNetworkHandler.GetComponent<networkRoom>() != null)
         {
-            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == 1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == 2))
+            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
             {
                 flgNeedToProcess = false;
             }
@@ -2006,7 +2006,7 @@ public class onlineMode : Photon.MonoBehaviour
         bool flgNeedEnd = true;
         if (unityNetworkHandler.GetComponent<networkRoom>() != null)
         {
-            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == 1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == 2))
+            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
             {
                 flgNeedEnd = false;
             }
@@ -2131,7 +2131,7 @@ public class onlineMode : Photon.MonoBehaviour
         bool flgNeedToProcess = true;
         if (unityNetworkHandler.GetComponent<networkRoom>() != null)
         {
-            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == 1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == 2))
+            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
             {
                 flgNeedToProcess = false;
             }
@@ -2717,11 +2717,11 @@ public class onlineMode : Photon.MonoBehaviour
         if (unityNetworkHandler.GetComponent<networkRoom>().type == playerState)
         {
             // переключить состояние
-            if (unityNetworkHandler.GetComponent<networkRoom>().type == 1)
+            if (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1)
             {
                 playerState = 2;
             }
-            else if (unityNetworkHandler.GetComponent<networkRoom>().type == 2)
+            else if (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2)
             {
                 playerState = 1;
             }
