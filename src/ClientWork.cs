@@ -1501,7 +1501,7 @@ public class ClientWork : MonoBehaviour {
 			if (nextPacketSize < 1) {
 				throw new Exception("Zero packet length");
 			}
-			byte type = (byte)buf[0];
+			byte type = buf[0];
 			switch (type) {
 			case 0:
 				Packet.AuthPacketAnswer aPacket;
@@ -1703,7 +1703,7 @@ public class ClientWork : MonoBehaviour {
 					do {
 						haveErrorCommands = true;
 						switch (buf[readedOffset]) {
-							case (byte)Packet.GetBotMoveAnswerCommandMoveChooserTo.myType_:
+							case Packet.GetBotMoveAnswerCommandMoveChooserTo.myType_:
 								Packet.GetBotMoveAnswerCommandMoveChooserTo ans0;
 								ans0 = new Packet.GetBotMoveAnswerCommandMoveChooserTo();
 								if (readedOffset + Marshal.SizeOf(ans0) <= nextPacketSize && ans0.fromBytes(buf, readedOffset, Marshal.SizeOf(ans0) )) {
@@ -1712,7 +1712,7 @@ public class ClientWork : MonoBehaviour {
 									haveErrorCommands = false;
 								}
 								break;
-							case (byte)Packet.GetBotMoveAnswerCommandChoose.myType_:
+							case Packet.GetBotMoveAnswerCommandChoose.myType_:
 								Packet.GetBotMoveAnswerCommandChoose ans1;
 								ans1 = new Packet.GetBotMoveAnswerCommandChoose();
 								if (readedOffset + Marshal.SizeOf(ans1) <= nextPacketSize && ans1.fromBytes(buf, readedOffset, Marshal.SizeOf(ans1) )) {
@@ -1721,7 +1721,7 @@ public class ClientWork : MonoBehaviour {
 									haveErrorCommands = false;
 								}
 								break;
-							case (byte)Packet.GetBotMoveAnswerCommandMove.myType_:
+							case Packet.GetBotMoveAnswerCommandMove.myType_:
 								Packet.GetBotMoveAnswerCommandMove ans2;
 								ans2 = new Packet.GetBotMoveAnswerCommandMove();
 								if (readedOffset + Marshal.SizeOf(ans2) <= nextPacketSize && ans2.fromBytes(buf, readedOffset, Marshal.SizeOf(ans2) )) {
@@ -1730,7 +1730,7 @@ public class ClientWork : MonoBehaviour {
 									haveErrorCommands = false;
 								}
 								break;
-							case (byte)Packet.GetBotMoveAnswerCommandRotate.myType_:
+							case Packet.GetBotMoveAnswerCommandRotate.myType_:
 								Packet.GetBotMoveAnswerCommandRotate ans3;
 								ans3 = new Packet.GetBotMoveAnswerCommandRotate();
 								if (readedOffset + Marshal.SizeOf(ans3) <= nextPacketSize && ans3.fromBytes(buf, readedOffset, Marshal.SizeOf(ans3) )) {
@@ -1739,7 +1739,7 @@ public class ClientWork : MonoBehaviour {
 									haveErrorCommands = false;
 								}
 								break;
-							case (byte)Packet.GetBotMoveAnswerCommandPause.myType_:
+							case Packet.GetBotMoveAnswerCommandPause.myType_:
 								Packet.GetBotMoveAnswerCommandPause ans4;
 								ans4 = new Packet.GetBotMoveAnswerCommandPause();
 								if (readedOffset + Marshal.SizeOf(ans4) <= nextPacketSize && ans4.fromBytes(buf, readedOffset, Marshal.SizeOf(ans4) )) {
