@@ -231,7 +231,7 @@ public class roomScript : MonoBehaviour
 			makeOnce = false;
 			googlePlayAuth = Auth.None;
 	
-			((gameObjectSave) networkRoomHandler.GetComponent<gameObjectSave>()).enabled = networkRoomHandler.enabled = true;
+			networkRoomHandler.GetComponent<gameObjectSave>().enabled = networkRoomHandler.enabled = true;
 			
 			GameObject.Find("player1NameText").GetComponent<Text>().text = clientWork.user.name;
 			GameObject.Find("checkInternetConnectionText").GetComponent<Text>().enabled = false;
@@ -248,7 +248,7 @@ public class roomScript : MonoBehaviour
 
 	public void doneClick()
 	{
-		((gameObjectSave) networkRoomHandler.GetComponent<gameObjectSave>()).enabled = networkRoomHandler.enabled = true;
+		networkRoomHandler.GetComponent<gameObjectSave>().enabled = networkRoomHandler.enabled = true;
 	
 	}
 	
