@@ -1604,7 +1604,7 @@ public class onlineMode : Photon.MonoBehaviour
         System.DateTime dt = System.DateTime.Now;
         System.Random rand = new System.Random(dt.Millisecond);
         if (currentStonesToSet != null)
-            currentStonesToSet = (byte[])currentStonesToSet.OrderBy(x => rand.Next()).ToArray<byte>();
+            currentStonesToSet = currentStonesToSet.OrderBy(x => rand.Next()).ToArray<byte>();
 
         if (currentStonesToSet != null && testTowers != null && testTowers.Length > 0)
         {
