@@ -60,7 +60,7 @@ public class networkRoom : Photon.MonoBehaviour {
     internal bool searchStarted;
     internal bool masterServerRegistered;
     internal bool requestHostList;
-    internal bool hostListRecieved;
+    internal bool hostListReceived;
     internal bool connected;
     internal bool ready;
     internal bool tryToConnect;

@@ -83,10 +83,10 @@ public class onlinePlayerState : Photon.MonoBehaviour {
 	}
 	
 	[PunRPC]
-	void Send(bool recievedShowGO, int state)
+	void Send(bool receivedShowGO, int state)
 	{
 		// currentShowGO keeps a local copy of the received game-over flag.
-		onlineModeScript.GetComponent<onlineMode>().showGOMenu = currentShowGO = recievedShowGO;
+		onlineModeScript.GetComponent<onlineMode>().showGOMenu = currentShowGO = receivedShowGO;
 		onlineModeScript.GetComponent<onlineMode>().playerState = state;
 	}
 }
