@@ -1268,7 +1268,7 @@ public class ClientWork : MonoBehaviour {
 							packet_.user.PlaceMaxTower = ratingAnswer.header.userMaxTowerPlace;
 							packet_.user.allPlacesNum = ratingAnswer.header.allPlacesNum;
 							bool giveFiftyCoins = true;
-							if (packet_.user.socialNetType == 0 || packet_.user.socialNetURL == null || ratingAnswer.recordsList.Count == 0) {
+							if (packet_.user.socialNetType == (int)ScoialNetID.SCOIAL_NET_ID_NONE || packet_.user.socialNetURL == null || ratingAnswer.recordsList.Count == 0) {
                                 giveFiftyCoins = false; // не соц. сеть, или глюк какой-то!
                             }
                             for( int i = 0; i < ratingAnswer.recordsList.Count; i++) {

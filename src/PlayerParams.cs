@@ -23,7 +23,7 @@ public class PlayerParams
         get { 
             // Falls back to the numeric userID when there is no social network (type 0) or the
             // social name is null or empty.
-            if(socialNetType == 0 || socialNetName == null || socialNetName == string.Empty)
+            if(socialNetType == (int)ScoialNetID.SCOIAL_NET_ID_NONE || socialNetName == null || socialNetName == string.Empty)
                 return userID.ToString(); 
             return socialNetName; 
         } 

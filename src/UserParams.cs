@@ -116,7 +116,7 @@ public class UserParams
 	{
 		get{
 			// Local users (type 0), or users with no social name, are shown by their numeric id.
-			if(socialNetType != 0 && socialNetName != null && socialNetName != string.Empty){
+			if(socialNetType != (int)ScoialNetID.SCOIAL_NET_ID_NONE && socialNetName != null && socialNetName != string.Empty){
 				return socialNetName;
 			}
 
@@ -141,7 +141,7 @@ public class UserParams
 	public Texture GetUserSocialPictureTexture()
 	{
 		// A picture is returned only for social users whose socialNetURL is not null.
-		if(socialNetType != 0 && socialNetURL != null && socialNetPictureTexture != null){
+		if(socialNetType != (int)ScoialNetID.SCOIAL_NET_ID_NONE && socialNetURL != null && socialNetPictureTexture != null){
 			return socialNetPictureTexture;
 		}
 

@@ -77,7 +77,7 @@ public class loadLevelSync : Photon.MonoBehaviour
 			gameScript.player2Params.showSocialURLToOther = false;
 		}
 
-		if (socialNetType != (byte)0 && socialNetPictureURL != null && socialNetPictureURL.Length > 0) {
+		if (socialNetType != (int)ScoialNetID.SCOIAL_NET_ID_NONE && socialNetPictureURL != null && socialNetPictureURL.Length > 0) {
 			gameScript.player2Params.loadingPicture = EPictureLoadingState.WAIT_LOADING;
 			// On this branch the coroutine sets LOADED_STATE and tells the opponent only if a
 			// texture arrives.

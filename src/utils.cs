@@ -615,7 +615,7 @@ public class utils : MonoBehaviour {
 		bronzeCrown2.SetActive(false);
 
 		// A social network type of 0 shows no crowns at all, whatever the places are.
-		if (socialNetType == 0) {
+		if (socialNetType == (int)ScoialNetID.SCOIAL_NET_ID_NONE) {
 			return;
 		}
 
