@@ -83,13 +83,13 @@ public class UserParams
 
 
 	/*
-	 * Connection enviroment
+	 * Connection environment
 	 * 
 	 * */
 	public ulong sessionStartTime;
 	public uint sessionID;
 	/*
-	 * Game enviroment
+	 * Game environment
 	 * 
 	 * */
 	public Packet.GetServerParamsAnswer lastServerParams = null;
