@@ -679,11 +679,11 @@ public class onlineMode : Photon.MonoBehaviour
         GameObject youWinLosePanelGORObj = GameObject.Find("youWinLosePanel");
         if (youWinLosePanelGORObj != null)
         {
-            Animator chekAnim = youWinLosePanelGORObj.GetComponent<Animator>();
-            if (chekAnim != null)
+            Animator panelAnimator = youWinLosePanelGORObj.GetComponent<Animator>();
+            if (panelAnimator != null)
             {
-                chekAnim.enabled = true;
-                chekAnim.SetBool("AppearWinCups", true);
+                panelAnimator.enabled = true;
+                panelAnimator.SetBool("AppearWinCups", true);
             }
         }
 
