@@ -1323,8 +1323,8 @@ public class onlineMode : Photon.MonoBehaviour
                         if ((dTime >= 1.0f) && (lastStone == lastCheckStone))
                         {
                             //проверка возможности переключения хода хотя-бы раз в секунду
-                            Vector2 tmp = lastStone.transform.position;
-                            lastDistance = Vector2.Distance(tmp, lastCheckTimePosition);
+                            Vector2 lastStonePosition = lastStone.transform.position;
+                            lastDistance = Vector2.Distance(lastStonePosition, lastCheckTimePosition);
                             flgChanged = true;
                         }
                         //определяем новую позицию для контроля
@@ -2749,8 +2749,8 @@ public class onlineMode : Photon.MonoBehaviour
                 tempStones[i].GetComponent<Rigidbody2D>().Sleep();
                 tempStones[i].GetComponent<stoneTransform>().collisionFuncEnabled = tempStones[i].GetComponent<stoneTransform>().enabled = false;
                 tempStones[i].transform.parent = null;
-                PolygonCollider2D tmp = tempStones[i].GetComponent<PolygonCollider2D>();
-                tempStones[i].GetComponent<stoneTransform>().blockTouches = tempStones[i].GetComponent<SpriteRenderer>().enabled = tmp.enabled = true;
+                PolygonCollider2D stoneCollider = tempStones[i].GetComponent<PolygonCollider2D>();
+                tempStones[i].GetComponent<stoneTransform>().blockTouches = tempStones[i].GetComponent<SpriteRenderer>().enabled = stoneCollider.enabled = true;
                 tempStones[i].GetComponent<stoneDragTrigger>().enabled = true;
                 tempStones[i].GetComponent<Rigidbody2D>().isKinematic = true;
                 tempStones[i].GetComponent<Rigidbody2D>().Sleep();
