@@ -612,8 +612,8 @@ public class ClientWork : MonoBehaviour {
         flgCanSend = !flgCanSend;
         if (!flgCanSend)
         {
-            ClientWork.ClientOperation carefully = null;
-            this.SendGetGameBetsTable(ref carefully);
+            ClientWork.ClientOperation betsTableOperation = null;
+            this.SendGetGameBetsTable(ref betsTableOperation);
         }
 		if (!IsReadyToWorkWithServer()) {
 			return false;
