@@ -2086,8 +2086,7 @@ public class onlineMode : Photon.MonoBehaviour
         if (tempActionArray != null && tempActionArray.Count > 0)
         {
             int iDel = UnityEngine.Random.Range(0, tempActionArray.Count);
-            TestTower.StoneAction resSA = (TestTower.StoneAction)tempActionArray[iDel];
-            currStoneAction = resSA;
+            currStoneAction = (TestTower.StoneAction)tempActionArray[iDel];
             commandsList.Add(currStoneAction);
             canUseThisChoosedStone = true;
             flgCanSendCurrentStone = true;
