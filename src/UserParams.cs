@@ -83,20 +83,20 @@ public class UserParams
 
 
 	/*
-	 * Connection enviroment
+	 * Connection environment
 	 * 
 	 * */
 	public ulong sessionStartTime;
 	public uint sessionID;
 	/*
-	 * Game enviroment
+	 * Game environment
 	 * 
 	 * */
 	public Packet.GetServerParamsAnswer lastServerParams = null;
 
 	public uint CoinsNum;
 
-	public IEnumerator StartLoadSocilaPictureTexture(string pictureURL)
+	public IEnumerator StartLoadSocialPictureTexture(string pictureURL)
 	{
 		// The old picture is cleared first, so GetUserSocialPictureTexture returns null while a
 		// new one loads, or for good if the URL is null or empty or the download fails.
@@ -116,7 +116,7 @@ public class UserParams
 	{
 		get{
 			// Local users (type 0), or users with no social name, are shown by their numeric id.
-			if(socialNetType != 0 && socialNetName != null && socialNetName != string.Empty){
+			if(socialNetType != (int)ScoialNetID.SCOIAL_NET_ID_NONE && socialNetName != null && socialNetName != string.Empty){
 				return socialNetName;
 			}
 
@@ -141,7 +141,7 @@ public class UserParams
 	public Texture GetUserSocialPictureTexture()
 	{
 		// A picture is returned only for social users whose socialNetURL is not null.
-		if(socialNetType != 0 && socialNetURL != null && socialNetPictureTexture != null){
+		if(socialNetType != (int)ScoialNetID.SCOIAL_NET_ID_NONE && socialNetURL != null && socialNetPictureTexture != null){
 			return socialNetPictureTexture;
 		}
 

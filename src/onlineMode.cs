@@ -106,7 +106,7 @@ public class onlineMode : Photon.MonoBehaviour
     internal bool playbackRecord = false;       //is playbackRecord playing
     internal GameObject firstStone = null;      //first placed stone
     internal GameObject lastStone = null;       //last placed stone
-    internal GameObject currentStone = null;    //currrent placed stone
+    internal GameObject currentStone = null;    //current placed stone
     internal GameObject tools;                  //tools gameobject handler
     internal int stoneCount = 0;                //total placed stone count
     internal int prevStoneCount = 0;            //previous placed stone count
@@ -144,7 +144,7 @@ public class onlineMode : Photon.MonoBehaviour
     };
 
     internal Vector3[] stonesPosBegin;          //stones beginning positions
-    internal Quaternion[] stonesRotationBegin;  //stones beginning rotaions
+    internal Quaternion[] stonesRotationBegin;  //stones beginning rotations
     internal List<Transform> stoneTransforms = null;    //stone transforms list
     internal List<List<float>> transformsRecord = null; //record list
 
@@ -438,7 +438,7 @@ public class onlineMode : Photon.MonoBehaviour
         }
         catch (System.Exception)
         {
-            EndAndSomethigWrong();
+            EndAndSomethingWrong();
         }
 
         GameObject coinsPS = GameObject.Find("coinsParticleSystem");
@@ -473,7 +473,7 @@ public class onlineMode : Photon.MonoBehaviour
                 stoneChooserPanelOpponent.GetComponent<stonesChooserScript>().setStoneDelegate = setCurrentStone;
             }
         }
-        utils.UdateEventSystem();
+        utils.UpdateEventSystem();
     }
 
     void OnDestroy()
@@ -608,7 +608,7 @@ public class onlineMode : Photon.MonoBehaviour
         state = EOnlineModeState.END_GAME;
     }
 
-    public void showGameOverMenuWin(bool flgShowOpponenetDisconnected)
+    public void showGameOverMenuWin(bool flgShowOpponentDisconnected)
     {
         if (showOnce && showGOMenu)
             return;
@@ -643,7 +643,7 @@ public class onlineMode : Photon.MonoBehaviour
         tools.GetComponent<utils>().disableAllImages(GameObject.Find("youLose"));
         tools.GetComponent<utils>().disableAllImagesAndText(GameObject.Find("player1Panel"));
         tools.GetComponent<utils>().disableAllImagesAndText(GameObject.Find("player2Panel"));
-        if (flgShowOpponenetDisconnected)
+        if (flgShowOpponentDisconnected)
         {
             tools.GetComponent<utils>().enableAllImagesAndText(GameObject.Find("opponentDisconnected"));
         }
@@ -679,11 +679,11 @@ public class onlineMode : Photon.MonoBehaviour
         GameObject youWinLosePanelGORObj = GameObject.Find("youWinLosePanel");
         if (youWinLosePanelGORObj != null)
         {
-            Animator chekAnim = youWinLosePanelGORObj.GetComponent<Animator>();
-            if (chekAnim != null)
+            Animator panelAnimator = youWinLosePanelGORObj.GetComponent<Animator>();
+            if (panelAnimator != null)
             {
-                chekAnim.enabled = true;
-                chekAnim.SetBool("AppearWinCups", true);
+                panelAnimator.enabled = true;
+                panelAnimator.SetBool("AppearWinCups", true);
             }
         }
 
@@ -947,7 +947,7 @@ public class onlineMode : Photon.MonoBehaviour
         return true;
     }
     
-    private void EndAndSomethigWrong()
+    private void EndAndSomethingWrong()
     {
         DisconnectFromRoom();
         ShowSomethingWrong();
@@ -1176,13 +1176,13 @@ public class onlineMode : Photon.MonoBehaviour
                     catch (Exception e)
                     {
                         Debug.Log("Error bet:" + e.Message);
-                        EndAndSomethigWrong();
+                        EndAndSomethingWrong();
                     }
                 }
                 break;
             case EOnlineModeState.PLACE_STONE:
                 {
-                    if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == 1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == 2))
+                    if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
                     {
                         if (clientWork.user.flgPlayWithBot == false)
                             RequestNetworkOwner();
@@ -1323,8 +1323,8 @@ public class onlineMode : Photon.MonoBehaviour
                         if ((dTime >= 1.0f) && (lastStone == lastCheckStone))
                         {
                             //проверка возможности переключения хода хотя-бы раз в секунду
-                            Vector2 tmp = lastStone.transform.position;
-                            lastDistance = Vector2.Distance(tmp, lastCheckTimePosition);
+                            Vector2 lastStonePosition = lastStone.transform.position;
+                            lastDistance = Vector2.Distance(lastStonePosition, lastCheckTimePosition);
                             flgChanged = true;
                         }
                         //определяем новую позицию для контроля
@@ -1367,11 +1367,11 @@ public class onlineMode : Photon.MonoBehaviour
                     if (unityNetworkHandler.GetComponent<networkRoom>().type == playerState)
                     {
                         // переключить состояние
-                        if (unityNetworkHandler.GetComponent<networkRoom>().type == 1)
+                        if (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1)
                         {
                             playerState = 2;
                         }
-                        else if (unityNetworkHandler.GetComponent<networkRoom>().type == 2)
+                        else if (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2)
                         {
                             playerState = 1;
                         }
@@ -1604,7 +1604,7 @@ public class onlineMode : Photon.MonoBehaviour
         System.DateTime dt = System.DateTime.Now;
         System.Random rand = new System.Random(dt.Millisecond);
         if (currentStonesToSet != null)
-            currentStonesToSet = (byte[])currentStonesToSet.OrderBy(x => rand.Next()).ToArray<byte>();
+            currentStonesToSet = currentStonesToSet.OrderBy(x => rand.Next()).ToArray<byte>();
 
         if (currentStonesToSet != null && testTowers != null && testTowers.Length > 0)
         {
@@ -1633,7 +1633,7 @@ public class onlineMode : Photon.MonoBehaviour
         bool flgNeedToProcess = true;
         if (unityNetworkHandler.GetComponent<networkRoom>() != null)
         {
-            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == 1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == 2))
+            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
             {
                 flgNeedToProcess = false;
             }
@@ -1760,8 +1760,8 @@ public class onlineMode : Photon.MonoBehaviour
                         //из чужих камней выбираем те, которые наименьший мас камешек кроме платформы
                         botOperation = new ClientWork.ClientOperation();
                         byte[] botStonesBytesArray = stoneChooserPanelOpponent.GetComponent<stonesChooserScript>().GetCurrentStonesBytesArray();
-                        byte[] opponenetStonesBytesArray = stoneChooserPanel.GetComponent<stonesChooserScript>().GetCurrentStonesBytesArray();
-                        if (!clientWork.SendGetBotAndOpponetStones(botStonesBytesArray, opponenetStonesBytesArray, ref botOperation))
+                        byte[] opponentStonesBytesArray = stoneChooserPanel.GetComponent<stonesChooserScript>().GetCurrentStonesBytesArray();
+                        if (!clientWork.SendGetBotAndOpponentStones(botStonesBytesArray, opponentStonesBytesArray, ref botOperation))
                         {
                             botOperation = null;
                             botWorkState = EBotWorkState.BOT_WORK_GET_MOVE;
@@ -2006,7 +2006,7 @@ public class onlineMode : Photon.MonoBehaviour
         bool flgNeedEnd = true;
         if (unityNetworkHandler.GetComponent<networkRoom>() != null)
         {
-            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == 1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == 2))
+            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
             {
                 flgNeedEnd = false;
             }
@@ -2086,8 +2086,7 @@ public class onlineMode : Photon.MonoBehaviour
         if (tempActionArray != null && tempActionArray.Count > 0)
         {
             int iDel = UnityEngine.Random.Range(0, tempActionArray.Count);
-            TestTower.StoneAction resSA = (TestTower.StoneAction)tempActionArray[iDel];
-            currStoneAction = resSA;
+            currStoneAction = (TestTower.StoneAction)tempActionArray[iDel];
             commandsList.Add(currStoneAction);
             canUseThisChoosedStone = true;
             flgCanSendCurrentStone = true;
@@ -2131,7 +2130,7 @@ public class onlineMode : Photon.MonoBehaviour
         bool flgNeedToProcess = true;
         if (unityNetworkHandler.GetComponent<networkRoom>() != null)
         {
-            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == 1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == 2))
+            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
             {
                 flgNeedToProcess = false;
             }
@@ -2445,9 +2444,9 @@ public class onlineMode : Photon.MonoBehaviour
             case EBotWorkDoCommandsState.BOT_WORK_RIGHT_CHOOSE_STONE_IN_CHOOSER:
                 if (!stoneChooserPanelOpponent.GetComponent<stonesChooserScript>().AreYouMovingNow())
                 {
-                    GameObject tmp0 = stoneChooserPanelOpponent.GetComponent<stonesChooserScript>().GetCurrentStone();
-                    byte tmp0StoneID = stonesChooserScript.GetStoneID(tmp0);
-                    if (tmp0StoneID == needChooseStoneID)
+                    GameObject chooserStone = stoneChooserPanelOpponent.GetComponent<stonesChooserScript>().GetCurrentStone();
+                    byte chooserStoneID = stonesChooserScript.GetStoneID(chooserStone);
+                    if (chooserStoneID == needChooseStoneID)
                     {
                         //дебажим - пока валим выбор
                         string s = stoneChooserPanelOpponent.GetComponent<stonesChooserScript>().currentStonesArray.Count.ToString() + "):";
@@ -2523,8 +2522,8 @@ public class onlineMode : Photon.MonoBehaviour
                     }
                     if (botMoveStoneSpeed <= 0.0f)
                         botMoveStoneSpeed = 0.1f;
-                    Vector2 tmp18 = Vector2.MoveTowards(rawMSStone.transform.position, moveTargetPosition, botMoveStoneSpeed * Time.fixedDeltaTime);
-                    rawMSStone.GetComponent<stoneTransform>().transform.position = tmp18;
+                    Vector2 nextStonePosition = Vector2.MoveTowards(rawMSStone.transform.position, moveTargetPosition, botMoveStoneSpeed * Time.fixedDeltaTime);
+                    rawMSStone.GetComponent<stoneTransform>().transform.position = nextStonePosition;
                 }
                 else
                 {
@@ -2717,11 +2716,11 @@ public class onlineMode : Photon.MonoBehaviour
         if (unityNetworkHandler.GetComponent<networkRoom>().type == playerState)
         {
             // переключить состояние
-            if (unityNetworkHandler.GetComponent<networkRoom>().type == 1)
+            if (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1)
             {
                 playerState = 2;
             }
-            else if (unityNetworkHandler.GetComponent<networkRoom>().type == 2)
+            else if (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2)
             {
                 playerState = 1;
             }
@@ -2749,8 +2748,8 @@ public class onlineMode : Photon.MonoBehaviour
                 tempStones[i].GetComponent<Rigidbody2D>().Sleep();
                 tempStones[i].GetComponent<stoneTransform>().collisionFuncEnabled = tempStones[i].GetComponent<stoneTransform>().enabled = false;
                 tempStones[i].transform.parent = null;
-                PolygonCollider2D tmp = tempStones[i].GetComponent<PolygonCollider2D>();
-                tempStones[i].GetComponent<stoneTransform>().blockTouches = tempStones[i].GetComponent<SpriteRenderer>().enabled = tmp.enabled = true;
+                PolygonCollider2D stoneCollider = tempStones[i].GetComponent<PolygonCollider2D>();
+                tempStones[i].GetComponent<stoneTransform>().blockTouches = tempStones[i].GetComponent<SpriteRenderer>().enabled = stoneCollider.enabled = true;
                 tempStones[i].GetComponent<stoneDragTrigger>().enabled = true;
                 tempStones[i].GetComponent<Rigidbody2D>().isKinematic = true;
                 tempStones[i].GetComponent<Rigidbody2D>().Sleep();
@@ -3274,9 +3273,9 @@ public class onlineMode : Photon.MonoBehaviour
         if (textObjTemplateGOR != null)
         {
             textObjTemplateGOR.GetComponent<Text>().text = chatMessages[messageID];
-            Vector2 cala = templateGOR.GetComponent<RectTransform>().sizeDelta;
-            cala.x = textObjTemplateGOR.GetComponent<Text>().preferredWidth + (textObjTemplateGOR.GetComponent<Text>().preferredWidth / 2.0f) + 20.0f;
-            templateGOR.GetComponent<RectTransform>().sizeDelta = cala;
+            Vector2 messageSize = templateGOR.GetComponent<RectTransform>().sizeDelta;
+            messageSize.x = textObjTemplateGOR.GetComponent<Text>().preferredWidth + (textObjTemplateGOR.GetComponent<Text>().preferredWidth / 2.0f) + 20.0f;
+            templateGOR.GetComponent<RectTransform>().sizeDelta = messageSize;
         }
 
         messagesMoveSpeed = (textGOR.GetComponent<RectTransform>().rect.height + 10.0f) / 0.15f;
