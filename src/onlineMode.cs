@@ -449,7 +449,7 @@ public class onlineMode : Photon.MonoBehaviour
             coinsPS.GetComponent<ParticleSystem>().Clear();
         }
 
-        playerState = 1;
+        playerState = networkRoom.Side.Player1;
 
         PhotonView pv = GetComponent<PhotonView>();
         if (pv != null)
@@ -1182,7 +1182,7 @@ public class onlineMode : Photon.MonoBehaviour
                 break;
             case EOnlineModeState.PLACE_STONE:
                 {
-                    if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
+                    if ((playerState == networkRoom.Side.Player1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == networkRoom.Side.Player2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
                     {
                         if (clientWork.user.flgPlayWithBot == false)
                             RequestNetworkOwner();
@@ -1369,11 +1369,11 @@ public class onlineMode : Photon.MonoBehaviour
                         // переключить состояние
                         if (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1)
                         {
-                            playerState = 2;
+                            playerState = networkRoom.Side.Player2;
                         }
                         else if (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2)
                         {
-                            playerState = 1;
+                            playerState = networkRoom.Side.Player1;
                         }
 
                         // сообщить про последний статус нашего камня
@@ -1633,7 +1633,7 @@ public class onlineMode : Photon.MonoBehaviour
         bool flgNeedToProcess = true;
         if (unityNetworkHandler.GetComponent<networkRoom>() != null)
         {
-            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
+            if ((playerState == networkRoom.Side.Player1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == networkRoom.Side.Player2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
             {
                 flgNeedToProcess = false;
             }
@@ -2006,7 +2006,7 @@ public class onlineMode : Photon.MonoBehaviour
         bool flgNeedEnd = true;
         if (unityNetworkHandler.GetComponent<networkRoom>() != null)
         {
-            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
+            if ((playerState == networkRoom.Side.Player1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == networkRoom.Side.Player2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
             {
                 flgNeedEnd = false;
             }
@@ -2130,7 +2130,7 @@ public class onlineMode : Photon.MonoBehaviour
         bool flgNeedToProcess = true;
         if (unityNetworkHandler.GetComponent<networkRoom>() != null)
         {
-            if ((playerState == 1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == 2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
+            if ((playerState == networkRoom.Side.Player1 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) || (playerState == networkRoom.Side.Player2 && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
             {
                 flgNeedToProcess = false;
             }
@@ -2718,11 +2718,11 @@ public class onlineMode : Photon.MonoBehaviour
             // переключить состояние
             if (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1)
             {
-                playerState = 2;
+                playerState = networkRoom.Side.Player2;
             }
             else if (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2)
             {
-                playerState = 1;
+                playerState = networkRoom.Side.Player1;
             }
         }
         if (state != EOnlineModeState.PLACE_STONE)

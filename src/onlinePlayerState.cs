@@ -46,10 +46,10 @@ public class onlinePlayerState : Photon.MonoBehaviour {
 			unityNetworkHandler = GameObject.Find("unityNetwork");
 		}
 		
-		// Player1 opens the match holding the turn, so it sets playerState to 1 at start.
+		// Player1 opens the match holding the turn, so it sets playerState to Player1 at start.
 		if (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1)
 		{
-			onlineModeScript.GetComponent<onlineMode>().playerState = 1;
+			onlineModeScript.GetComponent<onlineMode>().playerState = networkRoom.Side.Player1;
 		}
 	}
 	
@@ -58,8 +58,8 @@ public class onlinePlayerState : Photon.MonoBehaviour {
 		// Only the side that owns the current state, or the one it was handed over from, broadcasts
 		// it: state 1 belongs to Player1, state 2 to Player2. The receiver takes the values through
 		// Send.
-		if (((onlineModeScript.GetComponent<onlineMode>().playerState == 1 || prevPlayerState == 1) && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1)
-			|| ((onlineModeScript.GetComponent<onlineMode>().playerState == 2 || prevPlayerState == 2) && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
+		if (((onlineModeScript.GetComponent<onlineMode>().playerState == networkRoom.Side.Player1 || prevPlayerState == networkRoom.Side.Player1) && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1)
+			|| ((onlineModeScript.GetComponent<onlineMode>().playerState == networkRoom.Side.Player2 || prevPlayerState == networkRoom.Side.Player2) && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
 		{
 			if ((prevPlayerState != onlineModeScript.GetComponent<onlineMode>().playerState)
 				|| (prevShowGOMenu != onlineModeScript.GetComponent<onlineMode>().showGOMenu))

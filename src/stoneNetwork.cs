@@ -112,8 +112,8 @@ public class stoneNetwork : Photon.MonoBehaviour
             {
                 // Once no data has arrived for 3 seconds, a waiting player in the matching role
                 // takes the physics over.
-                if (((onlineModeScript.GetComponent<onlineMode>().playerState == 2) && (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1)) ||
-                    ((onlineModeScript.GetComponent<onlineMode>().playerState == 1)&&(unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2)))
+                if (((onlineModeScript.GetComponent<onlineMode>().playerState == networkRoom.Side.Player2) && (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1)) ||
+                    ((onlineModeScript.GetComponent<onlineMode>().playerState == networkRoom.Side.Player1)&&(unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2)))
                 {
                     if (onlineModeScript.GetComponent<onlineMode>().AreYouInWaitStonesModeAndNotTakePhysics())
                     {

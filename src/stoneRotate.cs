@@ -86,8 +86,8 @@ public class stoneRotate : MonoBehaviour
 
             case 2: //networkScene
                 // Online, only the player whose state matches the room type may rotate.
-                if ((onlineModeScript.GetComponent<onlineMode>().playerState == 1) && (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) ||
-                    (onlineModeScript.GetComponent<onlineMode>().playerState == 2) && (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
+                if ((onlineModeScript.GetComponent<onlineMode>().playerState == networkRoom.Side.Player1) && (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) ||
+                    (onlineModeScript.GetComponent<onlineMode>().playerState == networkRoom.Side.Player2) && (unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2))
                 {
                     if (Time.timeScale < 1.0f)
                     {

@@ -228,9 +228,9 @@ public class stoneTransform : MonoBehaviour {
 			
 			// Only the side whose playerState matches its room type may drag; the emulated mouse
 			// bypasses this so a bot or scripted move can still steer the stone.
-			if ( ( onlineModeScript.GetComponent<onlineMode>().playerState == 1
+			if ( ( onlineModeScript.GetComponent<onlineMode>().playerState == networkRoom.Side.Player1
 			     && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1 ) ||
-			    ( onlineModeScript.GetComponent<onlineMode>().playerState == 2
+			    ( onlineModeScript.GetComponent<onlineMode>().playerState == networkRoom.Side.Player2
 			 	&& unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2 ) ||
 			   	flgMouseEmulate ) {
 				
@@ -418,9 +418,9 @@ public class stoneTransform : MonoBehaviour {
 				int playerType = unityNetworkHandler.GetComponent<networkRoom>().type;
 
 				
-				if ( ( onlineModeScript.GetComponent<onlineMode>().playerState == 1
+				if ( ( onlineModeScript.GetComponent<onlineMode>().playerState == networkRoom.Side.Player1
 				     && unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1 ) ||
-				    ( onlineModeScript.GetComponent<onlineMode>().playerState == 2
+				    ( onlineModeScript.GetComponent<onlineMode>().playerState == networkRoom.Side.Player2
 				 	&& unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2 ) ||
 				   	flgMouseEmulate || tag == "RawCopyStone" ) {
 
@@ -500,9 +500,9 @@ public class stoneTransform : MonoBehaviour {
 					// Touching the ground ends the game. The pairs checked are the opposite of
 					// those that own the drag in Update, so the player who is not moving the stone
 					// wins.
-					if ( (onlineModeScript.GetComponent<onlineMode>().playerState == 1
+					if ( (onlineModeScript.GetComponent<onlineMode>().playerState == networkRoom.Side.Player1
 					     		&& unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player2) ||
-					    (onlineModeScript.GetComponent<onlineMode>().playerState == 2
+					    (onlineModeScript.GetComponent<onlineMode>().playerState == networkRoom.Side.Player2
 					 			&& unityNetworkHandler.GetComponent<networkRoom>().type == networkRoom.Side.Player1) ) {
 						onlineModeScript.GetComponent<onlineMode>().showGameOverMenuWin(false);
 					} else {
