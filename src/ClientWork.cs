@@ -360,7 +360,7 @@ public class ClientWork : MonoBehaviour {
 		if (!long.TryParse(retStrings[0], out tmpVal)) {
 			return false;
 		}
-		int retType = 0;;
+		int retType = 0;
 		if (!int.TryParse(retStrings[1], out retType)) {
 			return false;
 		}
@@ -688,7 +688,7 @@ public class ClientWork : MonoBehaviour {
 		if (!long.TryParse(retStrings[0], out tmpVal)) {
 			return false;
 		}
-		ushort retTower = 0;;
+		ushort retTower = 0;
 		if (!ushort.TryParse(retStrings[1], out retTower)) {
 			return false;
 		}
